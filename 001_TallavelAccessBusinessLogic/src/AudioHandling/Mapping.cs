@@ -1,0 +1,22 @@
+namespace Tallavel.Access.BusinessLogic.AudioHandling
+{
+    /// <summary>
+    /// Unique marks per-number mappings. All other values count as system mappings.
+    /// </summary>
+    public enum Mapping
+    {
+        Concierge,
+
+        External,
+
+        Door,
+
+        StoreyCall,
+
+        Internal,
+
+        Favorite,
+
+        Unique
+    }
+}

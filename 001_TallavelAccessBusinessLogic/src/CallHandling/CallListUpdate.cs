@@ -1,0 +1,14 @@
+namespace Tallavel.Access.BusinessLogic.CallHandling
+{
+    /// <summary>
+    /// This is the kind of change reported with a call list update.
+    /// </summary>
+    public enum CallListUpdate
+    {
+        Added,
+
+        Removed,
+
+        Updated,
+    }
+}

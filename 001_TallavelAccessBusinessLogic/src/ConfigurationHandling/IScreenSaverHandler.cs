@@ -1,0 +1,9 @@
+namespace Tallavel.Access.BusinessLogic.ConfigurationHandling
+{
+    public interface IScreenSaverHandler
+    {
+        void DisableScreenSaver();
+
+        void EnableScreenSaver();
+    }
+}

@@ -1,0 +1,13 @@
+namespace Tallavel.Access.BusinessLogic.SessionHandling
+{
+    /// <summary>
+    /// None is 0, so default(DisconnectType) reads as None.
+    /// </summary>
+    public enum DisconnectType
+    {
+        None,
+        ConnectionLost,
+        DuplicateSession,
+        ClientShutdown,
+    }
+}

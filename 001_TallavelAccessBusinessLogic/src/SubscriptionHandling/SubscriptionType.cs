@@ -1,0 +1,28 @@
+namespace Tallavel.Access.BusinessLogic.SubscriptionHandling
+{
+    /// <summary>
+    /// No explicit values, so reordering changes the underlying numbers.
+    /// </summary>
+    public enum SubscriptionType
+    {
+        Presence,
+
+        DotNotDisturb,
+
+        Redirection,
+
+        SwitchContact,
+
+        Doormatic,
+
+        CallField,
+
+        ContactList,
+
+        CameraStatus,
+
+        DoorVideoStatus,
+
+        CallDetails,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Tallavel.Access.BusinessLogic.VideoHandling
+{
+    /// <summary>
+    /// Explicit values: Blocked is 0, so default(CameraStatus) is Blocked.
+    /// </summary>
+    public enum CameraStatus
+    {
+        Blocked = 0,
+        Unblocked = 1,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Tallavel.Access.ClientShared.Controller.RingToneController
+{
+  public interface IRingToneController  
+  {
+    void Start();
+    void Stop();
+  }
+}

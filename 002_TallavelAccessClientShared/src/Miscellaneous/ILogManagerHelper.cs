@@ -1,0 +1,7 @@
+namespace Tallavel.Access.ClientShared.Miscellaneous
+{
+  public interface ILogManagerHelper
+  {
+    void FlushLogs();
+  }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace Tallavel.Access.Concierge.SystemFunctions.Views
+{
+    /// <summary>
+    /// All = 0 is the default value, so an unset filter shows every entry.
+    /// </summary>
+    internal enum DoNotDisturbFilter
+    {
+        All = 0,
+        Favorites = 1,
+        Internal = 2,
+        Doors = 3,
+        Concierge = 4,
+        Groups = 5,
+        Active = 6,
+    }
+}

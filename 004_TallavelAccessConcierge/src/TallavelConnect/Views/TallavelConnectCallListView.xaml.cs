@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Tallavel.Access.BusinessLogic.LogHandling;
+
+namespace Tallavel.Access.Concierge.TallavelConnect.Views
+{
+    public partial class TallavelConnectCallListView : UserControl
+    {
+        /// <summary>
+        /// No code-behind logic; the XAML declares only an empty grid.
+        /// </summary>
+        public TallavelConnectCallListView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using Ninject;
+using Tallavel.Access.ClientShared.ViewModels;
+using Tallavel.Access.ClientShared.ViewModels.DetailView;
+using Tallavel.Access.ClientShared.ViewModels.MainPages;
+
+namespace Tallavel.Access.Concierge.Views.MainPages
+{
+    /// <summary>
+    /// Interaction logic for LogOnPageView.xaml
+    /// </summary>
+    public partial class LogOnPageView : UserControl
+    {
+
+        #region Constructors
+
+        /// <summary>
+        /// Name, password and address fields and buttons are declared in XAML; no logic here.
+        /// </summary>
+        public LogOnPageView()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}

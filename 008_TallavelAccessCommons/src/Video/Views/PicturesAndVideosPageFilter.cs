@@ -1,0 +1,28 @@
+namespace Tallavel.Access.Commons.Video.Views
+{
+    /// <summary>
+    /// Enum with available pictures and videos page filters.
+    /// </summary>
+    public enum PicturesAndVideosPageFilter
+    {
+        /// <summary>
+        /// No filtering.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Internal filtering.
+        /// </summary>
+        Internal = 1,
+
+        /// <summary>
+        /// Door stations filtering.
+        /// </summary>
+        Doors = 2,
+
+        /// <summary>
+        /// Outdoor stations filtering.
+        /// </summary>
+        Outdoor = 3,
+    }
+}

@@ -1,0 +1,18 @@
+namespace Tallavel.Access.DataPlugin.Entities.Record
+{
+    public enum ServerContactStatus
+    {
+        /// <summary>
+        /// Idle is 0, which ContactDto leaves out when writing.
+        /// </summary>
+        Idle = 0,
+
+        Offline = 1,
+
+        Ring = 2,
+
+        Call = 3,
+
+        Busy = 4
+    }
+}

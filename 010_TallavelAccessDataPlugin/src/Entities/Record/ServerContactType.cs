@@ -1,0 +1,20 @@
+namespace Tallavel.Access.DataPlugin.Entities.Record
+{
+    public enum ServerContactType
+    {
+        Intern = 0,
+
+        Door = 1,
+
+        /// <summary>
+        /// Extern switches ContactDto's Key to the call number and drops "type" on write.
+        /// </summary>
+        Extern = 2,
+
+        Concierge = 3,
+
+        Client = 4,
+
+        Group = 5
+    }
+}

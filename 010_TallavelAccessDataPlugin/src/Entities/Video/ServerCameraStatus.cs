@@ -1,0 +1,11 @@
+namespace Tallavel.Access.DataPlugin.Entities.Video
+{
+    public enum ServerCameraStatus
+    {
+        /// <summary>
+        /// Blocked is 0, so an unset ServerCameraStatus field holds Blocked.
+        /// </summary>
+        Blocked = 0,
+        Unblocked = 1,
+    }
+}

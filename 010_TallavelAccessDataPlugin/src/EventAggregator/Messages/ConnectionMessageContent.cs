@@ -1,0 +1,19 @@
+namespace Tallavel.Access.DataPlugin.EventAggregator.Messages
+{
+    /// <summary>
+    /// Values are implicit from 0 in declaration order, so reordering members changes their
+    /// numbers.
+    /// </summary>
+    internal enum ConnectionMessageContent
+    {
+        NoHelloReceived,
+        InvalidCredentials,
+        WebSocketCouldNotConnect,
+        HelloReceived,
+        LoginSuccessful,
+        ClientInfoReceived,
+        ServerDisconnect,
+        ClientDisconnect,
+        DuplicateSession
+    }
+}

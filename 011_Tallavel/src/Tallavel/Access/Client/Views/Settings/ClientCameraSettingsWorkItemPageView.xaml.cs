@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Tallavel.Access.Client.Views.Settings
+{
+    public partial class ClientCameraSettingsWorkItemPageView : UserControl
+    {
+        /// <summary>
+        /// Loads the XAML layout; named controls stay null until this runs.
+        /// </summary>
+        public ClientCameraSettingsWorkItemPageView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System.Windows;
+using System.Windows.Controls;
+using Ninject;
+using Tallavel.Access.Client.ViewModels.Video;
+using Tallavel.Access.ControlLibrary.Controls;
+
+namespace Tallavel.Access.Client.Views.Video
+{
+  public partial class ImageMemoryPageWorkItemView
+  {
+    public ImageMemoryPageWorkItemView()
+    {
+      InitializeComponent();
+    }
+
+    /// <summary>
+    /// Toggles the selection: if every row is selected it clears them, otherwise it selects all. An
+    /// empty list only clears.
+    /// </summary>
+    private void ButtonSelectAllImages_OnClick(object sender, RoutedEventArgs e)
+    {
+      int rows = CaptureList.Items.Count;
+      int selectedRows = CaptureList.SelectedItems.Count;
+
+      if (rows.Equals(selectedRows))
+      {
+        CaptureList.UnselectAll();
+      }
+      else
+      {
+        CaptureList.SelectAll();
+      }
+    }
+  }
+}

@@ -1,0 +1,25 @@
+using Tallavel.Access.Utilities;
+
+using ValteTo.UpdatePage.ViewModels;
+
+
+namespace ValteTo.UpdatePage.Views
+{
+    /// <summary>
+    /// Interaction logic for AboutPageView.xaml
+    /// </summary>
+    public partial class AboutPageView
+    {
+        #region Constructor (1x)
+
+        /// <summary>
+        /// Loads the markup, which declares an empty control.
+        /// </summary>
+        public AboutPageView()
+        {
+            this.InitializeComponent();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,23 @@
+namespace ObmeVia
+{
+    /// <summary>
+    /// Battery status for the device
+    /// </summary>
+    public class BatteryStatus
+    {
+        /// <summary>
+        /// Current battery level in percentage
+        /// </summary>
+        public int LevelInPercent { get; internal set; }
+
+        /// <summary>
+        /// Flag that indicates if battery is charging
+        /// </summary>
+        public bool Charging { get; internal set; }
+
+        /// <summary>
+        /// Flag that indicates if battery is low
+        /// </summary>
+        public bool BatteryLow { get; internal set; }
+    }
+}

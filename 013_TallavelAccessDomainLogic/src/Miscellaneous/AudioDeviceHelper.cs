@@ -1,0 +1,6 @@
+namespace Tallavel.Access.DomainLogic.Miscellaneous
+{
+    public class AudioDeviceHelper
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using Tallavel.Access.WebSocketModule.Services;
+
+namespace Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;
+
+/// <summary>
+/// Both properties are set after construction. CallNumber stays null until assigned.
+/// </summary>
+internal class RingToneRequestedMessage : MessagingParameter
+{
+    public RingToneRequestedMessage(object sender) : base(sender)
+    {
+    }
+
+    public string CallNumber { get; set; }
+
+    public VCardService.VCardType VCardType { get; set; }
+}
