@@ -42,7 +42,7 @@ namespace Tallavel.SIP.Client.Services.CallHandling
         AwaitingAcknowledge,
 
         /// <summary>
-        /// The call waits to be rejected.
+        /// An incoming call not yet answered; closing it means rejecting it.
         /// </summary>
         AwaitingRejection
     }
