@@ -1,15 +1,14 @@
 using System;
 using System.IO;
-using GarriTor.Rtp;
 
-namespace Tallavel.Access.VideoReceiverModule.DomainLogic
+namespace GarriTor.Rtp
 {
     /// <summary>
     /// Turns H.264 RTP payloads (RFC 6184: single NAL unit, STAP-A, FU-A) in sequence order into
     /// access units in Annex B form. A frame ends with the marker bit, or when the timestamp
     /// changes because the marked packet was lost.
     /// </summary>
-    internal sealed class H264Depacketizer
+    public sealed class H264Depacketizer
     {
         private const int StapA = 24;
         private const int FuA = 28;
