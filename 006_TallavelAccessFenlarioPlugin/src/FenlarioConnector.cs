@@ -300,7 +300,7 @@ namespace Tallavel.Access.FenlarioPlugin
 
             // Lock handling runs before HookButtonStateChanged, so subscribers already see the
             // updated lock state.
-            if (e.ButtonId == FenlarioKey.OffHook && e.Value.HasValue)
+            if ((FenlarioKey)e.ButtonId == FenlarioKey.OffHook && e.Value.HasValue)
             {
                 if (this.AutomaticLockStateHandling)
                 {
@@ -318,7 +318,7 @@ namespace Tallavel.Access.FenlarioPlugin
             // OffHook input with a value raises both HookButtonStateChanged and FenlarioKeyInput.
             if (e.Value.HasValue)
             {
-                OnFenlarioKeyInput(FenlarioKeyInputEventArgs.Create(e.ButtonId, e.Value.Value));
+                OnFenlarioKeyInput(FenlarioKeyInputEventArgs.Create((FenlarioKey)e.ButtonId, e.Value.Value));
             }
         }
 
