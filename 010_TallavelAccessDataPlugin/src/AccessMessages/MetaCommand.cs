@@ -65,5 +65,7 @@ namespace Tallavel.Access.DataPlugin.AccessMessages
         [UsedImplicitly]Table__Download,
 
         [UsedImplicitly]Table__Find,
+
+        [UsedImplicitly]Contact__Get_Records,
     }
 }

@@ -7,6 +7,15 @@ namespace Tallavel.Access.DataPlugin.Entities
         /// <summary>
         /// ReadWrite is its own value 2, not Read and Write combined as flags.
         /// </summary>
-        ReadWrite = 2
+        ReadWrite = 2,
+        // The wire knows "r", "w" and "rw" only. The rights the business logic checks map onto
+        // them: the read-only names onto Read, the switch and execute rights onto ReadWrite.
+        ReadOnly = Read,
+        Off = Read,
+        WriteAck = ReadWrite,
+        ReadWriteSwitch = ReadWrite,
+        ReadWriteExec = ReadWrite,
+        ReadWirelessPerm = ReadWrite,
+        ReadWirelessCritical = ReadWrite
     }
 }

@@ -10,6 +10,11 @@ namespace Tallavel.Access.DataPlugin.Services
         GrabPic,
         Voicemail,
         AddressBook,
-        Announcement
+        Announcement,
+        // Names the business logic uses for the same members.
+        CallDetailRecord = CallDetails,
+        Snapshots = GrabPic,
+        Voicemails = Voicemail,
+        VoiceMessageRecord = Voicemail
     }
 }

@@ -13,6 +13,10 @@ namespace Tallavel.Access.DataPlugin.Entities.Record
 
         Call = 3,
 
-        Busy = 4
+        Busy = 4,
+        // Names the business logic uses: a status not known yet (left out when written, like
+        // Idle), and a camera's presence that is not online.
+        Unknown = Idle,
+        Unclassified = Offline
     }
 }

@@ -15,6 +15,12 @@ namespace Tallavel.Access.DataPlugin.Entities.Record
 
         Client = 4,
 
-        Group = 5
+        Group = 5,
+        Visitor = 6,
+        // Call outcomes the business logic maps onto its call types; the server's "class" and
+        // "type" fields do not carry them.
+        Missed = 7,
+        Done = 8,
+        Failed = 9
     }
 }

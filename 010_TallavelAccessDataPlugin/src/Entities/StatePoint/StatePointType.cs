@@ -14,5 +14,11 @@ namespace Tallavel.Access.DataPlugin.Entities.StatePoint
         Presence = 6,
         Camera = 7,
         Doormatic = 8,
+        // Wireless inputs that are only read, plain or critical.
+        ReadWireless = 9,
+        ReadCriticalWireless = 10,
+        // Names the business logic uses for the same members.
+        Switch = Bool,
+        Redirection = Redir,
     }
 }

@@ -10,5 +10,7 @@ namespace Tallavel.Access.DataPlugin.Entities.Video
         ConciergeCall = 2,
         ExternalCall = 3,
         StoreyCall = 4,
+        // Names the business logic uses for the same members.
+        Storeycall = StoreyCall,
     }
 }

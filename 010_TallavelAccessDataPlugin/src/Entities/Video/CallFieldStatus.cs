@@ -11,5 +11,9 @@ namespace Tallavel.Access.DataPlugin.Entities.Video
         Online = 3,
         Disconnecting = 4,
         Hold = 5,
+        // Names the business logic uses: an outgoing call being set up, an incoming call ringing.
+        Calling = Invite,
+        Called = Ring,
+        OnHold = Hold,
     }
 }

@@ -7,5 +7,9 @@ namespace Tallavel.Access.DataPlugin.Entities.Video
         /// </summary>
         Blocked = 0,
         Unblocked = 1,
+        // Names the business logic uses for an unblocked camera.
+        On = Unblocked,
+        Ready = Unblocked,
+        Connected = Unblocked,
     }
 }

@@ -14,6 +14,9 @@ namespace Tallavel.Access.DataPlugin.EventAggregator.Messages
         ClientInfoReceived,
         ServerDisconnect,
         ClientDisconnect,
-        DuplicateSession
+        DuplicateSession,
+        // The names the socket wrapper reports a close with: a log off by the user, a loss of the server.
+        LoggedOff = ClientDisconnect,
+        ConnectionLost = ServerDisconnect
     }
 }

@@ -88,7 +88,10 @@ namespace Tallavel.Access.DataPlugin.Services.ConnectionService
         InvalidCredentials = 100,
         ServerUnreachable = 101,
         NoProtocolResponse = 102,
-        InvalidDeviceType = 103
+        InvalidDeviceType = 103,
+        // Names the business logic uses for the same members.
+        IncorrectCredentials = InvalidCredentials,
+        InvalidDevice = InvalidDeviceType
     }
 
     /// <summary>
@@ -99,6 +102,8 @@ namespace Tallavel.Access.DataPlugin.Services.ConnectionService
     {
         AccessUserDisconnected,
         ServerConnectionLost,
-        DuplicateSession
+        DuplicateSession,
+        // Names the business logic uses for the same members.
+        ConnectionLost = ServerConnectionLost
     }
 }

@@ -226,7 +226,7 @@ namespace Tallavel.Access.DataPlugin.Services.ConnectionService
           sBuilder.Append(string.Format("{0:X2}", t));
         }
 
-        return password;
+        return sBuilder.ToString();
       }
     }
   }

@@ -13,7 +13,6 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Tallavel.Access.DataPlugin.Services.ConnectionService;
-using Tallavel.Access.DataPlugin.Extensions;
 using System.IO;
 
 namespace Tallavel.Access.DataPlugin.Services.FileService

@@ -8,7 +8,6 @@ using Tallavel.Access.DataPlugin.Entities.Record;
 using Tallavel.Access.DataPlugin.Infrastructure;
 using Tallavel.Access.DataPlugin.Services.ConnectionService;
 using Tallavel.Access.DataPlugin.Services.JsonService;
-using Tallavel.Access.DataPlugin.Services.WebsocketContainer;
 using Tallavel.Access.Logging;
 using System;
 using System.Collections.Concurrent;

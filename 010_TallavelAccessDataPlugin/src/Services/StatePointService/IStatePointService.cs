@@ -47,6 +47,11 @@ namespace Tallavel.Access.DataPlugin.Services.StatePointService
         Presence,
         DoNotDisturb,
         Doormatic,
-        Redirection
+        Redirection,
+        // Names the business logic uses for the same members.
+        CameraList = Camera,
+        DayAndNight = DoNotDisturb,
+        DoormaticList = Doormatic,
+        Redirections = Redirection
     }
 }

@@ -60,7 +60,9 @@ namespace Tallavel.Access.DataPlugin.Services.SubscriptionService
     {
         Initializing,
         Added,
-        Removed
+        Removed,
+        // Names the business logic uses for the same members.
+        Established = Added
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using Tallavel.Access.Logging;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using System.Dynamic;
 using System.Threading;
 using System.Threading.Tasks;

@@ -48,6 +48,9 @@ namespace Tallavel.Access.DataPlugin.Services.TableSubscriptionService
         TableRecordAdded,
         TableRecordUpdated,
         TableRecordDeleted,
-        TableCreated
+        TableCreated,
+        // Names the business logic uses for the same members.
+        Add = TableRecordAdded,
+        Delete = TableRecordDeleted
     }
 }
