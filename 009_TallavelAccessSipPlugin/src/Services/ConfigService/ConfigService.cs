@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using System;
-using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Tallavel.Access.Logging;
 using Tallavel.Access.SipPlugin.Entities;

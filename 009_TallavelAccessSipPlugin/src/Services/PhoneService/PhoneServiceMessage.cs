@@ -1,4 +1,3 @@
-using System.Diagnostics.CodeAnalysis;
 using JetBrains.Annotations;
 using Tallavel.Access.SipPlugin.Entities.PhoneService;
 using Tallavel.Access.SipPlugin.PortSip;

@@ -1,0 +1,9 @@
+namespace Tallavel.Access.SipPlugin.Entities.PhoneService
+{
+    public enum CallChange
+    {
+        Added,
+        Updated,
+        Removed
+    }
+}
