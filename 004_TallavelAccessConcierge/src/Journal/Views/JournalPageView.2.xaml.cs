@@ -1,4 +1,3 @@
-using Tallavel.Access.Commons.Controls.VirtualizingGridView.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using Tallavel.Access.BusinessLogic;
-using Tallavel.Access.BusinessLogic.TallavelConnect.ViewModels;
 using Tallavel.Access.ControlLibrary.ViewModels;
 
 namespace Tallavel.Access.Concierge.TallavelConnect.Views

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Tallavel.Access.BusinessLogic.LogHandling;
 
 namespace Tallavel.Access.Concierge.TallavelConnect.Views
 {
