@@ -32,6 +32,7 @@ using Tallavel.Access.SipPlugin.Entities.PhoneService;
 using Tallavel.Access.SipPlugin.Services.ConfigService;
 using Tallavel.Access.SipPlugin.Services.PhoneService;
 using Tallavel.Access.SipPlugin.Services.RegistrationService;
+using AudioDevice = Tallavel.Access.SipPlugin.Entities.AudioDevice;
 
 namespace Tallavel.Access.BusinessLogic.CallHandling
 {
@@ -255,8 +256,8 @@ namespace Tallavel.Access.BusinessLogic.CallHandling
         public event EventHandler SelectedCallChanged;
         public event EventHandler SelectedContactChanged;
 
-        public event EventHandler<EventArgs<SelectionMode>> CurrentModeChanged;
-        public event EventHandler<EventArgs<SelectionType>> CurrentSelectionTypeChanged;
+        public event EventHandler<Other.EventArgs<SelectionMode>> CurrentModeChanged;
+        public event EventHandler<Other.EventArgs<SelectionType>> CurrentSelectionTypeChanged;
 
         public event PropertyChangedEventHandler PropertyChanged;
         public event EventHandler<CallListUpdatedEventArgs> CallListUpdated;
@@ -595,7 +596,7 @@ namespace Tallavel.Access.BusinessLogic.CallHandling
             }
 
             // Any device type other than RenderDevice is treated as a capture device.
-            if (device.DeviceType == AudioDeviceType.RenderDevice)
+            if (device.DeviceType == TelephonyDeviceType.Render)
             {
                 AudioDevice renderDevice = new AudioDevice
                 {
@@ -917,12 +918,12 @@ namespace Tallavel.Access.BusinessLogic.CallHandling
             SelectedCallChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        protected virtual void OnCurrentModeChanged(EventArgs<SelectionMode> e)
+        protected virtual void OnCurrentModeChanged(Other.EventArgs<SelectionMode> e)
         {
             CurrentModeChanged?.Invoke(this, e);
         }
 
-        protected virtual void OnCurrentSelectionTypeChanged(EventArgs<SelectionType> e)
+        protected virtual void OnCurrentSelectionTypeChanged(Other.EventArgs<SelectionType> e)
         {
             CurrentSelectionTypeChanged?.Invoke(this, e);
         }

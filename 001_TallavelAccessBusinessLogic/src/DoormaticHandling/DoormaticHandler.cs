@@ -220,7 +220,7 @@ namespace Tallavel.Access.BusinessLogic.DoormaticHandling
 
     #region Event Handling
 
-    private void SubscriptionService_DoormaticStatePointChanged(object sender, EventArgs<StatePointDto<bool>> e)
+    private void SubscriptionService_DoormaticStatePointChanged(object sender, DataPlugin.Entities.EventArgs<StatePointDto<bool>> e)
     {
       if (!this.currentDoormatics.ContainsKey(e.Content.Key)) return;
 
@@ -241,7 +241,7 @@ namespace Tallavel.Access.BusinessLogic.DoormaticHandling
       }
       else
       {
-        this.dispatcher.BeginInvoke(new Action<object, EventArgs<StatePointDto<bool>>>(this.SubscriptionService_DoormaticStatePointChanged), sender, e);
+        this.dispatcher.BeginInvoke(new Action<object, DataPlugin.Entities.EventArgs<StatePointDto<bool>>>(this.SubscriptionService_DoormaticStatePointChanged), sender, e);
       }
     }
 

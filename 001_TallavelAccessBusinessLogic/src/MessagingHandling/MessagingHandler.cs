@@ -9,7 +9,7 @@ namespace Tallavel.Access.BusinessLogic.MessagingHandling
     /// Keeps received text messages and alarms in get-only observable collections, so bindings
     /// always see the same instance, and raises one event per arrival.
     /// </summary>
-    internal class MessagingHandler : IMessagingHandler
+    internal partial class MessagingHandler : IMessagingHandler
     {
         public event ItemEventHandler<TextMessageViewModel> TextMessageReceived;
         public event ItemEventHandler<AlarmViewModel> AlarmReceived;

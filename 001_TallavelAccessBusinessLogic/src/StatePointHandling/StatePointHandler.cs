@@ -10,7 +10,7 @@ namespace Tallavel.Access.BusinessLogic.StatePointHandling
   using System.Threading.Tasks;
   using System.Windows;
 
-  using AutoMapper;
+  using global::AutoMapper;
 
   using Logging;
   using Services;

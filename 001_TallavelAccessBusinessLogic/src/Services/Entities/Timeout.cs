@@ -80,23 +80,4 @@ namespace Tallavel.Access.BusinessLogic.Services.Entities
             this.TargetTime = DateTime.Now.AddMilliseconds(timeout);
         }
     }
-
-    /// <summary>
-    /// Defines the type of item if <see cref="TimeoutReachedEventArgs"/>
-    /// </summary>
-    public enum TimeoutItemType
-    {
-        /// <summary>
-        /// An address
-        /// </summary>
-        StatePoint,
-        /// <summary>
-        /// A call type
-        /// </summary>
-        CallType,
-        /// <summary>
-        /// A call state
-        /// </summary>
-        CallState
-    }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.InteropServices.WindowsRuntime;
 using Tallavel.Access.BusinessLogic.Services.Entities;
 using Tallavel.Access.Logging;
 using LiteDB;
