@@ -88,7 +88,7 @@ namespace Tallavel.Access.BusinessLogic.Services.Implementations
             {
                 // Only records whose Owner matches the current entity id, ignoring case, are
                 // deleted. Cameras of other owners stay in the collection.
-                repository.Delete<RepositoryCameraInfo>(x => x.Owner.Equals(appCommons.EntityId, StringComparison.OrdinalIgnoreCase), CollectionName);
+                repository.DeleteMany<RepositoryCameraInfo>(x => x.Owner.Equals(appCommons.EntityId, StringComparison.OrdinalIgnoreCase), CollectionName);
             }
             catch (LiteException x)
             {

@@ -49,7 +49,7 @@ namespace Tallavel.Access.BusinessLogic.Services.Implementations
                 {
                     // Both DbId and Owner must match, compared ignoring case under the current
                     // culture.
-                    db.Delete<FavoriteItem>(x => x.DbId.Equals(statePointFavorite.DbId, StringComparison.CurrentCultureIgnoreCase)
+                    db.DeleteMany<FavoriteItem>(x => x.DbId.Equals(statePointFavorite.DbId, StringComparison.CurrentCultureIgnoreCase)
                                                     && x.Owner.Equals(this.appCommons.EntityId, StringComparison.CurrentCultureIgnoreCase));
                 }
                 catch (LiteException litEx)

@@ -59,7 +59,7 @@ namespace Tallavel.Access.BusinessLogic.Services.Implementations
             }
             using (var db = new LiteRepository(this.appCommons.LocalDatabasePath))
             {
-                db.Delete<RingtoneMappingViewModel>(rm => rm.Owner == this.appCommons.EntityId, CollectionName);
+                db.DeleteMany<RingtoneMappingViewModel>(rm => rm.Owner == this.appCommons.EntityId, CollectionName);
 
                 foreach (var mapping in mappingList)
                 {
@@ -78,7 +78,7 @@ namespace Tallavel.Access.BusinessLogic.Services.Implementations
             using (var db = new LiteRepository(this.appCommons.LocalDatabasePath))
             {
                 // The row is matched by document id only, without checking Owner.
-                var result = db.Delete<RingtoneMappingViewModel>(Query.EQ("_id", mapping.Id), CollectionName);
+                var result = db.DeleteMany<RingtoneMappingViewModel>(Query.EQ("_id", mapping.Id), CollectionName);
 
                 Console.WriteLine(result);
             }
