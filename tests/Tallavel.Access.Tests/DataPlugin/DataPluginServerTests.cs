@@ -99,7 +99,7 @@ namespace Tallavel.Access.Tests.DataPlugin
             subscriptions.DndStatePointChanged += (_, e) => dnd.Add(e.Content.Value);
             subscriptions.PresenceStatePointChanged += (_, e) => presence.TrySetResult(e.Content.Value);
             tables.ContactListUpdated += (_, e) => contacts.TrySetResult(e.Content);
-            tables.SystemSubscriptionChanged += (_, e) => added.TrySetResult(e.State == SystemSubscriptionState.Added);
+            tables.SystemSubscriptionChanged += (_, e) => { if (e.State == SystemSubscriptionState.Added) added.TrySetResult(true); };
 
             subscriptions.AddSystemSubscriptions();
             tables.AddSystemSubscriptions(user_);
