@@ -14,6 +14,8 @@ using Tallavel.Access.BusinessLogic.VideoHandling;
 using Tallavel.Access.DataPlugin.Entities.Video;
 using Tallavel.Access.BusinessLogic.RedirectionHandling;
 using Tallavel.Access.BusinessLogic.JournalHandling;
+using Permission = Tallavel.Access.DataPlugin.Entities.ServerPermission;
+using StatePointType = Tallavel.Access.DataPlugin.Entities.StatePoint.StatePointType;
 
 namespace Tallavel.Access.BusinessLogic.AutoMapper
 {
@@ -119,7 +121,7 @@ namespace Tallavel.Access.BusinessLogic.AutoMapper
             // back to the DTO. StatePointType is always set to Unknown there.
             statePointDto.ForMember(c => c.StatePointType, m =>
                 {
-                    m.MapFrom(src => StatePointType.Unknown);
+                    m.MapFrom(src => StatePointType.Default);
                 });
 
             this.CreateMap<StatePointDto<bool>, DoNotDisturbViewModel>()
@@ -167,7 +169,7 @@ namespace Tallavel.Access.BusinessLogic.AutoMapper
             // always gets StatePointType LeaveHome.
             dormaticReverseDto.ForMember(c => c.StatePointType, m =>
                 {
-                    m.MapFrom(src => StatePointType.LeaveHome);
+                    m.MapFrom(src => StatePointType.Doormatic);
                 });
 
             var redirectionDto = this.CreateMap<StatePointDto<string>, RedirectionViewModel>()

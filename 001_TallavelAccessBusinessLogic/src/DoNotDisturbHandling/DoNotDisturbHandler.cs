@@ -302,7 +302,7 @@ namespace Tallavel.Access.BusinessLogic.DoNotDisturbHandling
 
                 // The event is raised inside the lock on the thread that delivered the list, even
                 // when both lists are empty. Handlers that touch the UI must marshal themselves.
-                this.OnCurrentViewModelsUpdated(ListUpdatedEventArgs<DoNotDisturbViewModel>.Create(toAdd, addToUpdate.ToArray()));
+                this.OnCurrentViewModelsUpdated(ListUpdatedEventArgs<DoNotDisturbViewModel>.Create(toAdd, addToUpdate.ToArray(), System.Array.Empty<DoNotDisturbViewModel>()));
             }
         }
     }

@@ -92,6 +92,11 @@ namespace Tallavel.Access.BusinessLogic.HeadsetHandling
 
         HeadsetJackConnected,
 
-        OnHook
+        OnHook,
+
+        // The hook button of a Fenlario headset: pressed takes the line, released hangs up.
+        HookPressed = OffHook,
+
+        HookReleased = OnHook,
     }
 }

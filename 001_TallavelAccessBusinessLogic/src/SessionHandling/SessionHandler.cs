@@ -13,6 +13,7 @@ using Tallavel.Access.SipPlugin;
 using Tallavel.Access.SipPlugin.Entities;
 using Tallavel.Access.SipPlugin.Services.ConfigService;
 using Tallavel.Access.SipPlugin.Services.RegistrationService;
+using AudioDevice = Tallavel.Access.SipPlugin.Entities.AudioDevice;
 using Tallavel.Access.Utilities;
 using System;
 using System.Collections.Concurrent;
@@ -559,8 +560,8 @@ namespace Tallavel.Access.BusinessLogic.SessionHandling
             }
 
             logger.Debug("Adding ReLogOnTimeout '{0}' to service.", waitingTime);
-            timeoutService.AddItem(int.MaxValue, ToString(), timeout: waitingTime,
-                type: TimeoutItemType.SystemReLogOn);
+            timeoutService.AddItem(int.MaxValue, ToString(), null, timeout: waitingTime,
+                itemType: TimeoutItemType.SystemReLogOn);
         }
 
         private void HandleSipLogin(ISession session)

@@ -24,5 +24,8 @@ namespace Tallavel.Access.BusinessLogic.SubscriptionHandling
         DoorVideoStatus,
 
         CallDetails,
+
+        // The camera subscription kept under the "_DVS" key.
+        Camera = DoorVideoStatus,
     }
 }

@@ -7,5 +7,9 @@ namespace Tallavel.Access.BusinessLogic.VideoHandling
     {
         Blocked = 0,
         Unblocked = 1,
+
+        // A connected camera is unblocked, any other is blocked.
+        Online = Unblocked,
+        Offline = Blocked,
     }
 }

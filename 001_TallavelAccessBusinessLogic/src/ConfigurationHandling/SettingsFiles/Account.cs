@@ -11,11 +11,12 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling.SettingsFiles
     /// </summary>
     public class Account
     {
-        private const int SaltSize = 16;
-        private const int NonceSize = 12;
-        private const int TagSize = 16;
-        private const int KeySize = 32;
-        private const int KeyIterations = 100000;
+        /// <summary>
+        /// Key and init vector of the password encryption, bound to this machine and Windows user:
+        /// a settings file taken elsewhere gives an empty password, which has to be typed in again.
+        /// </summary>
+        private static readonly string Secret = Convert.ToHexString(SHA256.HashData(
+            Encoding.UTF8.GetBytes($"{Environment.MachineName}\\{Environment.UserDomainName}\\{Environment.UserName}")));
 
         public string Server { get; set; } = string.Empty;
 
@@ -38,75 +39,11 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling.SettingsFiles
         /// </summary>
         public string NetworkCard { get; set; } = string.Empty;
 
-        /// <summary>
-        /// The password in clear text. The key is bound to this machine and Windows user, so a
-        /// settings file taken elsewhere gives an empty password, which has to be typed in again.
-        /// </summary>
         [JsonIgnore]
         public string ClearPassword
         {
-            get => Decrypt(Password);
-            set => Password = Encrypt(value);
-        }
-
-        /// <summary>
-        /// AES-GCM; the result is base64 of salt, nonce, tag and cipher text.
-        /// </summary>
-        private static string Encrypt(string clearText)
-        {
-            if (string.IsNullOrEmpty(clearText))
-            {
-                return string.Empty;
-            }
-
-            var plain = Encoding.UTF8.GetBytes(clearText);
-            var data = new byte[SaltSize + NonceSize + TagSize + plain.Length];
-            var salt = data.AsSpan(0, SaltSize);
-            var nonce = data.AsSpan(SaltSize, NonceSize);
-            RandomNumberGenerator.Fill(salt);
-            RandomNumberGenerator.Fill(nonce);
-
-            using (var aes = new AesGcm(DeriveKey(salt), TagSize))
-            {
-                aes.Encrypt(nonce, plain, data.AsSpan(SaltSize + NonceSize + TagSize), data.AsSpan(SaltSize + NonceSize, TagSize));
-            }
-
-            return Convert.ToBase64String(data);
-        }
-
-        private static string Decrypt(string cipherText)
-        {
-            if (string.IsNullOrEmpty(cipherText))
-            {
-                return string.Empty;
-            }
-
-            try
-            {
-                var data = Convert.FromBase64String(cipherText);
-                if (data.Length < SaltSize + NonceSize + TagSize)
-                {
-                    return string.Empty;
-                }
-
-                var plain = new byte[data.Length - SaltSize - NonceSize - TagSize];
-                using (var aes = new AesGcm(DeriveKey(data.AsSpan(0, SaltSize)), TagSize))
-                {
-                    aes.Decrypt(data.AsSpan(SaltSize, NonceSize), data.AsSpan(SaltSize + NonceSize + TagSize), data.AsSpan(SaltSize + NonceSize, TagSize), plain);
-                }
-
-                return Encoding.UTF8.GetString(plain);
-            }
-            catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
-            {
-                return string.Empty;
-            }
-        }
-
-        private static byte[] DeriveKey(ReadOnlySpan<byte> salt)
-        {
-            var secret = Encoding.UTF8.GetBytes($"{Environment.MachineName}\\{Environment.UserDomainName}\\{Environment.UserName}");
-            return Rfc2898DeriveBytes.Pbkdf2(secret, salt, KeyIterations, HashAlgorithmName.SHA256, KeySize);
+            get => string.IsNullOrEmpty(Password) ? string.Empty : Password.Decrypt(Secret, Secret.Substring(8));
+            set => Password = string.IsNullOrEmpty(value) ? string.Empty : value.Encrypt(Secret, Secret.Substring(8));
         }
     }
 }
