@@ -7,6 +7,9 @@ namespace Tallavel.Access.BusinessLogic.UpdateHandling
     {
         public static IPAddress LocalIpAddress { get; set; }
 
+        /// <summary>
+        /// In seconds.
+        /// </summary>
         public int Timeout { get; set; } = 15;
 
         protected override WebRequest GetWebRequest(System.Uri address)
@@ -14,14 +17,14 @@ namespace Tallavel.Access.BusinessLogic.UpdateHandling
             if (LocalIpAddress.Equals(IPAddress.Any))
             {
                 var request = (HttpWebRequest)base.GetWebRequest(address);
-                request.Timeout = this.Timeout;
+                request.Timeout = this.Timeout * 1000;
 
                 return request;
             }
 
             var request2 = (HttpWebRequest)base.GetWebRequest(address);
             request2.ServicePoint.BindIPEndPointDelegate = new BindIPEndPoint(BindIpEndPointCallback);
-            request2.Timeout = this.Timeout;
+            request2.Timeout = this.Timeout * 1000;
 
             return request2;
         }
