@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace Tallavel.Access.BusinessLogic
 {
-    public static class NativeMethods
+    public static partial class NativeMethods
     {
         private const int WindowsMessageSystemCommand = 0x112;
         private const int SystemCommandMonitorPower = 0xF170;

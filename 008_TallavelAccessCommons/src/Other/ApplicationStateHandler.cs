@@ -9,7 +9,6 @@ using Tallavel.Access.BusinessLogic.DoormaticHandling;
 using Tallavel.Access.BusinessLogic.StatePointHandling;
 using Tallavel.Access.BusinessLogic.VideoHandling;
 using Tallavel.Access.ControlLibrary.Other;
-using Tallavel.Access.Localization.Settings;
 
 namespace Tallavel.Access.Commons.Other
 {

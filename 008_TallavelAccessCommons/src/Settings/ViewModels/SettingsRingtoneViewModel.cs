@@ -9,7 +9,6 @@ using Tallavel.Access.BusinessLogic.ContactHandling;
 using Tallavel.Access.ControlLibrary.Commands;
 using Tallavel.Access.Logging;
 using Tallavel.Access.Commons.TallavelConnect.ViewModels;
-using Tallavel.Access.Utilities.Extensions;
 
 namespace Tallavel.Access.Commons.Settings.ViewModels
 {

@@ -19,6 +19,7 @@ using Tallavel.Access.Localization.SupportedLanguages;
 using Tallavel.Access.Logging;
 using Tallavel.Access.VideoPlugin;
 using Tallavel.Access.VideoPlugin.Controls;
+using NotificationBase = Tallavel.Access.ControlLibrary.NotificationBase;
 
 namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
 {

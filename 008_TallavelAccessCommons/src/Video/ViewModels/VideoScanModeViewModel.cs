@@ -10,7 +10,6 @@ using Tallavel.Access.BusinessLogic;
 using Tallavel.Access.BusinessLogic.CallHandling;
 using Tallavel.Access.BusinessLogic.ConfigurationHandling.SettingsFiles;
 using Tallavel.Access.BusinessLogic.ContactHandling;
-using Tallavel.Access.BusinessLogic.EventHandling;
 using Tallavel.Access.BusinessLogic.Other;
 using Tallavel.Access.BusinessLogic.StatePointHandling;
 using Tallavel.Access.BusinessLogic.VideoHandling;

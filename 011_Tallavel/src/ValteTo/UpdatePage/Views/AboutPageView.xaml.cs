@@ -1,6 +1,6 @@
 using Tallavel.Access.Utilities;
 
-using ValteTo.UpdatePage.ViewModels;
+using Tallavel.Access.Commons.UpdatePage.ViewModels;
 
 
 namespace ValteTo.UpdatePage.Views
