@@ -17,6 +17,9 @@ namespace Tallavel.Access.BusinessLogic.AudioHandling
 
         Favorite,
 
-        Unique
+        Unique,
+
+        // The mapping a new per-contact assignment starts with.
+        DEFAULT = Unique
     }
 }

@@ -17,6 +17,20 @@ namespace Tallavel.Access.BusinessLogic.CallHandling
 
         PostCall,
 
-        Empty
+        Empty,
+
+        // Names the view models use. An incoming call rings (the call list names it Incoming, the
+        // active call area Error, the deflect action Authorized); an outgoing call is being set up; a
+        // call is connected or held.
+        Incoming = Ringing,
+        Error = Ringing,
+        Authorized = Ringing,
+        Calling = Ring,
+        OutgoingCall = Ring,
+        Talking = Online,
+        Connected = Online,
+        Confirmed = Online,
+        OnHold = Hold,
+        OnHolding = Hold,
     }
 }

@@ -10,5 +10,12 @@ namespace Tallavel.Access.BusinessLogic.CallHandling
         Removed,
 
         Updated,
+
+        // Names the view models use.
+        ADDED = Added,
+        CallAdded = Added,
+        REMOVED = Removed,
+        CallRemoved = Removed,
+        StateChanged = Updated,
     }
 }

@@ -16,5 +16,16 @@ namespace Tallavel.Access.BusinessLogic.ContactHandling
         Busy,
 
         Unknown,
+
+        // Names the view models use. States of devices and doors the presence never reports get
+        // values of their own.
+        Available = Idle,
+        NotAvailable = Offline,
+        Calling = Call,
+        OutOfOrder = 6,
+        OutOfRange = 7,
+        EntranceLocked = 8,
+        Intercom = 9,
+        NoIntercom = 10,
     }
 }

@@ -14,6 +14,11 @@ namespace Tallavel.Access.BusinessLogic.ContactHandling
 
         Redirection = 0x2,
 
-        DoNotDisturb = 0x4
+        DoNotDisturb = 0x4,
+
+        // Names the contact list uses.
+        PresenceSubscription = Presence,
+        RedirectionSubscription = Redirection,
+        DotNotDisturbSubscription = DoNotDisturb
     }
 }

@@ -31,5 +31,18 @@ namespace Tallavel.Access.BusinessLogic.ContactHandling
         LocalConcierge = 8,
 
         LocalResident = 9,
+
+        // Names the view models use. A door station (with the door light and opener, and the camera
+        // of a door) is a door; an internal user or phone is an internal contact, the information desk
+        // the concierge. Call monitors and static internal numbers are types of their own.
+        Internal = Intern,
+        Phone = Intern,
+        DoorStation = Door,
+        Room = Door,
+        Indoor = Door,
+        Basic = Door,
+        Information = Concierge,
+        CallMonitor = 10,
+        StaticInternal = 11,
     }
 }

@@ -11,5 +11,9 @@ namespace Tallavel.Access.BusinessLogic.FavoriteHandling
         Automation,
         Camera,
         DoNotDisturb,
+
+        // Names the view models use.
+        StatePoint = Automation,
+        DoNotDisturbStateViewModel = DoNotDisturb,
     }
 }

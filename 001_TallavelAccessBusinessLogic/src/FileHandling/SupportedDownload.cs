@@ -6,6 +6,9 @@ namespace Tallavel.Access.BusinessLogic.FileHandling
     public enum SupportedDownload
     {
         Snapshot,
-        Voicemail
+        Voicemail,
+
+        // Snapshots are JPEG images.
+        JpgImage = Snapshot
     }
 }

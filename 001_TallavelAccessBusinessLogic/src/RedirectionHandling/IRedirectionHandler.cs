@@ -24,6 +24,9 @@ namespace Tallavel.Access.BusinessLogic.RedirectionHandling
         Immediately = 0,
         Timed = 1,
         WhenBusy = 2,
+
+        // The name the redirection page uses for a timed redirection.
+        Time = Timed,
     }
 
     /// <summary>

@@ -9,5 +9,11 @@ namespace Tallavel.Access.BusinessLogic.SessionHandling
         ConnectionLost,
         DuplicateSession,
         ClientShutdown,
+
+        // Names the view models and the softphone window use.
+        ServerLost = ConnectionLost,
+        OtherMachineLogOn = DuplicateSession,
+        ApplicationShutdown = ClientShutdown,
+        SystemCall = ClientShutdown,
     }
 }

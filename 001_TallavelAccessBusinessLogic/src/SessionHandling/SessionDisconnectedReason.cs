@@ -13,5 +13,13 @@ namespace Tallavel.Access.BusinessLogic.SessionHandling
         ClientShutDown,
         InvalidDevice,
         DuplicateSession,
+
+        // Names the logon page uses.
+        AuthenticationFailed = CredentialsInvalid,
+        RequestTimedOut = ServerNotFound,
+        WebSocketError = ServerTimeOut,
+        ServerLost = ServerShutDown,
+        InvalidApplicationType = InvalidDevice,
+        DuplicateSessionLogIn = DuplicateSession,
     }
 }

@@ -34,5 +34,12 @@ namespace Tallavel.Access.BusinessLogic.SessionHandling
         /// Allow to use udp port ranges
         /// </summary>
         PortRange,
+
+        // Names the telephony settings page uses.
+        EnableEchoCancellation = EchoCancellation,
+        EnableVoiceDetection = VoiceDetection,
+        EnableComfortNoise = ComfortNoise,
+        EnableAutomaticGain = AutomaticGain,
+        EnableNoiseSupression = NoiseSuppression,
     }
 }

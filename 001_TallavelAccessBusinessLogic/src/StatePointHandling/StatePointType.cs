@@ -12,5 +12,16 @@ namespace Tallavel.Access.BusinessLogic.StatePointHandling
         Door = 2,
 
         Light = 3,
+
+        // Names the view models use: door openers and door lights, and the switch kinds that are all
+        // boolean state points here.
+        DoorOpener = Door,
+        Position = Door,
+        DoorLight = Light,
+        RawValue = Light,
+        InOut = Bool,
+        InOutPushButton = Bool,
+        SwitchTimed = Bool,
+        SwitchStateless = Bool,
     }
 }

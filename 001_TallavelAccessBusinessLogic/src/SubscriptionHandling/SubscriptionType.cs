@@ -27,5 +27,8 @@ namespace Tallavel.Access.BusinessLogic.SubscriptionHandling
 
         // The camera subscription kept under the "_DVS" key.
         Camera = DoorVideoStatus,
+
+        // The automation (switch contact) subscription, as the softphone names it.
+        Automation = SwitchContact,
     }
 }

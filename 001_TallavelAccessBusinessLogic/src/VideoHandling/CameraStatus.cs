@@ -11,5 +11,10 @@ namespace Tallavel.Access.BusinessLogic.VideoHandling
         // A connected camera is unblocked, any other is blocked.
         Online = Unblocked,
         Offline = Blocked,
+
+        // Names the video pages use.
+        Activated = Unblocked,
+        Deactivated = Blocked,
+        Unavailable = Blocked,
     }
 }

@@ -46,5 +46,15 @@ namespace Tallavel.Access.BusinessLogic.VideoHandling
         VideoAvailable,
         Blocked,
         Timeout,
+
+        // Names the view models use. A stream that is not known yet, and the camera area with no
+        // camera or no service, are states of their own.
+        Available = VideoAvailable,
+        Unavailable = Blocked,
+        NoVideoAvailable = Blocked,
+        NotSupported = Blocked,
+        Undefined = 3,
+        NoAvailableCameras = 4,
+        NoService = 5,
     }
 }

@@ -9,6 +9,10 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling.SettingsFiles
 
         FavoritesOnly,
 
-        CustomList
+        CustomList,
+
+        // Names the video pages use.
+        Favorite = FavoritesOnly,
+        Custom = CustomList
     }
 }

@@ -11,6 +11,7 @@ using System.Windows.Input;
 using Gu.Localization;
 using Tallavel.Access.BusinessLogic;
 using Tallavel.Access.BusinessLogic.CallHandling;
+using SelectionMode = Tallavel.Access.BusinessLogic.CallHandling.SelectionMode;
 using Tallavel.Access.BusinessLogic.ConfigurationHandling;
 using Tallavel.Access.BusinessLogic.ContactHandling;
 using Tallavel.Access.BusinessLogic.JournalHandling;
@@ -252,7 +253,7 @@ namespace Tallavel.Access.Commons.Journal.ViewModels {
 
             // This records when the call history was last viewed and persists it.
             this.settingsHandler.UserSettings.LastCallHistoryUpdate = DateTime.Now;
-            this.settingsHandler.Save(AvailableSetting.RecentCallAvailable);
+            this.settingsHandler.Save(AvailableSetting.User);
 
             // Opening the page counts as having seen the missed calls.
             this.journalHandler.MissedCallAvailable = false;

@@ -664,7 +664,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
         public override void PageWillBeOpened()
         {
             // Settings are loaded first because Language and Theme are read by the next two steps.
-            this.settingsHandler.Load(AvailableSetting.ApplicationSettings);
+            this.settingsHandler.Load(AvailableSetting.Application);
 
             InitLanguageSettings();
             // Any theme string other than the dark name, including an empty one, counts as bright.
@@ -690,7 +690,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
         {
             // Settings are saved before listeners are told that everything changed, so listeners
             // see the saved values.
-            this.settingsHandler.Save(AvailableSetting.ApplicationSettings);
+            this.settingsHandler.Save(AvailableSetting.Application);
             this.applicationStateHandler.OnSettingsChanged(ChangedSetting.All);
 
             base.PageWillBeClosed();

@@ -254,7 +254,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
         {
             // Settings are loaded before InitAudioDevices raises SelectedRenderDevice, so the view
             // reads the loaded device.
-            this.settingsHandler.Load(AvailableSetting.Ringtone);
+            this.settingsHandler.Load(AvailableSetting.Audio);
             this.InitAudioDevices();
 
             logger.Debug("Loading mappings and available ring tones");
@@ -310,7 +310,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
             // Cleared before Save, so binding updates during teardown are not written into the
             // settings being saved.
             this.IsLoaded = false;
-            this.settingsHandler.Save(AvailableSetting.Ringtone);
+            this.settingsHandler.Save(AvailableSetting.Audio);
             this.ringToneHandler.StopRingTone(string.Empty);
 
             this.SystemMappings.ToList().AddRange(this.UniqueMappings.Where(um => um.SelectedContactViewModel != null).Select(vm => vm.RingtoneViewModel));

@@ -436,8 +436,8 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
         /// </summary>
         public override void PageWillBeOpened()
         {
-            this.settingsHandler.Load(AvailableSetting.TelephonySettings);
-            this.settingsHandler.Load(AvailableSetting.AudioSettings);
+            this.settingsHandler.Load(AvailableSetting.Telephony);
+            this.settingsHandler.Load(AvailableSetting.Audio);
             this.InitAudioDevices();
             this.OnPropertyChanged(nameof(this.IsFenlarioSupportAvailable));
             this.OnPropertyChanged(nameof(this.EnableExpertSettings));
@@ -454,8 +454,8 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
             // The gate is cleared before saving, so bindings released while the page closes cannot
             // alter the settings being saved or saved afterwards.
             this.IsLoaded = false;
-            this.settingsHandler.Save(AvailableSetting.TelephonySettings);
-            this.settingsHandler.Save(AvailableSetting.AudioSettings);
+            this.settingsHandler.Save(AvailableSetting.Telephony);
+            this.settingsHandler.Save(AvailableSetting.Audio);
 
             base.PageWillBeClosed();
         }

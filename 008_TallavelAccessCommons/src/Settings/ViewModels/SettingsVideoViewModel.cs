@@ -310,7 +310,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
 
             // Must run before InitCameraListing, because the UseCustomSort flags it reads come
             // from the loaded VideoSettings.
-            settingsHandler.Load(AvailableSetting.VideoSettings);
+            settingsHandler.Load(AvailableSetting.Video);
 
             InitCameraListing();
 
@@ -338,7 +338,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
             {
                 logger.Debug("Closing page");
             
-                settingsHandler.Save(AvailableSetting.VideoSettings);
+                settingsHandler.Save(AvailableSetting.Video);
 
                 // Indices follow the current list order. With LiveModeFavoritesOnly, only
                 // favourites are numbered and the rest get int.MaxValue so they sort last.

@@ -38,19 +38,19 @@ namespace Tallavel.Access.Commons.SystemFunctions.Converters
             // negatives and values above 22 fall back to the default. Example: 10 gives Second.
             if (intValue > 0 && intValue <= 7)
             {
-                time = TimeSpanType.One;
+                time = TimeSpanType.TimeSpanAfter5Seconds;
             }
             else if (intValue > 7 && intValue <= 12)
             {
-                time = TimeSpanType.Second;
+                time = TimeSpanType.TimeSpanAfter10Seconds;
             }
             else if (intValue > 12 && intValue <= 17)
             {
-                time = TimeSpanType.Third;
+                time = TimeSpanType.TimeSpanAfter15Seconds;
             }
             else if (intValue > 17 && intValue <= 22)
             {
-                time = TimeSpanType.Fourth;
+                time = TimeSpanType.TimeSpanAfter20Seconds;
             }
             else
             {
@@ -81,13 +81,13 @@ namespace Tallavel.Access.Commons.SystemFunctions.Converters
             {
                 case default(TimeSpanType):
                     return 0;
-                case TimeSpanType.One:
+                case TimeSpanType.TimeSpanAfter5Seconds:
                     return 5;
-                case TimeSpanType.Second:
+                case TimeSpanType.TimeSpanAfter10Seconds:
                     return 10;
-                case TimeSpanType.Third:
+                case TimeSpanType.TimeSpanAfter15Seconds:
                     return 15;
-                case TimeSpanType.Fourth:
+                case TimeSpanType.TimeSpanAfter20Seconds:
                     return 20;
                 default:
                     return 0;

@@ -447,10 +447,10 @@ namespace Tallavel.Access.Commons.SystemFunctions.ViewModels
             // Rebuilt on every open so a change of culture while the page was closed is shown. The
             // order must match TimeSpanType.
             TimespanKeys.Clear();
-            TimespanKeys.Add(Translator<UIStrings>.Translate(TimeSpanType.One.ToString(), Translator.CurrentCulture));
-            TimespanKeys.Add(Translator<UIStrings>.Translate(TimeSpanType.Second.ToString(), Translator.CurrentCulture));
-            TimespanKeys.Add(Translator<UIStrings>.Translate(TimeSpanType.Third.ToString(), Translator.CurrentCulture));
-            TimespanKeys.Add(Translator<UIStrings>.Translate(TimeSpanType.Fourth.ToString(), Translator.CurrentCulture));
+            TimespanKeys.Add(Translator<UIStrings>.Translate(TimeSpanType.TimeSpanAfter5Seconds.ToString(), Translator.CurrentCulture));
+            TimespanKeys.Add(Translator<UIStrings>.Translate(TimeSpanType.TimeSpanAfter10Seconds.ToString(), Translator.CurrentCulture));
+            TimespanKeys.Add(Translator<UIStrings>.Translate(TimeSpanType.TimeSpanAfter15Seconds.ToString(), Translator.CurrentCulture));
+            TimespanKeys.Add(Translator<UIStrings>.Translate(TimeSpanType.TimeSpanAfter20Seconds.ToString(), Translator.CurrentCulture));
 
             // Removing the handler before adding it keeps a single subscription when the page is
             // opened repeatedly.
@@ -692,7 +692,7 @@ namespace Tallavel.Access.Commons.SystemFunctions.ViewModels
                 TargetMode = RedirectionTargetMode.Internal;
                 CanVoicemail = false;
                 RedirectionMode = RedirectionMode.Time;
-                RouteCallAfter = TimeSpanType.One;
+                RouteCallAfter = TimeSpanType.TimeSpanAfter5Seconds;
                 TimedOrBusy = false;
                 RedirectionTarget = null;
                 IsActivated = false;

@@ -916,7 +916,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
             // constructor throw CultureNotFoundException.
             UpdateDisplayLanguage(settingsHandler.ApplicationSettings.Language);
 
-            settingsHandler.Save(AvailableSetting.ApplicationSettings);
+            settingsHandler.Save(AvailableSetting.Application);
         }
 
         private void InitializeNetworkSettings()
@@ -962,7 +962,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                     if (!IsLoaded && SelectedNetworkCard != null && masterAccount != null)
                     {
                         masterAccount.NetworkCard = SelectedNetworkCard.Id;
-                        settingsHandler.Save(AvailableSetting.ApplicationSettings);
+                        settingsHandler.Save(AvailableSetting.Application);
                     }
                 }
 
@@ -986,7 +986,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
             }
 
             masterAccount.NetworkCard = SelectedNetworkCard.Id;
-            settingsHandler.Save(AvailableSetting.ApplicationSettings);
+            settingsHandler.Save(AvailableSetting.Application);
         }
 
         private void UpdateHandler_UpdateCheckFinished(object sender, EventArgs<bool> e)

@@ -208,7 +208,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                     return;
                 }
 
-                var liveStream = this.videoStreamHandler.RequestVideoStream(cvm.SystemId, cvm.CallFieldEntity, hasFallback: true);
+                var liveStream = this.videoStreamHandler.RequestVideoStream(cvm.SystemId, cvm.CallFieldEntity, callStream: true);
                 cvm.ImageControl.VideoDecoder = liveStream.VideoDecoder;
                 cvm.VideoAvailability = liveStream.IsVideoAvailable ? VideoAvailability.Available : VideoAvailability.Unavailable;
             }
@@ -216,7 +216,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
             {
                 var cvm = e.CallViewModel;
                 if (cvm.HasVideo && cvm.ImageControl != null && cvm.HasVideo
-                    && this.videoStreamHandler.CancelVideoStream(cvm.SystemId, cvm.CallFieldEntity, out _, hasFallback: true))
+                    && this.videoStreamHandler.CancelVideoStream(cvm.SystemId, cvm.CallFieldEntity, out _, callStream: true))
                 {
                     cvm.VideoAvailability = VideoAvailability.Unavailable;
                     cvm.ImageControl.VideoDecoder = null;
@@ -554,14 +554,14 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                 {
                     if (cvm.HasVideo)
                     {
-                        var liveStream = this.videoStreamHandler.RequestVideoStream(cvm.SystemId, cvm.CallFieldEntity, hasFallback: true);
+                        var liveStream = this.videoStreamHandler.RequestVideoStream(cvm.SystemId, cvm.CallFieldEntity, callStream: true);
                         cvm.ImageControl.VideoDecoder = liveStream.VideoDecoder;
                         cvm.VideoAvailability = liveStream.IsVideoAvailable ? VideoAvailability.Available : VideoAvailability.Unavailable;
                     }
                 }
                 else
                 {
-                    if (cvm.HasVideo && this.videoStreamHandler.CancelVideoStream(cvm.SystemId, cvm.CallFieldEntity, out var lvs, hasFallback: false))
+                    if (cvm.HasVideo && this.videoStreamHandler.CancelVideoStream(cvm.SystemId, cvm.CallFieldEntity, out var lvs, callStream: false))
                     {
                         Console.WriteLine("Handle stream");
                     }
@@ -595,7 +595,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                 // availability changes.
                 if (this.commons.IsCtiViewer && call.HasVideo && call.ImageControl != null && call.ImageControl.VideoDecoder == null)
                 {
-                    var liveStream = this.videoStreamHandler.RequestVideoStream(call.SystemId, call.CallFieldEntity, hasFallback: true);
+                    var liveStream = this.videoStreamHandler.RequestVideoStream(call.SystemId, call.CallFieldEntity, callStream: true);
                     call.ImageControl.VideoDecoder = liveStream.VideoDecoder;
                 }
 

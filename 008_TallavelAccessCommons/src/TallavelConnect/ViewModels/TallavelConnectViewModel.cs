@@ -424,7 +424,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
 
       // Settings are saved first. The calling thread is then blocked for 1000 ms after the logoff
       // jingle before streams stop and the session shuts down.
-      SettingsHandler.Save(AvailableSetting.ApplicationSettings);
+      SettingsHandler.Save(AvailableSetting.Application);
       systemSoundHandler.PlayLogoffJingle();
       logger.Info("Logoff jingle played");
       Thread.Sleep(1000);

@@ -6,6 +6,7 @@ namespace Tallavel.Access.Commons.Video.ViewModels
     using Tallavel.Access.Commons.TallavelConnect.ViewModels;
     using Tallavel.Access.BusinessLogic;
     using Tallavel.Access.BusinessLogic.ConfigurationHandling;
+    using SettingsFiles = Tallavel.Access.BusinessLogic.ConfigurationHandling.SettingsFiles;
     using Tallavel.Access.BusinessLogic.Other;
     using Tallavel.Access.BusinessLogic.SubscriptionHandling;
     using Tallavel.Access.BusinessLogic.VideoHandling;

@@ -24,5 +24,10 @@ namespace Tallavel.Access.Commons.Video.Views
         /// Outdoor stations filtering.
         /// </summary>
         Outdoor = 3,
+
+        /// <summary>
+        /// No filtering, under the name the filter code uses.
+        /// </summary>
+        All = None,
     }
 }
