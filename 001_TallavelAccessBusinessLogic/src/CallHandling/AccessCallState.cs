@@ -19,14 +19,14 @@ namespace Tallavel.Access.BusinessLogic.CallHandling
 
         Empty,
 
-        // Names the view models use. An incoming call rings (the call list names it Incoming, the
-        // active call area Error, the deflect action Authorized); an outgoing call is being set up; a
-        // call is connected or held.
-        Incoming = Ringing,
-        Error = Ringing,
-        Authorized = Ringing,
-        Calling = Ring,
-        OutgoingCall = Ring,
+        // Names the view models use. An incoming call rings (Ring; the call list names it Incoming,
+        // the active call area Error, the deflect action Authorized); an outgoing call rings at the
+        // callee (Ringing); a call is connected or held.
+        Incoming = Ring,
+        Error = Ring,
+        Authorized = Ring,
+        Calling = Ringing,
+        OutgoingCall = Ringing,
         Talking = Online,
         Connected = Online,
         Confirmed = Online,

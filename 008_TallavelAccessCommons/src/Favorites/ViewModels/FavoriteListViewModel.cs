@@ -1060,7 +1060,7 @@ namespace Tallavel.Access.Commons.Favorites.ViewModels
                 return;
             }
 
-            if (draggedItem.CallState != AccessCallState.Ringing)
+            if (draggedItem.CallState != AccessCallState.Incoming)
             {
                 return;
             }

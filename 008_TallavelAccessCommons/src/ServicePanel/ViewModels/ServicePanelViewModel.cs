@@ -549,7 +549,7 @@ namespace Tallavel.Access.Commons.ServicePanel.ViewModels
                     return;
                 }
 
-                if (this.callHandler.SelectedCall.CallState.Equals(AccessCallState.Ringing))
+                if (this.callHandler.SelectedCall.CallState.Equals(AccessCallState.Incoming))
                 {
                     this.callHandler.CurrentMode = SelectionMode.ForwardUnattended;
                     // Refreshes at once so that Pickup is disabled in ForwardUnattended. The
