@@ -3,7 +3,6 @@ namespace Tallavel.Access.DomainLogic.Handler.AutomationHandler
     using Ninject.Extensions.Logging;
 
     using Tallavel.Access.DomainLogic.Miscellaneous;
-    using Tallavel.Access.DomainLogic.Miscellaneous.Logging;
     using Tallavel.Access.DomainLogic.Miscellaneous.Messaging;
     using Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;
     using Tallavel.Access.DomainLogic.Services;

@@ -365,6 +365,12 @@ namespace Tallavel.Access.DomainLogic.Handler.SettingsHandler
             var types = Enum.GetValues(typeof(AvailableSetting));
             foreach (AvailableSetting type in types)
             {
+                // The area's other names share its value and come up again here.
+                if (settingPathDictionary_.ContainsKey(type))
+                {
+                    continue;
+                }
+
                 // Each app type keeps only its own product-specific area. Asc never gets an
                 // AshtSettings file, and Asht never gets an AscSettings file.
                 if (AppCommons.AppType == AppType.Asc && type == AvailableSetting.Asht)

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Threading;
 using Ninject.Extensions.Logging;
-using Tallavel.Access.DomainLogic.Ioc;
 using Tallavel.Access.DomainLogic.Handler.VCardHandler;
 using Tallavel.Access.DomainLogic.Miscellaneous;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging;

@@ -12,7 +12,7 @@ namespace Tallavel.Access.DomainLogic.Services.CallReroutingStorageService
         public string Value { get; set; }
     }
 
-    internal class CallReroutingStorageServiceImplementation : LocalDatabaseBaseService,
+    internal partial class CallReroutingStorageServiceImplementation : LocalDatabaseBaseService,
          ICallReroutingStorageService
     {
         private const string CallReroutingCollectionName = "callreroutings";
@@ -63,6 +63,10 @@ namespace Tallavel.Access.DomainLogic.Services.CallReroutingStorageService
 
                 if (updateNeeded)
                 {
+                    // Update finds the row by its id, so the new item takes the stored row's id.
+                    callReroutingStorageItem.Id = currentCallReroutings_.TryGetValue(callReroutingAddress, out var storedItem)
+                        ? storedItem.Id
+                        : collection.FindOne(x => x.Owner.Equals(SessionData.EntityId) && x.Key.Equals(callReroutingAddress)).Id;
                     collection.Update(callReroutingStorageItem);
 
                     return Result.Ok();

@@ -21,5 +21,6 @@ public enum AudioDeviceType {
 /// </summary>
 public enum DeviceSource {
     NAudio,
-    SipStack
+    SipStack,
+    Wasapi
 }
