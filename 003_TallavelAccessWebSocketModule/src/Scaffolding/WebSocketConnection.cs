@@ -157,7 +157,7 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
             }
         }
 
-        public void RegisterCallback(IReadOnlyCollection<PermanentCallback> permanentCallbacks)
+        public void RegisterCallback(params PermanentCallback[] permanentCallbacks)
         {
             foreach (PermanentCallback permanentCallback in permanentCallbacks)
             {

@@ -75,7 +75,7 @@ namespace Tallavel.Access.WebSocketModule.Services
         /// <summary>
         /// filterItems is forwarded unchanged and is not checked.
         /// </summary>
-        protected Guid RetrieveStatePointList(StatePointType statePointType, FilterItem[] filterItems)
+        protected Guid RetrieveStatePointList(StatePointType statePointType, params FilterItem[] filterItems)
         {
             var sendEnvelope = EnvelopeService.CreateEnvelope<StatePointListPayload>(WebSocketClientCommand.StatePointList, ClientInfo.SessionId, out var guid);
             sendEnvelope.Meta.Language = ClientInfo.Language;

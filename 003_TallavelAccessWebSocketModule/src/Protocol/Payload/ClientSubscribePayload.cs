@@ -10,22 +10,16 @@ using Tallavel.Access.WebSocketModule.Services.IoService;
 namespace Tallavel.Access.WebSocketModule.Protocol.Payload
 {
     /// <summary>
-    /// The handlers pick the reply payload type from this value. None, and any target without a
-    /// branch, leave the result failed.
-    /// </summary>
-    internal enum SubscriptionTargets
-    {
-        None, ContactList, StatePoint, CallField, CameraList, Table
-    }
-
-    /// <summary>
     /// T is the type of Data. With string data, the target picks the reply type. With
     /// RecordTableType data, the reply is a table list.
     /// </summary>
     internal class ClientSubscribePayload<T>
-        where T : class
     {
         public SubscriptionTargets Target { get; set; }
+
+        public T Address { get; set; }
+
+        public string EntityId { get; set; }
 
         public T Data { get; set; }
     }

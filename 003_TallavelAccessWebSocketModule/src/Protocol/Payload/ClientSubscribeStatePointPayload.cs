@@ -8,18 +8,13 @@ using Tallavel.Access.WebSocketModule.Services.VideoService;
 
 namespace Tallavel.Access.WebSocketModule.Protocol.Payload
 {
-    /// <summary>
-    /// Bool and Automation share IoStatePoint data. A Bool update is narrowed by its address to
-    /// DoNotDisturb, Doormatic or Automation.
-    /// </summary>
-    internal enum StatePointType
-    {
-        None, Redirection, Camera, Presence, Doormatic, DoNotDisturb, Bool, Automation
-    }
-
     internal class ClientSubscribeStatePointPayload
     {
+        public SubscriptionTargets Target { get; set; }
+
         public StatePointType StatePointType { get; set; }
+
+        public string[] Address { get; set; }
     }
 
     /// <summary>
@@ -31,5 +26,10 @@ namespace Tallavel.Access.WebSocketModule.Protocol.Payload
         where T : class
     {
         public List<string> Addresses { get; set; }
+
+        /// <summary>
+        /// The reply maps each subscribed address to its state point.
+        /// </summary>
+        public new Dictionary<string, T> Address { get; set; }
     }
 }

@@ -13,5 +13,7 @@ namespace Tallavel.Access.WebSocketModule.Protocol.Payload
         public RecordTableType TableId { get; set; }
 
         public RecordTableType Table { get; set; }
+
+        public T[] Value { get; set; }
     }
 }

@@ -10,5 +10,7 @@ namespace Tallavel.Access.WebSocketModule.Protocol.Payload
     internal class ClientSubscribeTableResponsePayload
     {
         public List<RecordTableType> Tables { get; set; }
+
+        public bool Result { get; set; }
     }
 }

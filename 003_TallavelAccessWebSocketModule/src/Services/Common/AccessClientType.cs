@@ -7,6 +7,9 @@ namespace Tallavel.Access.WebSocketModule.Services.Common
         /// </summary>
         None,
         Asc,
-        Asht
+        Asht,
+        Sip,
+        App,
+        AccessSmartHomeTabletStarter = Asht
     }
 }

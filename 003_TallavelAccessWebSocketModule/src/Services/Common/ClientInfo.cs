@@ -121,6 +121,11 @@ namespace Tallavel.Access.WebSocketModule.Services.Common
             {
                 return ProtectedData.Protect(data, salt_, DataProtectionScope.CurrentUser);
             }
+            catch (PlatformNotSupportedException)
+            {
+                // No data protection on this system (not Windows): the bytes stay as they are.
+                return data;
+            }
             catch (CryptographicException e)
             {
                 Console.WriteLine("Data was not encrypted. An error occurred.");
@@ -134,6 +139,11 @@ namespace Tallavel.Access.WebSocketModule.Services.Common
             try
             {
                 return ProtectedData.Unprotect(data, salt_, DataProtectionScope.CurrentUser);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // No data protection on this system (not Windows): the bytes stay as they are.
+                return data;
             }
             catch (CryptographicException e)
             {
@@ -150,7 +160,7 @@ namespace Tallavel.Access.WebSocketModule.Services.Common
             Name = clientInfo.Name;
             ClientType = clientInfo.Class == "client"
                 ? AccessClientType.Sip
-                : AccessClientType.App;
+                : clientInfo.Class == "asht" ? AccessClientType.Asht : AccessClientType.App;
 
             if (clientInfo.AddressBook == "rw")
             {

@@ -15,7 +15,7 @@ namespace Tallavel.Access.WebSocketModule.Services.ConnectionService
 {
     /// <summary>
     /// Owns the connection state. TryConnect sets Connecting. After that, ClientHello leads to
-    /// login, login to get-info, and a successful get-info to Connected. A closed socket becomes
+    /// login, login to get-info, and a successful get-info to Authentication. A closed socket becomes
     /// Disconnected, with a reason that depends on the state before it.
     /// </summary>
     internal sealed class ConnectionServiceImplementation
@@ -61,7 +61,7 @@ namespace Tallavel.Access.WebSocketModule.Services.ConnectionService
 
         public Boolean IsConnected
         {
-            get { return ConnectionState == ConnectionState.Connected; }
+            get { return ConnectionState == ConnectionState.Authentication; }
         }
 
         public ConnectionState ConnectionState
@@ -168,15 +168,15 @@ namespace Tallavel.Access.WebSocketModule.Services.ConnectionService
             {
                 if (ConnectionState == ConnectionState.Connecting)
                 {
-                    OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.ServerNotFound);
+                    OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.WebSocketError);
                 }
-                else if (ConnectionState == ConnectionState.Connected)
+                else if (ConnectionState == ConnectionState.Authentication || ConnectionState == ConnectionState.Connected)
                 {
-                    OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.ConnectionLost);
+                    OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.Unspecified);
                 }
                 else if (ConnectionState == ConnectionState.Disconnecting)
                 {
-                    OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.UserRequested);
+                    OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.Requested);
                 }
             }
         }
@@ -233,12 +233,12 @@ namespace Tallavel.Access.WebSocketModule.Services.ConnectionService
             var message = envelope as Envelope<Boolean>;
             if (message == null)
             {
-                OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.InvalidCredentials);
+                OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.WebSocketAuthError);
                 WebSocketConnection.CloseWebSocket();
                 return;
             }
 
-            // Login acceptance alone does not mean Connected. That state is reached only after
+            // Login acceptance alone does not mean Authentication. That state is reached only after
             // get-info succeeds.
             if (message.Data)
             {
@@ -246,7 +246,7 @@ namespace Tallavel.Access.WebSocketModule.Services.ConnectionService
             }
             else
             {
-                OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.InvalidCredentials);
+                OnConnectionStateChanged(ConnectionState.Disconnected, ChangeReason.WebSocketAuthError);
                 WebSocketConnection.CloseWebSocket();
             }
         }
@@ -269,17 +269,17 @@ namespace Tallavel.Access.WebSocketModule.Services.ConnectionService
             if (envelope != null)
             {
                 ClientInfo.Update(envelope.Data);
-                OnConnectionStateChanged(ConnectionState.Connected, ChangeReason.NormalTransition);
+                OnConnectionStateChanged(ConnectionState.Authentication, ChangeReason.NormalTransition);
             }
         }
 
         private void HandleReceivedClientCloseCommand(Envelope message, Boolean hasFailed)
         {
             Logger.Trace("[ClientClose] received.");
-            // This moves the state to Disconnecting, so the later Closed status reports
-            // UserRequested rather than DuplicateSession.
+            // Reported as Connected, which the session handler reads as a duplicate session while
+            // its session is up; the later Closed status then reports Unspecified.
             Logger.Warn("Duplicate session detected, this instance must be closed");
-            OnConnectionStateChanged(ConnectionState.Disconnecting, ChangeReason.DuplicateSession);
+            OnConnectionStateChanged(ConnectionState.Connected, ChangeReason.DuplicateSession);
         }
 
         #endregion Callbacks

@@ -14,7 +14,11 @@ namespace Tallavel.Access.WebSocketModule.Services.ConnectionService
         ConnectionLost,
         NormalTransition,
         DuplicateSession,
-        ProtocolError
+        ProtocolError,
+        WebSocketAuthError,
+        WebSocketError,
+        Requested,
+        Unspecified
     }
 
     public enum ConnectionState
@@ -22,7 +26,9 @@ namespace Tallavel.Access.WebSocketModule.Services.ConnectionService
         Disconnected,
         Connecting,
         Connected,
-        Disconnecting
+        Disconnecting,
+        Authentication,
+        ConnectionError
     }
 
     public interface IConnectionService : ICommonService

@@ -166,7 +166,7 @@ namespace Tallavel.Access.WebSocketModule.Services.ImageMemoryService
     private void FileService_FileDownloadCompleted(object sender, Scaffolding.Services.FileService.FileDownloadCompletedEventArgs e)
     {
       // Completions for any other file type are ignored.
-      if (e.FileType != FileType.ImageMemory) return;
+      if (e.FileType != DownloadedFileType.Image) return;
 
       OnContentDownloadCompleted(Common.FileDownloadCompletedEventArgs.Create(e.FileId, e.HasFailed));
     }

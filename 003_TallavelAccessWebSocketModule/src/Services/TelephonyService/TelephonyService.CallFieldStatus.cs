@@ -14,6 +14,7 @@ namespace Tallavel.Access.WebSocketModule.Services.TelephonyService
         Ring,
         Online,
         Hold,
-        Disconnecting
+        Disconnecting,
+        Unanswered
     }
 }

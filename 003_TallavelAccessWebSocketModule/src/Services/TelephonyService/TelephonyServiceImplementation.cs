@@ -164,7 +164,7 @@ namespace Tallavel.Access.WebSocketModule.Services.TelephonyService
       // Example: an incoming call with status Unanswered is dropped, while an outgoing Unanswered
       // call is kept.
       finalList = finalList
-        .Where(x => !x.Incoming || x.Status != CallFieldEntryCallStatus.Unanswered)
+        .Where(x => !x.Incoming || x.Status != CallFieldStatus.Unanswered)
         .ToArray();
 
       // When filtering leaves nothing, no event is raised. A null list, by contrast, raises an
