@@ -19,6 +19,16 @@ namespace Tallavel.Access.WebSocketModule.Services.CallDetailRecordsService
         OutgoingSuccess,
 
         [Description("OUT_FAIL")]
-        OutgoingFail
+        OutgoingFail,
+
+        // The names the domain logic uses for the same states.
+        [Description("IN_OK")]
+        Accepted = IncomingSuccess,
+
+        [Description("IN_FAIL")]
+        Missed = IncomingFailed,
+
+        [Description("OUT_OK")]
+        Sent = OutgoingSuccess
     }
 }

@@ -8,6 +8,17 @@ namespace Tallavel.Access.WebSocketModule.Services.Common
         None,
         Read,
         Write,
-        ReadWrite
+        ReadWrite,
+
+        // The names the domain logic uses: no rights, read only, and the right to change the
+        // address book (write, or read and write).
+        Unknown = None,
+        NoAccess = None,
+        ReadAccess = Read,
+        ReadOnly = Read,
+        ReadOnlyValue = Read,
+        ChiefOperator = Write,
+        Administrator = ReadWrite,
+        ReadWriteValidateValue
     }
 }

@@ -8,6 +8,12 @@ namespace Tallavel.Access.WebSocketModule.Services.Common
         None,
         Added,
         Updated,
-        Removed
+        Removed,
+
+        // The names the domain logic uses for the same changes.
+        Create = Added,
+        Insert = Added,
+        Delete = Removed,
+        Remove = Removed
     }
 }

@@ -15,6 +15,13 @@ namespace Tallavel.Access.WebSocketModule.Services.TelephonyService
         Online,
         Hold,
         Disconnecting,
-        Unanswered
+        Unanswered,
+
+        // The names the domain logic uses for the same states.
+        Initiated = Invite,
+        Rings = Ring,
+        Active = Online,
+        OnHold = Hold,
+        Closed = Disconnecting
     }
 }

@@ -11,6 +11,9 @@ namespace Tallavel.Access.WebSocketModule.Services.TelephonyService
         Asc,
         Asht,
         Extern,
-        Group
+        Group,
+        Storey,
+        MailboxUser,
+        Telephone
     }
 }

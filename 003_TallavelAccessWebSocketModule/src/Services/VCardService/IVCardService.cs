@@ -63,5 +63,11 @@ namespace Tallavel.Access.WebSocketModule.Services.VCardService
         ASHT = 4,
         [Description("group")]
         Group = 5,
+        [Description("light")]
+        Light = 6,
+        [Description("access")]
+        Access = 7,
+        [Description("mobile")]
+        Mobile = 8,
     }
 }

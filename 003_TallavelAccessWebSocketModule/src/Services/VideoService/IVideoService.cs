@@ -32,6 +32,9 @@ namespace Tallavel.Access.WebSocketModule.Services.VideoService
     {
         Update = 0,
         Deleted = 1,
+        Add = Update,
+        Remove = Deleted,
+        CameraRemoved = Deleted,
     }
 
     /// <summary>
@@ -45,7 +48,9 @@ namespace Tallavel.Access.WebSocketModule.Services.VideoService
         Idle,
         Starting,
         Online,
-        Call
+        Call,
+        NoCameraConnected,
+        StreamFailSerious
     }
 
     /// <summary>
@@ -64,7 +69,12 @@ namespace Tallavel.Access.WebSocketModule.Services.VideoService
         [Description("local")]
         Local,
         [Description("porter")]
-        Porter
+        Porter,
+        /// <summary>
+        /// This client's own end point, another name of Local.
+        /// </summary>
+        [Description("local")]
+        Agent = Local
     }
 
     /// <summary>
