@@ -4,7 +4,6 @@ using System.Net;
 using Tallavel.Access.DomainLogic.Miscellaneous;
 using Tallavel.Access.WebSocketModule.Services;
 using Tallavel.Access.WebSocketModule.Services.Common;
-using Tallavel.Access.WebSocketModule.Services.WakeOnLan;
 
 namespace Tallavel.Access.DomainLogic.Handler
 {

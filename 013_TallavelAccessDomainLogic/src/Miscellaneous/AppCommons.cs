@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Tallavel.Access.Utilities;
+using Tallavel.SIP.Client.Services.Registration;
 
 namespace Tallavel.Access.DomainLogic.Miscellaneous
 {

@@ -42,7 +42,7 @@ namespace Tallavel.Access.DomainLogic.Handler.AutomationHandler
             isReadOnly_ = ioStatePoint.Permission == ClientPermission.NoAccess
                         || ioStatePoint.Permission == ClientPermission.ReadAccess;
             displayName_ = ioStatePoint.Label;
-            entityTpe_ = WrappedStatePoint.EntityType;
+            entityTpe_ = (VCardViewModelType)WrappedStatePoint.EntityType;
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using Ninject.Extensions.Logging;
 using Tallavel.Access.DomainLogic.Miscellaneous;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;
+using Messages = Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;
 using Tallavel.Access.DomainLogic.Services;
 using Tallavel.Access.DomainLogic.Services.FavoritesStorage;
 using Tallavel.Access.DomainLogic.Services.SubscriptionTracking;

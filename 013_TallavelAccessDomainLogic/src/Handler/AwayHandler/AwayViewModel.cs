@@ -30,7 +30,7 @@ namespace Tallavel.Access.DomainLogic.Handler.AwayHandler
             favoriteType_ = FavoriteType.AwayFunction;
             key_ = awayStatePoint.Address;
             displayName_ = awayStatePoint.Label;
-            entityType_ = WrappedStatePoint.EntityType;
+            entityType_ = (VCardViewModelType)WrappedStatePoint.EntityType;
 
             // Both ReadOnly and NoAccess make the switch read-only.
             isReadOnly_ = (awayStatePoint.Permission == ClientPermission.ReadOnly) ||

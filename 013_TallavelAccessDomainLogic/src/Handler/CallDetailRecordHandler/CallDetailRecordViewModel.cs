@@ -37,7 +37,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CallDetailRecordHandler
             // Missed is incoming and failed, and Sent is outgoing and successful.
             isSuccess_ = ((record.Status == CallDetailStatus.Accepted) || (record.Status == CallDetailStatus.Sent));
 
-            entityType_ = record.ContactType;
+            entityType_ = (VCardViewModelType)record.ContactType;
         }
 
         public Guid Id

@@ -88,7 +88,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CallHandler
                     selectedCallViewModel_.IsSelected = false;
                 }
                 selectedCallViewModel_ = value;
-                SendMessage(CommunicationSelectionChangedMessage.Create(this, SelectionType.Call, null));
+                SendMessage(CommunicationSelectionChangedMessage.Create(this, SelectionType.Call));
                 if (selectedCallViewModel_ != null)
                 {
                     selectedCallViewModel_.IsSelected = true;

@@ -78,7 +78,7 @@ public sealed class CallViewModel : PropertyChangedImplementation
 
             if (WrappedCallFieldEntry != null)
             {
-                callType = WrappedCallFieldEntry.CallType;
+                callType = (CallType)WrappedCallFieldEntry.CallType;
             }
 
             return callType;

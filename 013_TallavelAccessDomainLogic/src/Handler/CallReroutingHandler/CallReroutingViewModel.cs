@@ -70,7 +70,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CallReroutingHandler
                 {
                     return VCardHandler.VCardViewModelType.Intern;
                 }
-                return WrappedStatePoint.EntityType; 
+                return (VCardHandler.VCardViewModelType)WrappedStatePoint.EntityType; 
             }
         }
 

@@ -105,7 +105,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CameraHandler
    set => SetProperty(ref videoAvailability_, value);
   }
 
-  public WebSocketModule.Services.VideoService.CameraState CameraStatus => WrappedCamera.Status;
+  public WebSocketModule.Services.VideoService.CameraState CameraStatus => WrappedCamera.Status.ToCameraState();
 
   public string[] AlternateCameras => WrappedCamera.AlternateCameras;
 

@@ -21,7 +21,7 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
       this.isReadOnly_ = wrappedStatePoint.Permission == Access.WebSocketModule.Services.Common.ClientPermission.ReadOnlyValue ||
                          wrappedStatePoint.Permission == Access.WebSocketModule.Services.Common.ClientPermission.ReadWriteValidateValue;
       this.value_ = wrappedStatePoint.Value;
-      this.entityType_ = WrappedStatePoint.EntityType;
+      this.entityType_ = (VCardViewModelType)WrappedStatePoint.EntityType;
     }
 
     public FavoriteType FavoriteType

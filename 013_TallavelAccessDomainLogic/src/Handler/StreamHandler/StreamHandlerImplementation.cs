@@ -11,7 +11,6 @@ using Tallavel.Access.VideoReceiverModule;
 using Tallavel.Access.VideoReceiverModule.DomainLogic;
 using Tallavel.Access.WebSocketModule;
 using Tallavel.Access.WebSocketModule.Services.Common;
-using Tallavel.Access.WebSocketModule.Services.Common.Interfaces;
 using Tallavel.Access.WebSocketModule.Services.VideoService;
 
 namespace Tallavel.Access.DomainLogic.Handler.StreamHandler

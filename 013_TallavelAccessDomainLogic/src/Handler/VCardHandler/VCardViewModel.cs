@@ -126,7 +126,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VCardHandler
         public bool IsAsht => EntityType == VCardViewModelType.Client;
         public bool IsDoor => EntityType == VCardViewModelType.Door;
 
-        public VCardViewModelType EntityType => wrappedVCard_.Type;
+        public VCardViewModelType EntityType => (VCardViewModelType)wrappedVCard_.Type;
 
         /// <summary>
         /// Any type other than Door, Extern, Concierge or Group, Client included, sorts as Intern.
@@ -151,7 +151,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VCardHandler
             }
         }
 
-        public VCardViewModelStatus VCardStatus => wrappedVCard_.Status;
+        public VCardViewModelStatus VCardStatus => (VCardViewModelStatus)wrappedVCard_.Status;
 
         public IReadOnlyCollection<byte> CustomImage
         {

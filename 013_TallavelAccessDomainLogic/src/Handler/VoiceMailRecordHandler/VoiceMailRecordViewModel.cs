@@ -34,7 +34,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler
             callNumber_ = record.CallNumber;
             timeStamp_ = record.TimeStamp;
             length_ = record.Length;
-            entityType_ = record.ContactType;
+            entityType_ = (VCardViewModelType)record.ContactType;
             voiceMail_ = string.Empty;
             fileName_ = record.FileName;
         }

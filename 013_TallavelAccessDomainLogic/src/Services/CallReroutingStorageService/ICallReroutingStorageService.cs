@@ -7,7 +7,7 @@ public interface ICallReroutingStorageService {
     /// <summary>
     /// Store and Delete report only success or failure; Retrieve also carries the stored string.
     /// </summary>
-    Result StoreCallReroutingValue(string callReroutingAddress, string valueToStore);
+    Result StoreCallReroutingValue(string key, string value);
 
     Result DeleteCallReroutingValue(string callReroutingAddress);
 

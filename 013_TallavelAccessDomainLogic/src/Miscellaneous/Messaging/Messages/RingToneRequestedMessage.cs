@@ -1,4 +1,4 @@
-using Tallavel.Access.WebSocketModule.Services;
+using VCardService = Tallavel.Access.WebSocketModule.Services.VCardService;
 
 namespace Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;
 
