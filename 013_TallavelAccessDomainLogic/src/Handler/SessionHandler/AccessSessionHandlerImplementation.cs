@@ -46,6 +46,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
         private bool duplicateSessionDetected_;
         private bool connectionLossDetected_;
         private bool invalidSipCredentialsDetected_;
+        private bool invalidDeviceDetected_;
 
         /// <summary>
         /// The event starts unsignaled. It is reset before each jingle and set when playback
@@ -290,12 +291,17 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                                       Logger.Info( "WebSocket connection failed." );
                                       OnAccessSessionStateChanged( AccessSessionStateChangedEventArgs.Create( SessionState.Disconnected, SessionStateChangeReason.InvalidCredentials ) );
                                   }
+                                  else if ( invalidDeviceDetected_ )
+                                  {
+                                      OnAccessSessionStateChanged( AccessSessionStateChangedEventArgs.Create( SessionState.Disconnected, SessionStateChangeReason.InvalidDevice ) );
+                                  }
                               }
                               // The flags are cleared on every entry, so the next log-on starts
                               // without a stale reason.
                               connectionLossDetected_ = false;
                               duplicateSessionDetected_ = false;
                               invalidSipCredentialsDetected_ = false;
+                              invalidDeviceDetected_ = false;
                           } )
                 .Permit( SessionStateMachineTrigger.WebSocketConnectionRequested, SessionStateMachineState.AwaitingWebSocketConnected );
 
@@ -329,6 +335,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                                   if ( AppCommons.AppType == AppType.Asc && connectionService_.ClientInfo.ClientType == AccessClientType.AccessSmartHomeTabletStarter)
                                   {
                                       Logger.Warn("Attempting to use the ASC with an ASHT account, forbidden!");
+                                      invalidDeviceDetected_ = true;
                                       Fire( SessionStateMachineTrigger.WebSocketInvalidDevice );
                                       return;
                                   }
