@@ -200,7 +200,12 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
         private void ClientWebSocket_ServerDisconnected(object sender, EventArgs e)
         {
             Logger.Trace("{0} WebSocket: server ist disconnected.", userAgentId_);
-            WebSocketStatus = WebSocketStatus.Closed;
+            // The messages received before the close (such as ClientClose) are handled first.
+            SpinWait.SpinUntil(() => incomingMessages_.Count == 0, 1000);
+            lock (locker_)
+            {
+                WebSocketStatus = WebSocketStatus.Closed;
+            }
         }
 
         private void ClientWebSocket_ServerConnected(object sender, EventArgs e)
