@@ -109,6 +109,22 @@ namespace Tallavel.Access.Tests.WebSocket
         }
 
         [Fact]
+        public void CtiClientDialsThroughItsDeskPhone()
+        {
+            Assert.True(Connection.TryConnect("desk", "desk", IPAddress.Loopback));
+            Next(states_, e => e.ConnectionState == ConnectionState.Authentication);
+            var telephony = agent_.TelephonyService;
+            var updates = Events<CallFieldUpdatedEventArgs>(h => telephony.CallFieldUpdated += h);
+            var answers = Events<RequestResponseEventArgs>(h => telephony.AssistantRequestStatus += h);
+            telephony.SubscribeCallField();
+
+            telephony.StartAssistantCall("14");
+            Assert.False(Next(answers).HasFailed);
+            var call = Next(updates, e => e.CurrentCallField.Count == 1).CurrentCallField.Single();
+            Assert.Equal(("14", false, CallFieldStatus.Invite), (call.RemotePhoneNumber, call.Incoming, call.Status));
+        }
+
+        [Fact]
         public void ContactsAddedUpdatedAndDeletedShowInTheContactList()
         {
             LogOn();

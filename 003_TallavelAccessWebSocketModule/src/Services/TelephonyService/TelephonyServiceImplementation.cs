@@ -188,9 +188,9 @@ namespace Tallavel.Access.WebSocketModule.Services.TelephonyService
         }
       }
 
-      if (envelope.CastToEnvelope<ClientSubscribeTableResponsePayload>(out Envelope<ClientSubscribeTableResponsePayload> castedEnvelope))
+      if (envelope.CastToEnvelope<bool>(out Envelope<bool> castedEnvelope))
       {
-        OnAssistantRequestStatus(RequestResponseEventArgs.Create(castedEnvelope.Meta.Guid, castedEnvelope.Data.Result));
+        OnAssistantRequestStatus(RequestResponseEventArgs.Create(castedEnvelope.Meta.Guid, !castedEnvelope.Data));
       }
     }
 
