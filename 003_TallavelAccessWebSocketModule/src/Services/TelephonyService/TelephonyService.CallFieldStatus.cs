@@ -14,6 +14,14 @@ namespace Tallavel.Access.WebSocketModule.Services.TelephonyService
         Ring,
         Online,
         Hold,
-        Disconnecting
+        Disconnecting,
+        Unanswered,
+
+        // The names the domain logic uses for the same states.
+        Initiated = Invite,
+        Rings = Ring,
+        Active = Online,
+        OnHold = Hold,
+        Closed = Disconnecting
     }
 }

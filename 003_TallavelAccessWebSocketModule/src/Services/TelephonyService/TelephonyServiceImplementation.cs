@@ -164,7 +164,7 @@ namespace Tallavel.Access.WebSocketModule.Services.TelephonyService
       // Example: an incoming call with status Unanswered is dropped, while an outgoing Unanswered
       // call is kept.
       finalList = finalList
-        .Where(x => !x.Incoming || x.Status != CallFieldEntryCallStatus.Unanswered)
+        .Where(x => !x.Incoming || x.Status != CallFieldStatus.Unanswered)
         .ToArray();
 
       // When filtering leaves nothing, no event is raised. A null list, by contrast, raises an
@@ -188,9 +188,9 @@ namespace Tallavel.Access.WebSocketModule.Services.TelephonyService
         }
       }
 
-      if (envelope.CastToEnvelope<ClientSubscribeTableResponsePayload>(out Envelope<ClientSubscribeTableResponsePayload> castedEnvelope))
+      if (envelope.CastToEnvelope<bool>(out Envelope<bool> castedEnvelope))
       {
-        OnAssistantRequestStatus(RequestResponseEventArgs.Create(castedEnvelope.Meta.Guid, castedEnvelope.Data.Result));
+        OnAssistantRequestStatus(RequestResponseEventArgs.Create(castedEnvelope.Meta.Guid, !castedEnvelope.Data));
       }
     }
 
