@@ -4,16 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using Ninject.Extensions.Logging;
-using Tallavel.Access.DomainLogic.Handler.StreamHandlerEvents;
 using Tallavel.Access.DomainLogic.Miscellaneous;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;
-using Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages.Base.Interfaces;
 using Tallavel.Access.VideoReceiverModule;
 using Tallavel.Access.VideoReceiverModule.DomainLogic;
 using Tallavel.Access.WebSocketModule;
 using Tallavel.Access.WebSocketModule.Services.Common;
-using Tallavel.Access.WebSocketModule.Services.Common.Interfaces;
 using Tallavel.Access.WebSocketModule.Services.VideoService;
 
 namespace Tallavel.Access.DomainLogic.Handler.StreamHandler
