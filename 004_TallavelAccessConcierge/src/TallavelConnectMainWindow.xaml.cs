@@ -137,7 +137,7 @@ public partial class TallavelConnectMainWindow : TallavelWindow, IDisposable
         }
 
         // An Exit disconnect closes the window without asking DoClose.
-        if (this.sessionHandler.DisconnectType == DisconnectType.Exit)
+        if (this.sessionHandler.DisconnectType == DisconnectType.ApplicationShutdown)
         {
             base.OnClosing(e);
             return;
@@ -254,7 +254,7 @@ public partial class TallavelConnectMainWindow : TallavelWindow, IDisposable
         // Clearing and saving the flag stops later starts from showing the balloon again while
         // both devices are recognised.
         this.settingsHandler.TelephonySettings.DisplayBalloonTip = false;
-        this.settingsHandler.Save(AvailableSetting.TelephonySettings);
+        this.settingsHandler.Save(AvailableSetting.Telephony);
     }
 
     private void ApplicationStateHandler_MinimizeApplicationByLogicEvent(object sender, EventArgs e)

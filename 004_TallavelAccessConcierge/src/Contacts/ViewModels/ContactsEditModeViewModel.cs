@@ -102,7 +102,7 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
         ///   <c>true</c> if [can user edit name]; otherwise, <c>false</c>.
         /// </value>
         public bool CanUserEditName =>
-            workingContactViewModel.ContactType.Equals(ContactType.External);
+            workingContactViewModel.ContactType.Equals(ContactType.Extern);
 
         /// <summary>
         /// Gets the on edit contact completed command.
@@ -118,7 +118,7 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
         /// <value>
         /// <c>true</c> if this instance is creation mode; otherwise, <c>false</c>.
         /// </value>
-        public bool IsCreationMode => editMode.Equals(EditMode.CreationMode);
+        public bool IsCreationMode => editMode.Equals(EditMode.Create);
 
         private bool areFavoritesEnabled;
 
@@ -260,14 +260,14 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
 
             // A creation request or a null contact both start from a fresh external contact with a
             // new Uid and empty texts.
-            if (mode == EditMode.CreationMode || contactToBeEdited == null)
+            if (mode == EditMode.Create || contactToBeEdited == null)
             {
                 ContactHeadlineText = Translator<UIStrings>.Translate("CreateNewParticipant", Translator.CurrentCulture);
 
                 logger.Info("Creating new external contact.");
                 workingContactViewModel = new ContactViewModel
                                           {
-                                              ContactType = ContactType.External,
+                                              ContactType = ContactType.Extern,
                                               Uid = Guid.NewGuid().ToString(),
                                               Status = ContactStatus.Offline,
                                               Comment = string.Empty,
@@ -351,7 +351,7 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
 
             // In creation mode number and favourite are set before AddContact, and the favourite
             // is registered by Key only after the add.
-            if (editMode == EditMode.CreationMode)
+            if (editMode == EditMode.Create)
             {
                 workingContactViewModel.CallNumber = PhoneNumber;
 

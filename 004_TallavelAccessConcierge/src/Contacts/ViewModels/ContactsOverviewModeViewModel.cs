@@ -27,6 +27,8 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
 
         private readonly IApplicationStateHandler applicationStateHandler;
 
+        private readonly BusinessLogic.CallHandling.ICallHandler callHandler;
+
         /// <summary>
         ///     Initializes a new instance of the <see cref="ContactsOverviewModeViewModel" /> class.
         /// </summary>
@@ -42,6 +44,7 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
             logger = loggerFactory.Invoke();
 
             this.applicationStateHandler = applicationStateHandler;
+            callHandler = businessHandlerFactory.CreateCallHandler();
 
             // Wrapped in a lambda because CanEditContact takes no parameter.
             EditContactCommand = new RelayCommand(OnEditContact, param => CanEditContact());
@@ -106,7 +109,7 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
         {
             // Clearing the selection first makes a reopened page start with edit and delete
             // disabled.
-            SelectedContact = null;
+            callHandler.SelectedContact = null;
 
             applicationStateHandler.IsContactPageVisible = false;
 
@@ -126,7 +129,7 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
 
             // Only external contacts get a delete entry, the same rule CanDeleteContact applies to
             // the toolbar button.
-            if (!item.ContactType.Equals(ContactType.External))
+            if (!item.ContactType.Equals(ContactType.Extern))
             {
                 return;
             }
@@ -159,7 +162,7 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
 
             logger.Trace("Editing SelectedContact");
 
-            OnEditContact(SelectedContact, EditMode.EditMode);
+            OnEditContact(SelectedContact, EditMode.Edit);
         }
 
         private bool CanEditContact()
@@ -180,13 +183,13 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
 
             // Editing needs a selection, handler permission and an external contact; internal,
             // concierge, door and group contacts stay read-only.
-            return SelectedContact.ContactType == ContactType.External;
+            return SelectedContact.ContactType == ContactType.Extern;
         }
 
         private void OnCreateContact(object parameter)
         {
             logger.Trace("Creating SelectedContact");
-            OnEditContact(null, EditMode.CreationMode);
+            OnEditContact(null, EditMode.Create);
         }
 
         private bool CanCreateContact(object parameter)
@@ -229,7 +232,7 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
             }
 
             logger.Trace("SelectedContact is of type: '{0}'", SelectedContact.ContactType);
-            return SelectedContact.ContactType == ContactType.External;
+            return SelectedContact.ContactType == ContactType.Extern;
         }
 
         private void ContextMenuExecuteCommandHandler(object parameter)

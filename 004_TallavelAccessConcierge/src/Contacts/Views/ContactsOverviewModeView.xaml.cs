@@ -60,7 +60,7 @@ namespace Tallavel.Access.Concierge.Contacts.Views
 
             if (sender.Equals(AllFilterButton))
             {
-                filter = ContactListFilter.All;
+                filter = ContactListFilter.None;
             }
             else if (sender.Equals(InternalFilterButton))
             {
@@ -68,15 +68,15 @@ namespace Tallavel.Access.Concierge.Contacts.Views
             }
             else if (sender.Equals(ExternalFilterButton))
             {
-                filter = ContactListFilter.External;
+                filter = ContactListFilter.Extern;
             }
             else if (sender.Equals(ConciergeFilterButton))
             {
-                filter = ContactListFilter.Concierge;
+                filter = ContactListFilter.Concierges;
             }
             else if (sender.Equals(DoorFilterButton))
             {
-                filter = ContactListFilter.DoorEnvironmentStations;
+                filter = ContactListFilter.Doors;
             }
             else if (sender.Equals(GroupFilterButton))
             {
@@ -113,19 +113,19 @@ namespace Tallavel.Access.Concierge.Contacts.Views
                 return false;
             }
 
-            if (filter.Equals(ContactListFilter.External) &&
-                !contact.ContactType.Equals(ContactType.External))
+            if (filter.Equals(ContactListFilter.Extern) &&
+                !contact.ContactType.Equals(ContactType.Extern))
             {
                 return false;
             }
 
-            if (filter.Equals(ContactListFilter.Concierge) &&
+            if (filter.Equals(ContactListFilter.Concierges) &&
                 !contact.ContactType.Equals(ContactType.Concierge))
             {
                 return false;
             }
 
-            if (filter.Equals(ContactListFilter.DoorEnvironmentStations) &&
+            if (filter.Equals(ContactListFilter.Doors) &&
                 !contact.ContactType.Equals(ContactType.Door))
             {
                 return false;

@@ -115,8 +115,8 @@ namespace Tallavel.Access.Concierge.DirectDial.ViewModels
             // asynchronously on the UI thread.
             if (dispatcher.CheckAccess())
             {
-                if ((e.Update == CallListUpdate.Add ||
-                     e.Update == CallListUpdate.Change) &&
+                if ((e.Update == CallListUpdate.Added ||
+                     e.Update == CallListUpdate.Updated) &&
                     e.CallViewModel.CallNumber.Equals(enteredPhoneNumber, StringComparison.CurrentCultureIgnoreCase))
                 {
                     // Writes the field, not the property, so the handler's selection type and

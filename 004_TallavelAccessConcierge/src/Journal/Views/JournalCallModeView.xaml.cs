@@ -117,16 +117,16 @@ public partial class JournalCallModeView
         switch (filterCombo.SelectedIndex)
         {
             case 1:
-                this.textSearchColumn = SearchColumnFilter.FilterName;
+                this.textSearchColumn = SearchColumnFilter.Name;
                 break;
             case 2:
-                this.textSearchColumn = SearchColumnFilter.FilterNumber;
+                this.textSearchColumn = SearchColumnFilter.Number;
                 break;
             case 3:
-                this.textSearchColumn = SearchColumnFilter.FilterDate;
+                this.textSearchColumn = SearchColumnFilter.Date;
                 break;
             default:
-                this.textSearchColumn = SearchColumnFilter.FilterAll;
+                this.textSearchColumn = SearchColumnFilter.All;
                 break;
         }
     }
@@ -238,8 +238,8 @@ public partial class JournalCallModeView
             }
         }
 
-        if (this.textSearchColumn.Equals(SearchColumnFilter.FilterAll)
-            || this.textSearchColumn.Equals(SearchColumnFilter.FilterName))
+        if (this.textSearchColumn.Equals(SearchColumnFilter.All)
+            || this.textSearchColumn.Equals(SearchColumnFilter.Name))
         {
             // Empty search text matches every entry that passed the type filter.
             if (string.IsNullOrEmpty(this.textFilter))
@@ -252,14 +252,14 @@ public partial class JournalCallModeView
                 return true;
             }
 
-            if (this.textSearchColumn.Equals(SearchColumnFilter.FilterName))
+            if (this.textSearchColumn.Equals(SearchColumnFilter.Name))
             {
                 return false;
             }
         }
 
-        if (this.textSearchColumn.Equals(SearchColumnFilter.FilterAll)
-            || this.textSearchColumn.Equals(SearchColumnFilter.FilterNumber))
+        if (this.textSearchColumn.Equals(SearchColumnFilter.All)
+            || this.textSearchColumn.Equals(SearchColumnFilter.Number))
         {
             // A null CallNumber makes the lifted comparison false, so it never matches.
             if (callJournalEntry.CallNumber?.IndexOf(this.textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0)
@@ -267,14 +267,14 @@ public partial class JournalCallModeView
                 return true;
             }
 
-            if (this.textSearchColumn.Equals(SearchColumnFilter.FilterNumber))
+            if (this.textSearchColumn.Equals(SearchColumnFilter.Number))
             {
                 return false;
             }
         }
 
-        if (this.textSearchColumn.Equals(SearchColumnFilter.FilterAll)
-            || this.textSearchColumn.Equals(SearchColumnFilter.FilterDate))
+        if (this.textSearchColumn.Equals(SearchColumnFilter.All)
+            || this.textSearchColumn.Equals(SearchColumnFilter.Date))
         {
             // The timestamp is formatted in the current culture, so date searches must match the
             // format the user sees.

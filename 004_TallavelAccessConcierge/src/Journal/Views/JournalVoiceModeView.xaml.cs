@@ -162,15 +162,15 @@ namespace Tallavel.Access.Concierge.Journal.Views
                 if (nameMatches || !searchColumn.Equals(SearchColumnFilter.All))
                     return nameMatches;
             }
-            if (searchColumn.Equals(SearchColumnFilter.All) || searchColumn.Equals(SearchColumnFilter.CallNumber))
+            if (searchColumn.Equals(SearchColumnFilter.All) || searchColumn.Equals(SearchColumnFilter.Number))
             {
                 var numberMatches = entry.CallNumber.IndexOf(textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
                 if (numberMatches || !searchColumn.Equals(SearchColumnFilter.All))
                     return numberMatches;
             }
-            if (searchColumn.Equals(SearchColumnFilter.All) || searchColumn.Equals(SearchColumnFilter.TimeStamp))
+            if (searchColumn.Equals(SearchColumnFilter.All) || searchColumn.Equals(SearchColumnFilter.Date))
             {
-                var converter = new DateTimeConverter();
+                var converter = new ControlLibrary.Converters.DateTimeConverter();
                 // Formats the time with the "g" pattern in the current UI culture, so the search
                 // runs against that text rather than the raw DateTime. A null result counts as no
                 // match.

@@ -115,7 +115,7 @@ namespace Tallavel.Access.Concierge.SwitchingFunctions.Views
 
             if (this.filter.Equals(ColumnFilter.Automation))
             {
-                if (!sp.StatePointType.Equals(StatePointType.OnOff) && !sp.StatePointType.Equals(StatePointType.Preconfigured))
+                if (!sp.StatePointType.Equals(StatePointType.SwitchTimed) && !sp.StatePointType.Equals(StatePointType.SwitchStateless))
                 {
                     return false;
                 }

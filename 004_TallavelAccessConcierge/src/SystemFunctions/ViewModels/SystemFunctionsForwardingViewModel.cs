@@ -116,7 +116,7 @@ namespace Tallavel.Access.Concierge.SystemFunctions.ViewModels
             // selection, marked as a redirection.
             var contact = this.ContactHandler.ResolveContactViewModel(this.SelectedRedirection.SystemId, this.SelectedRedirection.Entity);
             this.callHandler.SelectedContact = contact;
-            this.callHandler.CurrentSelectionType = SelectionType.Redirection;
+            this.callHandler.CurrentSelectionType = SelectionType.Contact;
         }
 
         protected override void SubscriptionHandler_RedirectionStateChanged(object sender, SubscriptionChangedEventArgs<bool> e)
@@ -161,9 +161,9 @@ namespace Tallavel.Access.Concierge.SystemFunctions.ViewModels
 
             var initialViewModels = this.RedirectionHandler.CurrentRedirections.Where(
                                                                                       rvm =>
-                                                                                          rvm.ContactType.Equals(ContactType.Handset) ||
-                                                                                          rvm.ContactType.Equals(ContactType.TelephoneExtension) ||
-                                                                                          rvm.ContactType.Equals(ContactType.TelephoneOutdoorStation)).ToArray();
+                                                                                          rvm.ContactType.Equals(ContactType.Intern) ||
+                                                                                          rvm.ContactType.Equals(ContactType.Client) ||
+                                                                                          rvm.ContactType.Equals(ContactType.Door)).ToArray();
             this.UpdatePossibleRedirectionList(initialViewModels, new List<RedirectionViewModel>());
 
             // Preselects the entry whose Entity is this workstation's entity id; null if none is
@@ -250,9 +250,9 @@ namespace Tallavel.Access.Concierge.SystemFunctions.ViewModels
 
             // Only allow handset and telephone contacts in here
             var initialViewModels = e.AddedItems.Where(rvm =>
-                                                           rvm.ContactType.Equals(ContactType.Handset) ||
-                                                           rvm.ContactType.Equals(ContactType.TelephoneExtension) ||
-                                                           rvm.ContactType.Equals(ContactType.TelephoneOutdoorStation)).ToArray();
+                                                           rvm.ContactType.Equals(ContactType.Intern) ||
+                                                           rvm.ContactType.Equals(ContactType.Client) ||
+                                                           rvm.ContactType.Equals(ContactType.Door)).ToArray();
 
             this.UpdatePossibleRedirectionList(initialViewModels, e.DeletedItems);
 

@@ -58,7 +58,7 @@ namespace Tallavel.Access.Concierge.SystemFunctions.Views
 
             if (sender.Equals(AllFilterButton))
             {
-                filter = ContactListFilter.All;
+                filter = ContactListFilter.None;
             }
             else if (sender.Equals(InternalFilterButton))
             {
@@ -66,11 +66,11 @@ namespace Tallavel.Access.Concierge.SystemFunctions.Views
             }
             else if (sender.Equals(ConciergeFilterButton))
             {
-                filter = ContactListFilter.Concierge;
+                filter = ContactListFilter.Concierges;
             }
             else if (sender.Equals(GroupFilterButton))
             {
-                filter = ContactListFilter.Groups;
+                filter = ContactListFilter.Group;
             }
             
             filteredView?.Refresh();
@@ -111,15 +111,15 @@ namespace Tallavel.Access.Concierge.SystemFunctions.Views
                 }
             }
 
-            if (filter.Equals(ContactListFilter.Direct))
+            if (filter.Equals(ContactListFilter.Extern))
             {
-                if (!redirection.ContactType.Equals(ContactType.Direct))
+                if (!redirection.ContactType.Equals(ContactType.Extern))
                 {
                     return false;
                 }
             }
 
-            if (filter.Equals(ContactListFilter.Concierge))
+            if (filter.Equals(ContactListFilter.Concierges))
             {
                 if (!redirection.ContactType.Equals(ContactType.Concierge))
                 {
@@ -135,7 +135,7 @@ namespace Tallavel.Access.Concierge.SystemFunctions.Views
                 }
             }
 
-            if (filter.Equals(ContactListFilter.Groups))
+            if (filter.Equals(ContactListFilter.Group))
             {
                 if (!redirection.ContactType.Equals(ContactType.Group))
                 {

@@ -150,7 +150,7 @@ namespace Tallavel.Access.Concierge.SystemFunctions.Views
 
             // Text only matches when the column setting is ByAll or Name. Any other setting hides
             // every item that passed the mode checks, and empty text matches all names.
-            return (filterColumn == ColumnTextFilter.ByAll || filterColumn == ColumnTextFilter.Name)
+            return (filterColumn == ColumnTextFilter.All || filterColumn == ColumnTextFilter.Name)
                    && code.DisplayName.IndexOf(textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
         }
     }
