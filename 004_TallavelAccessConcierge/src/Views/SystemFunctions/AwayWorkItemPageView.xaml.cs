@@ -219,7 +219,7 @@ namespace Tallavel.Access.Concierge.Views.SystemFunctions
             }
 
             _contentLoaded = true;
-            var resourceLocater = new System.Uri("/ASC;component/views/systemfunctions/awayworkitempageview.xaml", System.UriKind.Relative);
+            var resourceLocater = new System.Uri("/Tallavel.Access.Concierge;component/views/systemfunctions/awayworkitempageview.xaml", System.UriKind.Relative);
 
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }

@@ -204,7 +204,7 @@ namespace Tallavel.Access.Concierge.Views.Video
             }
 
             _contentLoaded = true;
-            var resourceLocater = new System.Uri("/ASC;component/views/video/imagememorypageworkitemview.xaml", System.UriKind.Relative);
+            var resourceLocater = new System.Uri("/Tallavel.Access.Concierge;component/views/video/imagememorypageworkitemview.xaml", System.UriKind.Relative);
 
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
