@@ -28,6 +28,7 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
         private CancellationTokenSource tokenSource_ = new CancellationTokenSource();
         private CancellationTokenSource sendAsyCancellationTokenSource_ = new CancellationTokenSource();
         private bool disposed_ = false;
+        private int unhandledMessages_;
 
         public WebSocketConnection(ILogger logging,
                                    string webSocketUserAgentId,
@@ -201,7 +202,7 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
         {
             Logger.Trace("{0} WebSocket: server ist disconnected.", userAgentId_);
             // The messages received before the close (such as ClientClose) are handled first.
-            SpinWait.SpinUntil(() => incomingMessages_.Count == 0, 1000);
+            SpinWait.SpinUntil(() => Volatile.Read(ref unhandledMessages_) == 0, 1000);
             lock (locker_)
             {
                 WebSocketStatus = WebSocketStatus.Closed;
@@ -232,6 +233,7 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
 
             var receivedMessage = Encoding.UTF8.GetString(args.Data);
 
+            Interlocked.Increment(ref unhandledMessages_);
             if (!incomingMessages_.TryAdd(receivedMessage))
             {
                 Logger.Warn("{0} WebSocket: unable to add message to internal list, dropping message of length {1}.", userAgentId_, receivedMessage.Length);
@@ -264,6 +266,7 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
                         {
                             Logger.Trace("[{0}] Consuming message of length {1}", userAgentId_, msg.Length);
                             ConsumeIncomingMessage(msg);
+                            Interlocked.Decrement(ref unhandledMessages_);
                         }
                     }
                 }

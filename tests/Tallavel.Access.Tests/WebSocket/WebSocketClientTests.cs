@@ -23,11 +23,18 @@ namespace Tallavel.Access.Tests.WebSocket
     using Tallavel.Access.WebSocketModule.Services.VoiceMailRecordsService;
     using Xunit;
 
+    /// <summary>Runs alone: the client's message loops hold pool threads, which would slow the timed tests of other classes.</summary>
+    [CollectionDefinition(nameof(WebSocketClientTests), DisableParallelization = true)]
+    public class WebSocketCollection
+    {
+    }
+
     /// <summary>
     /// The WebSocket client composed as the programs do (WebSocketNInjectModule in the kernel) against the
     /// stand-in server, seeded from Data/WebSocketSeed.json, on 127.0.0.1 and free ports. The code opens the
     /// protocol's fixed ports 3122/3123; the kernel's client socket binding only maps them to the server's.
     /// </summary>
+    [Collection(nameof(WebSocketClientTests))]
     public sealed class WebSocketClientTests : IDisposable
     {
         private readonly AccessServerHost server_ = AccessServerHost.Start(Path.Combine(AppContext.BaseDirectory, "Data", "WebSocketSeed.json"), useTls: true);
@@ -75,10 +82,13 @@ namespace Tallavel.Access.Tests.WebSocket
         {
             LogOn();
             var otherStates = new BlockingCollection<ConnectionStateChangedEventArgs>();
-            LogOn(CreateAgent(otherStates), otherStates);
+            var other = CreateAgent(otherStates);
+            LogOn(other, otherStates);
 
             Assert.Equal(ChangeReason.DuplicateSession, Next(states_, e => e.ConnectionState == ConnectionState.Connected).ChangeReason);
             Assert.Equal(ChangeReason.Unspecified, Next(states_, e => e.ConnectionState == ConnectionState.Disconnected).ChangeReason);
+            Assert.True(other.ConnectionServiceService.TryDisconnect());
+            Next(otherStates, e => e.ConnectionState == ConnectionState.Disconnected);
         }
 
         [Fact]
