@@ -1,5 +1,6 @@
 using System.Net;
 using Tallavel.Access.ClientShared.Controller;
+using MasterPageViewController = Tallavel.Access.ClientShared.Controller.MasterPageViewController;
 using Tallavel.Access.ClientShared.ViewModels.AddressBook;
 using Tallavel.Access.ClientShared.ViewModels.Automation;
 using Tallavel.Access.ClientShared.ViewModels.ClientInfo;

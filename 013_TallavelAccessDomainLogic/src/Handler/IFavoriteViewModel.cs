@@ -3,7 +3,7 @@ namespace Tallavel.Access.DomainLogic.Handler;
 /// <summary>
 /// An item that can be shown on the favourites page; Key is the address it is stored under.
 /// </summary>
-public interface IFavoriteViewModel
+public partial interface IFavoriteViewModel
 {
     FavoriteType FavoriteType { get; }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using Tallavel.Access.DomainLogic.Handler.SettingsHandler;
+using Settings = Tallavel.Access.DomainLogic.Handler.SettingsHandler.Settings;
 
 namespace Tallavel.Access.ClientShared.Controller.MasterPageViewController
 {

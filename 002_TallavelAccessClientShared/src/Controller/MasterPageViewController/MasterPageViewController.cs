@@ -12,6 +12,7 @@ using Tallavel.Access.DomainLogic.Controller;
 using Tallavel.Access.DomainLogic.Handler;
 using Tallavel.Access.DomainLogic.Handler.SessionHandler;
 using Tallavel.Access.DomainLogic.Handler.SettingsHandler;
+using Settings = Tallavel.Access.DomainLogic.Handler.SettingsHandler.Settings;
 using Tallavel.Access.Utilities;
 using ILogger = Ninject.Extensions.Logging.ILogger;
 

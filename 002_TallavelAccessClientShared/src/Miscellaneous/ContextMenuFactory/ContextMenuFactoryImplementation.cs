@@ -155,7 +155,7 @@
                   }
                       break;
 
-                  case CallViewModelState.Hold:
+                  case CallViewModelState.InCall:
                   {
                       if (callHandler.CanHoldCall(callViewModel))
                       {

@@ -14,6 +14,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.AddressBook
     using Tallavel.Access.DomainLogic.Controller;
     using Tallavel.Access.DomainLogic.Handler;
     using Tallavel.Access.DomainLogic.Handler.AudioReplayHandler;
+    using CallHandler = Tallavel.Access.DomainLogic.Handler.CallHandler;
     using Tallavel.Access.DomainLogic.Handler.CallHandler;
     using Tallavel.Access.DomainLogic.Handler.VCardHandler;
     using Tallavel.Access.DomainLogic.Miscellaneous;

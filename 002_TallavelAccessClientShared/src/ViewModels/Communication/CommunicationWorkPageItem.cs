@@ -4,6 +4,13 @@ namespace Tallavel.Access.ClientShared.ViewModels.Communication
   {
     Contacts,
     Favorites,
+    /// <summary>
+    /// Other names of the two pages: the base page builds the contact list, the desk client
+    /// opens it as its journal overview.
+    /// </summary>
+    ContactList = Contacts,
+    JournalOverview = Contacts,
+    FavoritesPageWorkItem = Favorites,
   }
 
   /// <summary>

@@ -74,7 +74,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Communication
         public IFavoriteViewModel SelectedFavoriteViewModel
         {
             get => selectedFavoriteViewModel_;
-            set => SetProperty(ref selectedFavoriteViewModel_, value, afterUpdateNotification: SelectedFavoriteViewModelAfterUpdate);
+            set => SetProperty(ref selectedFavoriteViewModel_, value, null, SelectedFavoriteViewModelAfterUpdate);
         }
 
         protected IContextMenuFactory ContextMenuFactory { get; }

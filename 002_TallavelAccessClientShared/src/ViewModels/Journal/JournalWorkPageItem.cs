@@ -4,6 +4,10 @@ namespace Tallavel.Access.ClientShared.ViewModels.Journal
   {
     CallDetailRecord,
     VoiceMailRecord,
+    /// <summary>
+    /// Missed calls are call detail records, so the shortcut opens that page.
+    /// </summary>
+    PhoneMissedCallRecord = CallDetailRecord,
   }
 
   /// <summary>

@@ -14,7 +14,6 @@ using Tallavel.Access.DomainLogic.Controller;
 using Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler;
 using Tallavel.Access.DomainLogic.Services;
 using Tallavel.Access.DomainLogic.Services.PlaybackService;
-using Tallavel.Access.DomainLogic.Services.WebsocketService.EventArgs;
 using System.IO;
 using Tallavel.Access.DomainLogic.Miscellaneous;
 

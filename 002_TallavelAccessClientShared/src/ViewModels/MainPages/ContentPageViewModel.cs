@@ -63,7 +63,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
                 if (Equals(pageBaseViewModel_, value)) return;
 
                 // if we have a current one, notify that we are leaving
-                pageBaseViewModel_?.PageClosing(ViewDestroyed: false);
+                pageBaseViewModel_?.PageClosing(false);
 
                 pageBaseViewModel_ = value;
 
@@ -113,14 +113,14 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
             // closed again below, so PageClosing must tolerate repeated calls.
             foreach (var value in workPageViewModels_)
             {
-                value.Value?.PageClosing(ViewDestroyed: true);
+                value.Value?.PageClosing(true);
             }
 
-            pageBaseViewModel_?.PageClosing(ViewDestroyed: true);
+            pageBaseViewModel_?.PageClosing(true);
 
             CurrentContent = null;
             
-            ServicePanel?.PageClosing(ViewDestroyed: true);
+            ServicePanel?.PageClosing(true);
             AlarmBar?.PageClosing();
             CallList?.PageClosing();
         }
@@ -136,7 +136,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
             
             CurrentContent = null;
             
-            ServicePanel?.PageClosing(ViewDestroyed: true);
+            ServicePanel?.PageClosing(true);
             AlarmBar?.PageClosing();
             CallList?.PageClosing();
         }

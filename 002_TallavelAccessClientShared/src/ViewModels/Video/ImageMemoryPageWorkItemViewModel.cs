@@ -59,7 +59,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Video
             get => this.selectedImageMemoryViewModel_;
             // Images being deleted are skipped so that selecting one does not start a load or
             // download for it.
-            set => this.SetProperty(ref this.selectedImageMemoryViewModel_, value, onChanged: imageViewModel =>
+            set => this.SetProperty(ref this.selectedImageMemoryViewModel_, value, null, imageViewModel =>
             {
                 if (imageViewModel == null || imageViewModel.IsMarkedForDeletion)
                 {

@@ -9,7 +9,6 @@ using Ninject.Extensions.Logging;
 using Tallavel.Access.ClientShared.Annotations;
 using Tallavel.Access.ClientShared.ComponentModel;
 using Tallavel.Access.ClientShared.Miscellaneous.ContextMenuFactory;
-using Tallavel.Access.ClientShared.Resources.SRTypesResources;
 using Tallavel.Access.DomainLogic.ComponentModel;
 using Tallavel.Access.DomainLogic.Handler.CallHandler;
 using Tallavel.Access.DomainLogic.Handler.StreamHandler;

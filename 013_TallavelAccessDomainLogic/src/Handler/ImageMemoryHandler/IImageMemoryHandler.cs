@@ -30,7 +30,7 @@ namespace Tallavel.Access.DomainLogic.Handler.ImageMemoryHandler
 
         Result<MemoryStream> GetImageMemoryContent(in ImageMemoryViewModel viewModel);
 
-        Result DownloadImageMemory(ImageMemoryViewModel recordToDownload, bool force);
+        Result DownloadImageMemory(ImageMemoryViewModel recordToDownload, bool force = false);
 
         Result SaveImageViewModelAs(in ImageMemoryViewModel imageMemoryViewModel, in string filePath);
     }
