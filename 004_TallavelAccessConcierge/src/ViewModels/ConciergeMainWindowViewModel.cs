@@ -103,7 +103,7 @@ namespace Tallavel.Access.Concierge.ViewModels
         {
             Dispatcher.InvokeAsync(() =>
                                    {
-                                       if (e.RequestedMasterPage == MasterPage.LoggedIn)
+                                       if (e.RequestedMasterPage == MasterPage.ContentPage)
                                        {
                                            MainContentViewModel = ascViewModelFactory_.CreateConciergeContentPageView();
 

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Threading;
 using Ninject.Extensions.Logging;
 using Tallavel.Access.ClientShared.Controller;
+using Tallavel.Access.ClientShared.Controller.WorkPageViewController;
 using Tallavel.Access.ClientShared.ViewModels;
 using Tallavel.Access.ClientShared.ViewModels.MainPages;
 using Tallavel.Access.ClientShared.ViewModels.Workbench;
@@ -58,45 +59,45 @@ namespace Tallavel.Access.Concierge.ViewModels.MainPages
 		}
 
 		protected override WorkPageBaseViewModel CreateWorkViewModel(
-			WorkPageViewController.WorkPageContent requestedWorkPageContent)
+			WorkPageContent requestedWorkPageContent)
 		{
 			WorkPageBaseViewModel workPageBaseViewModel = null;
 
 			switch (requestedWorkPageContent)
 			{
 				// Undefined yields null, so no work page view model is created.
-				case WorkPageViewController.WorkPageContent.Undefined:
+				case WorkPageContent.None:
 					break;
 
-				case WorkPageViewController.WorkPageContent.SettingsWorkPage:
+				case WorkPageContent.Settings:
 					workPageBaseViewModel = ascViewModelFactory_.CreateConciergeSettingsWorkPageViewModel();
 					break;
 
-				case WorkPageViewController.WorkPageContent.ClientInformationWorkPage:
+				case WorkPageContent.ClientInfo:
 					workPageBaseViewModel = ClientSharedViewModelFactory.CreateClientInfoWorkPageViewModel();
 					break;
 
-				case WorkPageViewController.WorkPageContent.CommunicationWorkPage:
+				case WorkPageContent.Communication:
 					workPageBaseViewModel = ascViewModelFactory_.CreateConciergeCommunicationWorkPageViewModel();
 					break;
 
-				case WorkPageViewController.WorkPageContent.VideoWorkPage:
+				case WorkPageContent.Camera:
 					workPageBaseViewModel = ascViewModelFactory_.CreateVideoWorkPageViewModel();
 					break;
 
-				case WorkPageViewController.WorkPageContent.SystemFunctionWorkPage:
+				case WorkPageContent.System:
 					workPageBaseViewModel = ascViewModelFactory_.CreateSystemFunctionsWorkPageViewModel();
 					break;
 
-				case WorkPageViewController.WorkPageContent.AutomationWorkPage:
+				case WorkPageContent.Automation:
 					workPageBaseViewModel = ClientSharedViewModelFactory.CreateAutomationWorkPageViewModel();
 					break;
 
-				case WorkPageViewController.WorkPageContent.AddressBookWorkPage:
+				case WorkPageContent.Contacts:
 					workPageBaseViewModel = ClientSharedViewModelFactory.CreateAddressBookWorkPageViewModel();
 					break;
 
-				case WorkPageViewController.WorkPageContent.JournalWorkPage:
+				case WorkPageContent.Journal:
 					workPageBaseViewModel = ClientSharedViewModelFactory.CreateJournalWorkPageViewModel();
 					break;
 

@@ -104,8 +104,8 @@ namespace Tallavel.Access.Concierge.ViewModels.Settings
 
             // changeListHandler lets menu actions that reorder CameraListing renumber and store
             // the list.
-            foreach (var item in ContextMenuFactory.CreateContextMenu(contextItem, isObservation: true, useCustomSort: IsScanCustomSortEnabled, cameraList: CameraListing,
-                                                                      changeListHandler: UpdateScanSortIndex))
+            foreach (var item in ContextMenuFactory.CreateContextMenu(contextItem, isScanListContextMenu: true, isCustomSortEnabled: IsScanCustomSortEnabled, sourceCollection: CameraListing,
+                                                                      updateCallback: UpdateScanSortIndex))
             {
                 ContextActions.Add(item);
             }

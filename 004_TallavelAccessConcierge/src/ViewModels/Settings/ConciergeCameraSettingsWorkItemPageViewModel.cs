@@ -8,7 +8,6 @@ using Tallavel.Access.ClientShared.ViewModels;
 using Tallavel.Access.ClientShared.ViewModels.Settings;
 using Tallavel.Access.DomainLogic.Handler.SettingsHandler;
 using Tallavel.Access.DomainLogic.Handler.SettingsHandler.Settings;
-using Tallavel.Access.DomainLogic.MainMenu;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;
 

@@ -32,7 +32,7 @@ namespace Tallavel.Access.Concierge.ViewModels.Settings
 		{
 			switch (requestedViewModel)
 			{
-				case SettingsWorkPageItem.WatchCameraSettings:
+				case SettingsWorkPageItem.Camera:
 					return ascViewModelFactory_.CreateConciergeCameraSettingsWorkItemPageViewModel();
 
 				case SettingsWorkPageItem.RingTone:
@@ -41,7 +41,7 @@ namespace Tallavel.Access.Concierge.ViewModels.Settings
 				case SettingsWorkPageItem.General:
 					return ascViewModelFactory_.CreateConciergeGeneralSettingsWorkItemPageViewModel();
 
-				case SettingsWorkPageItem.Language:
+				case SettingsWorkPageItem.Communication:
 					// Language comes from the shared base. Any item without a case here throws, so
 					// a new item needs its own case.
 					return base.CreateWorkPageBaseViewModel(requestedViewModel);

@@ -159,7 +159,7 @@ namespace Tallavel.Access.Concierge.ViewModels.Video
     {
       get => selectedCameraViewModel_;
       set =>
-        this.SetProperty(ref selectedCameraViewModel_, value,
+        this.SetProperty(ref selectedCameraViewModel_, value, null,
           model =>
           {
             IsCameraSelected = selectedCameraViewModel_ != null;
@@ -194,7 +194,7 @@ namespace Tallavel.Access.Concierge.ViewModels.Video
     public bool IsScanRunning
     {
       get => isScanRunning_;
-      set => this.SetProperty(ref isScanRunning_, value, isActive =>
+      set => this.SetProperty(ref isScanRunning_, value, null, isActive =>
       {
         if (isActive)
         {

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Tallavel.Access.DomainLogic.Handler;
+using VCardHandler = Tallavel.Access.DomainLogic.Handler.VCardHandler;
 
 namespace Tallavel.Access.Concierge.Views.Communication;
 

@@ -97,10 +97,10 @@ namespace Tallavel.Access.Concierge.Views.Journal
                     _textSearchColumn = SearchColumnFilter.Name;
                     break;
                 case 2:
-                    _textSearchColumn = SearchColumnFilter.CallNumber;
+                    _textSearchColumn = SearchColumnFilter.Number;
                     break;
                 case 3:
-                    _textSearchColumn = SearchColumnFilter.TimeStamp;
+                    _textSearchColumn = SearchColumnFilter.Date;
                     break;
                 default:
                     _textSearchColumn = SearchColumnFilter.All;
@@ -191,14 +191,14 @@ namespace Tallavel.Access.Concierge.Views.Journal
                 return model.DisplayName.IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
             }
 
-            if (_textSearchColumn.Equals(SearchColumnFilter.All) || _textSearchColumn.Equals(SearchColumnFilter.CallNumber))
+            if (_textSearchColumn.Equals(SearchColumnFilter.All) || _textSearchColumn.Equals(SearchColumnFilter.Number))
             {
                 // An empty search text matches every entry, since IndexOf of an empty string
                 // returns 0.
                 return model.CallNumber.IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
             }
 
-            if (_textSearchColumn.Equals(SearchColumnFilter.All) || _textSearchColumn.Equals(SearchColumnFilter.TimeStamp))
+            if (_textSearchColumn.Equals(SearchColumnFilter.All) || _textSearchColumn.Equals(SearchColumnFilter.Date))
             {
                 // Formatted with the current culture, so the search matches the date as the user
                 // sees it.

@@ -4,12 +4,9 @@ using Tallavel.Access.Concierge.ViewModels;
 using Gu.Localization;
 using Ninject.Extensions.Logging;
 using Tallavel.Access.ControlLibrary.Windows;
-using Tallavel.Access.DomainLogic.Properties;
 using System.Windows.Threading;
 using Tallavel.Access.ClientShared.ViewModels.Journal;
-using Tallavel.Access.DomainLogic.Handler.VoiceMailHandler;
 using Tallavel.Access.DomainLogic.Handler.CallDetailRecordHandler;
-using Tallavel.Access.DomainLogic.Data.Model;
 
 namespace Tallavel.Access.Concierge.Views.Journal
 {

@@ -6,6 +6,7 @@ using System.Windows.Data;
 using Tallavel.Access.ClientShared.ViewModels.Journal;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.DomainLogic.Handler;
+using VoiceMailRecordHandler = Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler;
 
 namespace Tallavel.Access.Concierge.Views.Journal;
 
@@ -178,18 +179,18 @@ public partial class VoiceMailRecordWorkItemPageView : UserControl
         }
 
 
-        if (searchColumn_ is SearchColumnFilter.All or SearchColumnFilter.UserToPage)
+        if (searchColumn_ is SearchColumnFilter.All or SearchColumnFilter.Name)
         {
             // An empty filter matches every entry, since IndexOf of an empty string returns 0.
             return voicemailRecordViewModel.DisplayName.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
         }
 
-        if (searchColumn_ is SearchColumnFilter.All or SearchColumnFilter.CallNumberToPage)
+        if (searchColumn_ is SearchColumnFilter.All or SearchColumnFilter.Number)
         {
             return voicemailRecordViewModel.CallNumber.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
         }
 
-        if (searchColumn_ is SearchColumnFilter.All or SearchColumnFilter.TimeStampToPage)
+        if (searchColumn_ is SearchColumnFilter.All or SearchColumnFilter.Date)
         {
             var dateTimeConverter = new ControlLibrary.Converters.DateTimeConverter();
             // The timestamp is formatted with the short "g" pattern in the current UI culture, and

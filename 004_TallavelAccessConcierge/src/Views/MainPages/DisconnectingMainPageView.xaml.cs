@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Tallavel.Access.ClientShared.Application.IPModuleCommunication;
 
 namespace Tallavel.Access.Concierge.Views.MainPages
 {

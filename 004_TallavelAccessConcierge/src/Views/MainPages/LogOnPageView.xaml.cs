@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Ninject;
 using Tallavel.Access.ClientShared.ViewModels;
-using Tallavel.Access.ClientShared.ViewModels.DetailView;
 using Tallavel.Access.ClientShared.ViewModels.MainPages;
 
 namespace Tallavel.Access.Concierge.Views.MainPages

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Tallavel.Access.DomainLogic.Handler.CameraHandler;
+using Tallavel.Access.WebSocketModule.Services.VideoService;
 using System;
 using System.ComponentModel;
 using Tallavel.Access.ControlLibrary.Controls;

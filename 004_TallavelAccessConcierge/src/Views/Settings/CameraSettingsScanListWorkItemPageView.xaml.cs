@@ -6,6 +6,7 @@ using System.Windows.Data;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.ControlLibrary.Views;
 using Tallavel.Access.DomainLogic.Handler.CameraHandler;
+using Tallavel.Access.WebSocketModule.Services.VideoService;
 
 namespace Tallavel.Access.Concierge.Views.Settings
 {

@@ -5,6 +5,7 @@ using System.Windows;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.DomainLogic.Handler;
 using Tallavel.Access.DomainLogic.Handler.AwayHandler;
+using VCardHandler = Tallavel.Access.DomainLogic.Handler.VCardHandler;
 
 namespace Tallavel.Access.Concierge.Views.SystemFunctions
 {

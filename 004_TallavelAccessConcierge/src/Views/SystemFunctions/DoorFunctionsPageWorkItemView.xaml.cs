@@ -148,7 +148,7 @@ namespace Tallavel.Access.Concierge.Views.SystemFunctions
 
             // Search text is only compared with the name, so any column choice other than
             // ColumnAll or Name hides every row.
-            if (filterColumn_ != ColumnTextFilter.ColumnAll && filterColumn_ != ColumnTextFilter.Name)
+            if (filterColumn_ != ColumnTextFilter.All && filterColumn_ != ColumnTextFilter.Name)
             {
                 return false;
             }

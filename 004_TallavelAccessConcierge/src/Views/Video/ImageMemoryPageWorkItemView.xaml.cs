@@ -115,12 +115,12 @@ namespace Tallavel.Access.Concierge.Views.Video
             {
                 case 1:
                     {
-                        _textSearchColumn = ImageMemoryViewModelFiler.Time;
+                        _textSearchColumn = ImageMemoryViewModelFiler.DateTime;
                         break;
                     }
                 case 2:
                     {
-                        _textSearchColumn = ImageMemoryViewModelFiler.ImageName;
+                        _textSearchColumn = ImageMemoryViewModelFiler.DisplayName;
                         break;
                     }
 
@@ -181,13 +181,13 @@ namespace Tallavel.Access.Concierge.Views.Video
             }
 
             if (_textSearchColumn.Equals(ImageMemoryViewModelFiler.All)
-                || _textSearchColumn.Equals(ImageMemoryViewModelFiler.ImageName))
+                || _textSearchColumn.Equals(ImageMemoryViewModelFiler.DisplayName))
             {
                 return string.IsNullOrEmpty(_textFilter) || capture.DisplayName.IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
             }
 
             return (_textSearchColumn.Equals(ImageMemoryViewModelFiler.All) ||
-                   _textSearchColumn.Equals(ImageMemoryViewModelFiler.Time))
+                   _textSearchColumn.Equals(ImageMemoryViewModelFiler.DateTime))
                    && !(string.Format(CultureInfo.CurrentCulture, "{0}", capture.TimeStamp).IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) < 0);
         }
 
