@@ -58,7 +58,7 @@ namespace Tallavel.Access.Tests.Concierge
             handler.ShowMainWindowRequested += (s, e) => requests.Enqueue("show");
             handler.HideMainWindowRequested += (s, e) => requests.Enqueue("hide");
             var messages = kernel_.Get<IMessageManager>();
-            void Calls(int count) => messages.Send(CallHandlerCallListUpdatedMessage.Create(this, CallListUpdate.Update, null, count));
+            void Calls(int count) => messages.Send(CallHandlerCallListUpdatedMessage.Create(this, CallListUpdate.Updated, null, count));
 
             Calls(1);
             Calls(2);
