@@ -7,7 +7,7 @@ namespace Tallavel.Access.ClientShared.ViewModels;
 /// <summary>
 ///     Class PageBaseViewModel.
 /// </summary>
-public abstract class PageBaseViewModel : NotificationLoggingBase
+public abstract class PageBaseViewModel : NotificationLoggingBase, IPageBaseViewModel
 {
     #region Public Properties
 

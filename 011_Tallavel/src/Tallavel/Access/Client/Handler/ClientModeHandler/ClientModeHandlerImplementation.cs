@@ -2,6 +2,7 @@ using System.Windows.Threading;
 using Ninject.Extensions.Logging;
 using Tallavel.Access.ControlLibrary.Other;
 using Tallavel.Access.DomainLogic.Handler;
+using CallHandler = Tallavel.Access.DomainLogic.Handler.CallHandler;
 using Tallavel.Access.DomainLogic.Miscellaneous;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;

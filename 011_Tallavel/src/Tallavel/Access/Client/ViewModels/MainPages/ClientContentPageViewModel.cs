@@ -15,7 +15,7 @@ using Tallavel.Access.DomainLogic.Miscellaneous;
 using Tallavel.Basics;
 
 using System.Windows.Threading;
-using static Tallavel.Access.ClientShared.Controller.WorkPageViewController;
+using Tallavel.Access.ClientShared.Controller.WorkPageViewController;
 
 namespace Tallavel.Access.Client.ViewModels.MainPages
 {
@@ -49,7 +49,7 @@ namespace Tallavel.Access.Client.ViewModels.MainPages
             ISessionContainer sessionContainer)
             : base(loggerParam, appCommons, dispatcher, commonsControllerFactory, clientSharedViewModelFactory, sessionContainer)
 		{
-			DefaultCurrentContent = WorkPageContent.Default; // Change default display page.			
+			DefaultCurrentContent = WorkPageContent.None; // Change default display page.			
 			ashtViewModelFactory_ = ashtViewModelFactory;
 			ServicePanel = ashtViewModelFactory.CreateClientServicePanelViewModel();
 			AlarmBar = ashtViewModelFactory.CreateClientAlarmBarViewModel();
@@ -174,7 +174,7 @@ namespace Tallavel.Access.Client.ViewModels.MainPages
 			var clientMode = ClientMode.Extended;
 			switch (requestedWorkPageContent)
 			{
-				case WorkPageContent.Default: // Return to journal.
+				case WorkPageContent.None: // Return to journal.
 					clientMode = ClientMode.Default;
 					// Default has no work page, so null is returned and the layout falls back to
 					// Default.
@@ -183,22 +183,22 @@ namespace Tallavel.Access.Client.ViewModels.MainPages
 				case WorkPageContent.Settings:
 					requestedViewModel = ashtViewModelFactory_.CreateClientSettingsWorkPageViewModel();
 					break;
-				case WorkPageContent.Contacts:
+				case WorkPageContent.ClientInfo:
 					requestedViewModel = ClientSharedViewModelFactory.CreateClientInfoWorkPageViewModel();
 					break;
-				case WorkPageContent.OpenJournal:
+				case WorkPageContent.Communication:
 					requestedViewModel = ashtViewModelFactory_.CreateClientCommunicationWorkPageViewModel();
 					break;
-				case WorkPageContent.IntercomVideo:
+				case WorkPageContent.Camera:
 					requestedViewModel = ashtViewModelFactory_.CreateClientVideoWorkPageViewModel();
 					break;
-				case WorkPageContent.SystemFunctions:
+				case WorkPageContent.System:
 					requestedViewModel = ashtViewModelFactory_.CreateSystemFunctionsWorkPageViewModel();
 					break;
 				case WorkPageContent.Automation:
 					requestedViewModel = ClientSharedViewModelFactory.CreateAutomationWorkPageViewModel();
 					break;
-				case WorkPageContent.Addressbook:
+				case WorkPageContent.Contacts:
 					requestedViewModel = ClientSharedViewModelFactory.CreateAddressBookWorkPageViewModel();
 					break;
 				case WorkPageContent.Journal:
@@ -223,14 +223,14 @@ namespace Tallavel.Access.Client.ViewModels.MainPages
 			var changeRequest = requestedPageContent;
 			// For example, Escape from Settings requests Default. A second Escape while already on
 			// Default becomes OpenJournal, which then sets Extended below.
-			if (requestedPageContent == WorkPageContent.Default && WorkPageViewController.CurrentContent == DefaultCurrentContent)
-				changeRequest = WorkPageContent.OpenJournal; // Change journal for second Escape key to close active work page.
+			if (requestedPageContent == WorkPageContent.None && WorkPageViewController.CurrentContent == DefaultCurrentContent)
+				changeRequest = WorkPageContent.Communication; // Change journal for second Escape key to close active work page.
 
 			Logger.Info("Requesting WorkPage '{0}' to be opened.", changeRequest);
 			WorkPageViewController.ChangeWorkPageContent(changeRequest);
 
 			// The mode follows the rewritten request, not the requested content.
-			if (changeRequest == WorkPageContent.Default)
+			if (changeRequest == WorkPageContent.None)
 				clientModeHandler_.CurrentClientMode = ClientMode.Default;
 			else
 				clientModeHandler_.CurrentClientMode = ClientMode.Extended;

@@ -3,6 +3,7 @@ using Ninject.Extensions.Logging;
 using Tallavel.Access.Client.Handler;
 using Tallavel.Access.Client.Handler.ClientModeHandler;
 using Tallavel.Access.ClientShared.Controller;
+using Tallavel.Access.ClientShared.Controller.MasterPageViewController;
 using Tallavel.Access.ClientShared.ViewModels;
 using Tallavel.Access.ClientShared.ViewModels.MainPages;
 using Tallavel.Access.ClientShared.ViewModels.Settings;
@@ -169,13 +170,13 @@ namespace Tallavel.Access.Client.ViewModels.MainPages
 		// Methods.
 		#region Methods.
 
-		protected override void MasterPageViewController_MasterPageUpdateRequested(object sender, MasterPageViewController.MasterPageUpdateRequestedEventArgs e)
+		protected override void MasterPageViewController_MasterPageUpdateRequested(object sender, MasterPageUpdateRequestedEventArgs e)
 		{
 			// Runs on the UI thread. The base call comes last, so it already sees the new main
 			// content and IsLoggedIn set to true.
 			Dispatcher.InvokeAsync(() =>
 			{
-				if (e.RequestedMasterPage == MasterPageViewController.MasterPage.MainPage)
+				if (e.RequestedMasterPage == MasterPage.ContentPage)
 				{
 					// A fresh content page on every main-page request. The setter closes the
 					// previous one.
@@ -190,7 +191,7 @@ namespace Tallavel.Access.Client.ViewModels.MainPages
 					if (SharedData.AshtSettings.StartMinimized)
 						windowStateHandler_.RequestMinimize();
 				}
-				else if (e.RequestedMasterPage == MasterPageViewController.MasterPage.ClosingPage)
+				else if (e.RequestedMasterPage == MasterPage.LogOffPage)
 				{
 					// Leaving for the closing page drops the extended layout.
 					if (clientModeHandler_.CurrentClientMode == ClientMode.Extended)

@@ -9,6 +9,7 @@ using Tallavel.Access.DomainLogic.Handler;
 using Tallavel.Access.DomainLogic.Handler.SettingsHandler;
 using Tallavel.Access.DomainLogic.Miscellaneous;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging;
+using Messages = Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;
 using System.Windows.Threading;
 
 namespace Tallavel.Access.Client.ViewModels.Settings

@@ -33,7 +33,7 @@ namespace Tallavel.Access.Client.ViewModels.Settings
 			
 			// General settings is the initial item. The factory is assigned before this call
 			// because CreateWorkPageBaseViewModel reads it.
-			InitWorkItems(SettingsWorkPageItem.GeneralSettings);
+			InitWorkItems(SettingsWorkPageItem.General);
 		}
 
 		#endregion
@@ -70,16 +70,16 @@ namespace Tallavel.Access.Client.ViewModels.Settings
 		{
 			switch (requestedViewModel)
 			{
-				case SettingsWorkPageItem.CameraSettings:
+				case SettingsWorkPageItem.Camera:
 					return ashtViewModelFactory_.CreateClientCameraSettingsWorkItemPageViewModel();
 
-				case SettingsWorkPageItem.RingtoneSettings:
+				case SettingsWorkPageItem.RingTone:
 					return ashtViewModelFactory_.CreateClientRingToneSettingsWorkItemPageViewModel();
 
-				case SettingsWorkPageItem.GeneralSettings:
+				case SettingsWorkPageItem.General:
 					return ashtViewModelFactory_.CreateClientGeneralSettingsWorkItemPageViewModel();
 
-				case SettingsWorkPageItem.AboutSettings:
+				case SettingsWorkPageItem.Communication:
 					return base.CreateWorkPageBaseViewModel(requestedViewModel);
 
 				// Any item other than the four listed throws.

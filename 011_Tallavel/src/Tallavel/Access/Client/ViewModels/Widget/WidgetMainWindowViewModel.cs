@@ -219,7 +219,7 @@ namespace Tallavel.Access.Client.ViewModels.Widget
             // which closes the widget page.
             dispatcher_.InvokeAsync(() =>
             {
-                MainContentViewModel = e.RequestedMasterPage == MasterPage.WidgetView
+                MainContentViewModel = e.RequestedMasterPage == MasterPage.ContentPage
                     ? ashtViewModelFactory_.CreateClientWidgetViewModel()
                     : null;
             });

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Tallavel.Access.DomainLogic.Handler.VCardHandler;
-using Tallavel.Access.DomainLogic.ViewModel;
 
 namespace Tallavel.Access.Client.Views.Communication
 {

@@ -6,7 +6,6 @@ using System.Windows.Data;
 using Tallavel.Access.DomainLogic.Handler.AutomationHandler;
 using Tallavel.Access.DomainLogic.Handler.AwayHandler;
 using Tallavel.Access.DomainLogic.Handler.VCardHandler;
-using Tallavel.Access.DomainLogic.ViewModel;
 
 namespace Tallavel.Access.Client.Views.Communication
 {

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Tallavel.Access.ClientShared.ViewModels.Journal;
 using Tallavel.Access.DomainLogic.Handler;
+using CallDetailRecordHandler = Tallavel.Access.DomainLogic.Handler.CallDetailRecordHandler;
 
 namespace Tallavel.Access.Client.Views.Journal;
 
@@ -70,7 +71,7 @@ public partial class CallDetailRecordWorkItemPageView : UserControl
         switch (comboBox.SelectedIndex)
         {
             case 1:
-                textSearchColumn_ = SearchColumnFilter.ContactName;
+                textSearchColumn_ = SearchColumnFilter.Name;
                 break;
 
             case 2:
@@ -152,7 +153,7 @@ public partial class CallDetailRecordWorkItemPageView : UserControl
                     return false;
         }
 
-        if (textSearchColumn_.Equals(SearchColumnFilter.All) || textSearchColumn_.Equals(SearchColumnFilter.ContactName))
+        if (textSearchColumn_.Equals(SearchColumnFilter.All) || textSearchColumn_.Equals(SearchColumnFilter.Name))
         {
             // Empty search text keeps every item that passed the direction filter.
             if (string.IsNullOrEmpty(textFilter_))

@@ -8,6 +8,8 @@ using Tallavel.Access.ClientShared.ViewModels.Journal;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.ControlLibrary.Converters;
 using Tallavel.Access.DomainLogic.Handler;
+using VoiceMailRecordHandler = Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler;
+using DateTimeConverter = Tallavel.Access.ControlLibrary.Converters.DateTimeConverter;
 
 namespace Tallavel.Access.Client.Views.Journal;
 
@@ -129,7 +131,7 @@ public partial class VoiceMailRecordWorkItemPageView : UserControl
             return false;
 
         // IndexOf returns 0 for empty text, so empty search text matches every name.
-        if (searchColumn_.Equals(SearchColumnFilter.All) || searchColumn_.Equals(SearchColumnFilter.ContactName))
+        if (searchColumn_.Equals(SearchColumnFilter.All) || searchColumn_.Equals(SearchColumnFilter.Name))
             return record.DisplayName.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
 
         if (searchColumn_.Equals(SearchColumnFilter.All) || searchColumn_.Equals(SearchColumnFilter.Number))

@@ -1,7 +1,6 @@
 using Ninject;
 using Tallavel.Access.Client.Handler.ClientModeHandler;
 using Tallavel.Access.Client.ViewModels.MainPages;
-using Tallavel.Access.Client.Views.TaskBar;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.ControlLibrary.Other;
 using Tallavel.Access.DomainLogic.Controller;

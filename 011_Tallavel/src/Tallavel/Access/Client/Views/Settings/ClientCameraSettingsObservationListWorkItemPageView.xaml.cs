@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Tallavel.Access.DomainLogic.Handler.CameraHandler;
+using Tallavel.Access.WebSocketModule.Services.VideoService;
 
 namespace Tallavel.Access.Client.Views.Settings
 {
