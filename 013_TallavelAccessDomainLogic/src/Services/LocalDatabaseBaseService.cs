@@ -1,3 +1,4 @@
+using System.IO;
 using LiteDB;
 using Ninject.Extensions.Logging;
 using Tallavel.Access.DomainLogic.ComponentModel;
@@ -26,6 +27,8 @@ namespace Tallavel.Access.DomainLogic.Services
 		/// </summary>
 		protected LiteDatabase GetLiteDatabase()
 		{
+			// On a first start nothing has made the data folder yet, and LiteDB makes only the file.
+			Directory.CreateDirectory(AppCommons.GetLocalDataFolder());
 
 			var connectionString = new ConnectionString
 			{
