@@ -24,5 +24,11 @@ namespace Tallavel.Access.BusinessLogic.SubscriptionHandling
         DoorVideoStatus,
 
         CallDetails,
+
+        // The camera subscription kept under the "_DVS" key.
+        Camera = DoorVideoStatus,
+
+        // The automation (switch contact) subscription, as the softphone names it.
+        Automation = SwitchContact,
     }
 }

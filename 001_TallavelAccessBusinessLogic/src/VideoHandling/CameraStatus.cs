@@ -7,5 +7,14 @@ namespace Tallavel.Access.BusinessLogic.VideoHandling
     {
         Blocked = 0,
         Unblocked = 1,
+
+        // A connected camera is unblocked, any other is blocked.
+        Online = Unblocked,
+        Offline = Blocked,
+
+        // Names the video pages use.
+        Activated = Unblocked,
+        Deactivated = Blocked,
+        Unavailable = Blocked,
     }
 }

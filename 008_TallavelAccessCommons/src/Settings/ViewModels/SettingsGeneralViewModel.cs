@@ -7,10 +7,11 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using AutostartManagement;
+using Tallavel.Access.Utilities.Autostart;
 using Gu.Localization;
 using Tallavel.Access.BusinessLogic;
 using Tallavel.Access.BusinessLogic.ConfigurationHandling;
+using Tallavel.Access.BusinessLogic.ConfigurationHandling.SettingsFiles;
 using Tallavel.Access.BusinessLogic.SessionHandling;
 using Tallavel.Access.Commons.Other;
 using Tallavel.Access.Commons.TallavelConnect.ViewModels;
@@ -663,7 +664,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
         public override void PageWillBeOpened()
         {
             // Settings are loaded first because Language and Theme are read by the next two steps.
-            this.settingsHandler.Load(AvailableSetting.ApplicationSettings);
+            this.settingsHandler.Load(AvailableSetting.Application);
 
             InitLanguageSettings();
             // Any theme string other than the dark name, including an empty one, counts as bright.
@@ -689,7 +690,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
         {
             // Settings are saved before listeners are told that everything changed, so listeners
             // see the saved values.
-            this.settingsHandler.Save(AvailableSetting.ApplicationSettings);
+            this.settingsHandler.Save(AvailableSetting.Application);
             this.applicationStateHandler.OnSettingsChanged(ChangedSetting.All);
 
             base.PageWillBeClosed();

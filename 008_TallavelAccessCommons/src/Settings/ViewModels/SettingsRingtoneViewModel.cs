@@ -9,7 +9,6 @@ using Tallavel.Access.BusinessLogic.ContactHandling;
 using Tallavel.Access.ControlLibrary.Commands;
 using Tallavel.Access.Logging;
 using Tallavel.Access.Commons.TallavelConnect.ViewModels;
-using Tallavel.Access.Utilities.Extensions;
 
 namespace Tallavel.Access.Commons.Settings.ViewModels
 {
@@ -255,7 +254,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
         {
             // Settings are loaded before InitAudioDevices raises SelectedRenderDevice, so the view
             // reads the loaded device.
-            this.settingsHandler.Load(AvailableSetting.Ringtone);
+            this.settingsHandler.Load(AvailableSetting.Audio);
             this.InitAudioDevices();
 
             logger.Debug("Loading mappings and available ring tones");
@@ -311,7 +310,7 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
             // Cleared before Save, so binding updates during teardown are not written into the
             // settings being saved.
             this.IsLoaded = false;
-            this.settingsHandler.Save(AvailableSetting.Ringtone);
+            this.settingsHandler.Save(AvailableSetting.Audio);
             this.ringToneHandler.StopRingTone(string.Empty);
 
             this.SystemMappings.ToList().AddRange(this.UniqueMappings.Where(um => um.SelectedContactViewModel != null).Select(vm => vm.RingtoneViewModel));
