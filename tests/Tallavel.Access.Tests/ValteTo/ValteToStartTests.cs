@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Ninject;
 using Ninject.Extensions.Factory;
 using Tallavel.Access.BusinessLogic;
@@ -37,7 +38,13 @@ namespace Tallavel.Access.Tests.ValteTo
             {
                 LoadExtensions = true,
                 UseReflectionBasedInjection = true,
-                ExtensionSearchPatterns = new[] { "Ninject.Extensions.Logging.NLog4.dll", "Tallavel.*.dll" },
+                // The Tallavel.*.dll of ValteTo's program folder: the test folder also holds the other
+                // programs' assemblies, whose view modules bind windows.
+                ExtensionSearchPatterns = new[] { "Ninject.Extensions.Logging.NLog4.dll" }.Concat(new[]
+                {
+                    "BusinessLogic", "Commons", "ControlLibrary", "DataPlugin", "FenlarioPlugin", "Localization",
+                    "Logging", "SipPlugin", "Utilities", "VideoPlugin",
+                }.Select(name => $"Tallavel.Access.{name}.dll")).ToArray(),
             };
             var kernel = new StandardKernel(settings);
             kernel.Load<FuncModule>();
