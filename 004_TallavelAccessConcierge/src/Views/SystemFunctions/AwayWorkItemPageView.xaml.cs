@@ -5,6 +5,7 @@ using System.Windows;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.DomainLogic.Handler;
 using Tallavel.Access.DomainLogic.Handler.AwayHandler;
+using VCardHandler = Tallavel.Access.DomainLogic.Handler.VCardHandler;
 
 namespace Tallavel.Access.Concierge.Views.SystemFunctions
 {
@@ -219,7 +220,7 @@ namespace Tallavel.Access.Concierge.Views.SystemFunctions
             }
 
             _contentLoaded = true;
-            var resourceLocater = new System.Uri("/ASC;component/views/systemfunctions/awayworkitempageview.xaml", System.UriKind.Relative);
+            var resourceLocater = new System.Uri("/Tallavel.Access.Concierge;component/views/systemfunctions/awayworkitempageview.xaml", System.UriKind.Relative);
 
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
