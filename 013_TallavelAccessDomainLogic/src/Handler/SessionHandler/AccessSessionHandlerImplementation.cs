@@ -884,6 +884,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     case CallSessionStatus.Ringing:
                     case CallSessionStatus.AwaitingAcknowledge:
                     case CallSessionStatus.Established:
+                    case CallSessionStatus.OnHold:
                         sipTelephonyService_.EndCall( session.Id );
                         break;
                     case CallSessionStatus.AwaitingRejection:

@@ -32,18 +32,18 @@ namespace Tallavel.SIP.Client.Services.CallHandling
         OnHold,
 
         /// <summary>
-        /// The call has been answered; its connection is being set up.
+        /// The call has been answered and is connected: another name of <see cref="Online"/>.
         /// </summary>
-        Established,
+        Established = Online,
 
         /// <summary>
         /// The call waits for the remote party to acknowledge it.
         /// </summary>
-        AwaitingAcknowledge,
+        AwaitingAcknowledge = 5,
 
         /// <summary>
-        /// An incoming call not yet answered; closing it means rejecting it.
+        /// An incoming call not yet answered, whose closing means rejecting it: another name of <see cref="Ring"/>.
         /// </summary>
-        AwaitingRejection
+        AwaitingRejection = Ring
     }
 }
