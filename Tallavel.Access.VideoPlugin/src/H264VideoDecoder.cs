@@ -143,56 +143,12 @@ namespace Tallavel.Access.VideoPlugin
             }
         }
 
-        /// <summary>
-        /// Datagrams that are not RTP are dropped; when the sender's SSRC changes, the stream
-        /// starts anew and the jitter buffer is emptied.
-        /// </summary>
-        private async Task ReceiveLoopAsync(UdpClient client, SmartJitterBuffer<RtpFrame> jitterBuffer, CancellationToken token)
+        private Task ReceiveLoopAsync(UdpClient client, SmartJitterBuffer<RtpFrame> jitterBuffer, CancellationToken token)
         {
-            uint? ssrc = null;
-
-            while (!token.IsCancellationRequested)
-            {
-                UdpReceiveResult result;
-                try
-                {
-                    result = await client.ReceiveAsync(token).ConfigureAwait(false);
-                }
-                catch (Exception ex) when (ex is OperationCanceledException || ex is ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (SocketException ex)
-                {
-                    // An ICMP port unreachable of an earlier send shows up here on Windows; the
-                    // socket stays usable.
-                    if (ex.SocketErrorCode == SocketError.ConnectionReset)
-                    {
-                        continue;
-                    }
-
-                    logger.Error(ex, "Decoder '{0}': receiving failed, no more video.", Id);
-                    return;
-                }
-
-                if (!RtpFrame.TryParse(result.Buffer, result.Buffer.Length, out var frame))
-                {
-                    continue;
-                }
-
-                if (ssrc != frame.Ssrc)
-                {
-                    if (ssrc != null)
-                    {
-                        logger.Info("Decoder '{0}': SSRC changed from '{1}' to '{2}', new stream.", Id, ssrc, frame.Ssrc);
-                        jitterBuffer.Clear();
-                    }
-
-                    ssrc = frame.Ssrc;
-                }
-
-                jitterBuffer.Add(frame);
-            }
+            return RtpUdpReceiver.ReceiveAsync(client, jitterBuffer, token,
+                dropped => { },
+                (oldSsrc, newSsrc) => logger.Info("Decoder '{0}': SSRC changed from '{1}' to '{2}', new stream.", Id, oldSsrc, newSsrc),
+                ex => logger.Error(ex, "Decoder '{0}': receiving failed, no more video.", Id));
         }
 
         private void DecodeLoop(SmartJitterBuffer<RtpFrame> jitterBuffer, CancellationToken token)

@@ -118,53 +118,12 @@ namespace Tallavel.Access.VideoReceiverModule.DomainLogic
                 isDisposed_ = true;
         }
 
-        private async Task ReceiveLoopAsync(UdpClient client, CancellationToken token)
+        private Task ReceiveLoopAsync(UdpClient client, CancellationToken token)
         {
-            uint? ssrc = null;
-
-            while (!token.IsCancellationRequested)
-            {
-                UdpReceiveResult result;
-                try
-                {
-                    result = await client.ReceiveAsync(token).ConfigureAwait(false);
-                }
-                catch (Exception ex) when (ex is OperationCanceledException || ex is ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (SocketException ex)
-                {
-                    // An ICMP port unreachable of an earlier send shows up here on Windows; the
-                    // socket stays usable.
-                    if (ex.SocketErrorCode == SocketError.ConnectionReset)
-                        continue;
-
-                    logger_.Error(ex, "Receiver [{0}]: receiving failed, receiver ends.", Id);
-                    return;
-                }
-
-                var datagram = result.Buffer;
-                if (!RtpFrame.TryParse(datagram, datagram.Length, out var frame))
-                {
-                    logger_.Trace("Receiver [{0}]: dropped {1} bytes from [{2}], not RTP.", Id, datagram.Length,
-                        result.RemoteEndPoint);
-                    continue;
-                }
-
-                if (ssrc != frame.Ssrc)
-                {
-                    if (ssrc != null)
-                    {
-                        logger_.Info("Receiver [{0}]: SSRC changed from [{1}] to [{2}], new stream.", Id, ssrc, frame.Ssrc);
-                        JitterBuffer.Clear();
-                    }
-
-                    ssrc = frame.Ssrc;
-                }
-
-                JitterBuffer.Add(frame);
-            }
+            return RtpUdpReceiver.ReceiveAsync(client, JitterBuffer, token,
+                dropped => logger_.Trace("Receiver [{0}]: dropped {1} bytes from [{2}], not RTP.", Id, dropped.Buffer.Length, dropped.RemoteEndPoint),
+                (oldSsrc, newSsrc) => logger_.Info("Receiver [{0}]: SSRC changed from [{1}] to [{2}], new stream.", Id, oldSsrc, newSsrc),
+                ex => logger_.Error(ex, "Receiver [{0}]: receiving failed, receiver ends.", Id));
         }
     }
 }
