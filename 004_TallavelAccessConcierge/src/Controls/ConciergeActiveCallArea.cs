@@ -15,7 +15,7 @@ namespace Tallavel.Access.Concierge.Controls
         /// </summary>
         public static readonly DependencyProperty IsSendVideoAvailableProperty =
             DependencyProperty.Register("IsSendVideoAvailable", typeof(bool), typeof(ConciergeActiveCallArea),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
 
         public static readonly DependencyProperty ToggleDoorVideoForwardingCommandProperty =
             DependencyProperty.Register("ToggleDoorVideoForwardingCommand", typeof (ICommand), typeof (ConciergeActiveCallArea),
@@ -35,11 +35,11 @@ namespace Tallavel.Access.Concierge.Controls
 
         public static readonly DependencyProperty IsDoorVideoForwardingAvailableProperty =
             DependencyProperty.Register("IsDoorVideoForwardingAvailable", typeof(bool), typeof(ConciergeActiveCallArea),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
 
         public static readonly DependencyProperty IsDoorVideoForwardingActiveProperty =
             DependencyProperty.Register("IsDoorVideoForwardingActive", typeof(bool), typeof(ConciergeActiveCallArea),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
 
         public bool IsSendVideoAvailable
         {
