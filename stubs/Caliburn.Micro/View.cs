@@ -1,6 +1,7 @@
 // Stand-in for the View.Model attached property of Caliburn.Micro (not served by NuGet), written for this project
 // from its XAML: a content control shows the view of the model it is given, found by Caliburn's naming
-// convention (the view of "XyzViewModel" is the class "XyzView").
+// convention (the view of "XyzViewModel" is the class "XyzView"). An implicit DataTemplate found for the model's
+// type wins over that lookup: the host then shows the model itself and WPF applies the template.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -29,6 +30,12 @@ namespace Caliburn.Micro
             }
 
             var model = e.NewValue;
+            if (model is not UIElement && HasDataTemplate(host, model))
+            {
+                host.Content = model;
+                return;
+            }
+
             var view = model as UIElement ?? LocateView(model);
             if (view is FrameworkElement element && !ReferenceEquals(view, model))
             {
@@ -36,6 +43,20 @@ namespace Caliburn.Micro
             }
 
             host.Content = view ?? model;
+        }
+
+        /// <summary>True if an implicit DataTemplate for the model's type (or a base type) is found from the host.</summary>
+        private static bool HasDataTemplate(FrameworkElement host, object model)
+        {
+            for (var type = model?.GetType(); type != null && type != typeof(object); type = type.BaseType)
+            {
+                if (host.TryFindResource(new DataTemplateKey(type)) is DataTemplate)
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         /// <summary>

@@ -3,6 +3,7 @@
 // trace output; it puts no icon into the notification area.
 using System.Diagnostics;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 
@@ -23,6 +24,9 @@ namespace Hardcodet.Wpf.TaskbarNotification
         public static readonly DependencyProperty IconSourceProperty =
             DependencyProperty.Register(nameof(IconSource), typeof(ImageSource), typeof(TaskbarIcon), new PropertyMetadata(null));
 
+        public static readonly DependencyProperty DoubleClickCommandProperty =
+            DependencyProperty.Register(nameof(DoubleClickCommand), typeof(ICommand), typeof(TaskbarIcon), new PropertyMetadata(null));
+
         public TaskbarIcon()
         {
             Visibility = Visibility.Collapsed;
@@ -33,6 +37,13 @@ namespace Hardcodet.Wpf.TaskbarNotification
         {
             get => (ImageSource)GetValue(IconSourceProperty);
             set => SetValue(IconSourceProperty, value);
+        }
+
+        /// <summary>Command run when the tray icon is double-clicked.</summary>
+        public ICommand DoubleClickCommand
+        {
+            get => (ICommand)GetValue(DoubleClickCommandProperty);
+            set => SetValue(DoubleClickCommandProperty, value);
         }
 
         /// <summary>Shows a balloon tip with the given title, message and symbol.</summary>
