@@ -57,7 +57,10 @@ namespace Tallavel.Access.Concierge
 
             // Check if an instance is already running.
             if (!ApplicationInstanceManager.CreateSingleInstance(SingleInstanceCallback))
+            {
+                Shutdown();
                 return;
+            }
 
             // The kernel has set the application type (Porter) already.
             var appSettings = Tallavel.Access.Concierge.Properties.Settings.Default;

@@ -89,7 +89,10 @@ namespace Tallavel.Access.Client
 
       // Check if an instance is already running.
       if (!ApplicationInstanceManager.CreateSingleInstance(SingleInstanceCallback))
+      {
+        Shutdown();
         return;
+      }
 
       var appSettings = Tallavel.Access.Client.Properties.Settings.Default;
       var appCommons = kernel_.Get<AppCommons>();
