@@ -489,8 +489,9 @@ namespace AccessServer
             return json;
         }).ToList();
 
+        /// <summary>An empty call field is pushed as null: the new clients read only that as "no calls" (the old ones read both).</summary>
         internal void PushCallField(string entityId) => Raise(new Push(PushKind.CallField, entityId, null, "CLIENT.UPDATED",
-            new JsonObject { ["target"] = "CALLFIELD", ["value"] = new JsonArray(CallFieldJson(entityId).ToArray<JsonNode>()) }));
+            new JsonObject { ["target"] = "CALLFIELD", ["value"] = CallField(entityId).Count == 0 ? null : new JsonArray(CallFieldJson(entityId).ToArray<JsonNode>()) }));
 
         /// <summary>A camera by its entity id or by its state point address (the old clients name it so).</summary>
         internal JsonObject? Camera(string? id) =>

@@ -102,7 +102,7 @@ namespace Tallavel.Access.Tests.WebSocket
         }
 
         [Fact]
-        public void CallFieldSubscriptionGetsTheCallsAndPushedUpdates()
+        public void CallFieldSubscriptionGetsTheCallsPushedUpdatesAndNoCallsOnceTheLastEnds()
         {
             LogOn();
             var telephony = agent_.TelephonyService;
@@ -116,6 +116,9 @@ namespace Tallavel.Access.Tests.WebSocket
             online["status"] = "ONLINE";
             server_.State.UpsertCall("1001", online);
             Assert.Equal(CallFieldStatus.Online, Assert.Single(Next(updates).CurrentCallField).Status);
+
+            server_.State.RemoveCall("1001", 17);
+            Assert.Empty(Next(updates).CurrentCallField);
         }
 
         [Fact]
