@@ -159,6 +159,15 @@ namespace Tallavel.Access.Tests.DataPlugin
             Assert.True(Download("vm8.wav").HasFailed);
         }
 
+        [Fact]
+        public void Download_after_one_requested_offline_is_answered()
+        {
+            connection_.AddAccessUser(user_);
+            kernel_.Get<IFileService>().DownloadFile(user_, UserTable.Voicemail, "vm7.wav");
+
+            Assert.False(Download("vm7.wav").HasFailed);
+        }
+
         private FileCompletedEventArgs Download(string file)
         {
             LogOn();

@@ -269,7 +269,7 @@ namespace Tallavel.Access.DataPlugin.Services.FileService
                 {
                     Logger.Warn($"AccessUser '{accessUser.Id}' is not connected, no file action possible.");
 
-                    return;
+                    continue;
                 }
 
                 IWebSocketWrapper webSocketWrapper = WebSocketContainer.GetWebSocketWrapper(accessUser);
