@@ -38,6 +38,9 @@ namespace AccessServer
         private readonly HashSet<string> tables = new HashSet<string>();
         private bool contacts;
         private bool cameraList;
+        // An older client (010): it logs on with its client info type, which carries more than the new
+        // clients' sessionId, account and password; both generations use /a5/ and subprotocol access5.
+        private bool older;
         private string closeReason = "Closed by the server";
         private string sessionLanguage = "de";
         // The request being answered.
@@ -167,7 +170,34 @@ namespace AccessServer
                 ["command"] = envelopeCommand, ["session"] = SessionId, ["guid"] = envelopeGuid,
                 ["language"] = envelopeLanguage, ["status"] = status
             };
+            if (older && data != null)
+            {
+                data = data.DeepClone();
+                ToOlderNames(data);
+            }
             return "{\"meta\":" + meta.ToJsonString() + ",\"data\":" + (data?.ToJsonString() ?? "null") + "}";
+        }
+
+        /// <summary>
+        /// The state holds the new clients' contact types; the older clients' converters read the contact "type"
+        /// and "remoteClass" alike but for door stations, which they name "door" where the new ones read "entrance".
+        /// </summary>
+        private static void ToOlderNames(JsonNode? node)
+        {
+            if (node is JsonArray array)
+            {
+                foreach (var item in array)
+                {
+                    ToOlderNames(item);
+                }
+            }
+            else if (node is JsonObject obj)
+            {
+                foreach (var (key, value) in obj.ToArray())
+                {
+                    if (key is "type" or "remoteClass" && Json.Str(value) == "entrance") obj[key] = "door"; else ToOlderNames(value);
+                }
+            }
         }
 
         /// <summary>Answers the request being handled: its command and guid, this session, and the status.</summary>
@@ -268,6 +298,7 @@ namespace AccessServer
                            && string.Equals(Json.Str(data["password"]), expected, StringComparison.OrdinalIgnoreCase);
             LogOff();
             User = accepted ? user : null;
+            older = data.Any(field => field.Key is not ("sessionId" or "account" or "password"));
             sessionLanguage = language;
             Reply(accepted);
             if (accepted)
