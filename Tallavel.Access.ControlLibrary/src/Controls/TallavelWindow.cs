@@ -74,11 +74,13 @@ namespace Tallavel.Access.ControlLibrary.Controls
         /// <summary>Style for the widget view of the softphone (null: the default style).</summary>
         public Style WidgetStyle { get; set; }
 
-        /// <summary>Closes the window without asking.</summary>
+        /// <summary>
+        /// Closes the window without asking. The confirmation stays shown during the close (an override of
+        /// <see cref="OnClosing"/> reads it as confirmed) and is dropped once the close goes on.
+        /// </summary>
         public void ForceClose()
         {
             forceClose_ = true;
-            CheckForClose = Visibility.Collapsed;
             Close();
         }
 

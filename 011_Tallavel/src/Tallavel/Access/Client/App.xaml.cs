@@ -153,6 +153,9 @@ namespace Tallavel.Access.Client
       Properties["Tallavel Connect Bright Skin"] = Application.LoadComponent(new Uri(
         "/Tallavel.Access.ControlLibrary;Component/Themes/TallavelConnect.BrightSkin.xaml",
         UriKind.Relative)) as ResourceDictionary;
+      // Both skins carry the view templates of App.xaml, which a skin would otherwise replace.
+      foreach (var skin in new[] { "Tallavel Connect Dark Skin", "Tallavel Connect Bright Skin" })
+        ((ResourceDictionary)Properties[skin]).MergedDictionaries.Add(Resources);
 
       var theme = settingsHandler.ApplicationSettings.Theme;
       if (!string.IsNullOrEmpty(theme))

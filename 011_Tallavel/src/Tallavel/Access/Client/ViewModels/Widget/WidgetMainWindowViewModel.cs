@@ -219,6 +219,7 @@ namespace Tallavel.Access.Client.ViewModels.Widget
             // which closes the widget page.
             dispatcher_.InvokeAsync(() =>
             {
+                IsLoggedIn = e.RequestedMasterPage == MasterPage.ContentPage;
                 MainContentViewModel = e.RequestedMasterPage == MasterPage.ContentPage
                     ? ashtViewModelFactory_.CreateClientWidgetViewModel()
                     : null;

@@ -25,7 +25,7 @@ namespace Tallavel.Access.Client.ViewModels.Workbench
         /// True only in the Control view while logged in. The two inputs change independently, so
         /// each change hook must raise this property.
         /// </summary>
-        public bool IsShortCutBarAvailable => clientModeHandler_.CurrentClientView == ClientView.Control && IsLoggedIn;
+        public bool IsShortCutBarAvailable => clientModeHandler_.CurrentClientView == ClientView.MainWindow && IsLoggedIn;
 
         /// <summary>
         /// Login state is one input of IsShortCutBarAvailable, so its binding is refreshed after

@@ -1,12 +1,21 @@
+using System.Windows;
 using System.Windows.Controls;
+using Tallavel.Access.ClientShared.ViewModels.MainPages;
 
 namespace Tallavel.Access.Client.Views.MainPages
 {
   public partial class ClientLogOnPageView : UserControl
   {
     /// <summary>
-    /// The code-behind only loads the XAML; this view has no logic of its own.
+    /// The code-behind loads the XAML and hands the password on.
     /// </summary>
     public ClientLogOnPageView() => InitializeComponent();
+
+    private void PwdPasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e)
+    {
+      // A PasswordBox cannot bind: the typed password is handed to the view model.
+      if (DataContext is LogOnPageViewModel viewModel)
+        viewModel.Password = PwdPasswordBox.Password;
+    }
   }
 }

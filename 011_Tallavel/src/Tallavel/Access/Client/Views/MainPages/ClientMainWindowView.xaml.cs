@@ -118,6 +118,12 @@ namespace Tallavel.Access.Client.Views.MainPages
       clientModeHandler_.CurrentClientView = ClientView;
     }
 
+    private void ClientMainWindowView_OnLoaded(object sender, RoutedEventArgs e)
+    {
+      // The loaded main window starts the page sequence (log-on or update page first).
+      ClientDataContext.MainWindowLoadedCommand?.Execute(null);
+    }
+
     protected override void PrepareSize()
     {
       // Only the widget has its size pinned. Min and Max are equal so the widget cannot be

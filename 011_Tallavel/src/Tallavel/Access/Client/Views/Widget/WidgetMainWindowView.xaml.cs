@@ -81,14 +81,14 @@ namespace Tallavel.Access.Client.Views.Widget
       
       if (ClientView == ClientView.Widget && !sharedData_.AshtSettings.CloseToTray)
       {
-        ClientView = ClientView.Home;
+        ClientView = ClientView.MainWindow;
         
         logger_.Debug("Direct close has been requested in the widget.");
         windowStateHandler_.RequestClose();
       }
       base.OnClosing(e);
 
-      // In the direct-close branch ClientView is already Home, so this hide request returns early;
+      // In the direct-close branch ClientView is already MainWindow, so this hide request returns early;
       // otherwise the widget is minimized.
       WindowStateHandler__HideMainWindowRequested(windowStateHandler_, EventArgs.Empty);
     }
@@ -108,7 +108,7 @@ namespace Tallavel.Access.Client.Views.Widget
           RestoreLocation();
           ShowWindow();
         }
-        else if (ClientView == ClientView.Home)
+        else if (ClientView == ClientView.MainWindow)
         {
           logger_.Debug("MainWindow has been requested, hiding Widget");
           // The position is kept only in the field, so switching back to the widget reopens it

@@ -17,5 +17,14 @@ namespace Tallavel.Access.Client.Views.Workbench
       InitializeComponent();
     }
     #endregion
+
+    /// <summary>
+    /// The entries act as commands (log off, away, redirection, help, about): the selection is cleared once
+    /// the list closes, so the same entry can be chosen again.
+    /// </summary>
+    private void ComboBox_OnDropDownClosed(object sender, System.EventArgs e)
+    {
+      ((ComboBox)sender).SelectedItem = null;
+    }
   }
 }
