@@ -78,6 +78,9 @@ namespace Tallavel.Access.ClientShared.ViewModels.Communication
         /// <inheritdoc />
         public override void PageOpening()
         {
+            // Opens the current work item (the contact list on the first opening).
+            base.PageOpening();
+
             // The settings value is copied on each opening. The header is raised separately
             // because it is computed and the EnableFavorites setter doesn't notify it.
             EnableFavorites = SharedData.ApplicationSettings.EnableFavorites;

@@ -35,8 +35,8 @@ namespace Tallavel.Access.Client.ViewModels.Settings
 
 		public override void PageOpening()
 		{
-			base.PageOpening();
 			InitWorkItems(CameraSettingsWorkPageItem.ClientCameraSettings);
+			base.PageOpening();
 		}
 
 		protected override WorkItemPageBaseViewModel CreateWorkPageBaseViewModel(CameraSettingsWorkPageItem requestedViewModel)

@@ -145,6 +145,12 @@ namespace Tallavel.Access.Client.Views.Automation
 
             filteredView_?.Refresh();
         }
+
+        private void AutomationObjectsList_OnMouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            // The item of the clicked row is switched; a click outside the rows hands on none.
+            (DataContext as ClientShared.ViewModels.Automation.AutomationWorkItemPageViewModel)?.RowDoubleClickCommand?.Execute((e.OriginalSource as FrameworkElement)?.DataContext);
+        }
         #endregion
 
     }

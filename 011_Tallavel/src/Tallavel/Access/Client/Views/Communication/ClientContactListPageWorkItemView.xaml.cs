@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
+using Tallavel.Access.ClientShared.ViewModels.Communication;
 using Tallavel.Access.DomainLogic.Handler.VCardHandler;
 
 namespace Tallavel.Access.Client.Views.Communication
@@ -157,7 +159,13 @@ namespace Tallavel.Access.Client.Views.Communication
             filteredView_?.Refresh();
         }
 
-       
+
+        private void ContactList_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            // The contact of the clicked row is called; a click outside the rows hands on no contact.
+            (DataContext as ContactListPageWorkItemViewModel)?.RowDoubleClickCommand?.Execute((e.OriginalSource as FrameworkElement)?.DataContext);
+        }
+
         #endregion
     }
 }

@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
+using Tallavel.Access.ClientShared.ViewModels.Communication;
 using Tallavel.Access.DomainLogic.Handler.AutomationHandler;
 using Tallavel.Access.DomainLogic.Handler.AwayHandler;
 using Tallavel.Access.DomainLogic.Handler.VCardHandler;
@@ -168,6 +170,12 @@ namespace Tallavel.Access.Client.Views.Communication
 
             return false;
             
+        }
+
+        private void GridUserFavorites_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            // The favourite of the clicked row is handed on; a click outside the rows hands on none.
+            (DataContext as FavoritesPageWorkItemViewModel)?.RowDoubleClickCommand?.Execute((e.OriginalSource as FrameworkElement)?.DataContext);
         }
         #endregion
 

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using Tallavel.Access.ClientShared.ViewModels.Journal;
 using Tallavel.Access.DomainLogic.Handler;
 using CallDetailRecordHandler = Tallavel.Access.DomainLogic.Handler.CallDetailRecordHandler;
@@ -47,8 +48,29 @@ public partial class CallDetailRecordWorkItemPageView : UserControl
             CallList.SelectAll();
     }
 
+    private CallDetailRecordWorkItemPageViewModel ViewModel => DataContext as CallDetailRecordWorkItemPageViewModel;
+
     private void JournalCallSave_OnClick(object sender, RoutedEventArgs e)
     {
+        // Exports the selected records to a CSV file the user picks.
+        ViewModel?.ExportCallDetailRecordsCommand.Execute(null);
+    }
+
+    private void CallList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // Export and delete act on this list of the selected records.
+        if (ViewModel is { } viewModel)
+            viewModel.SelectedCallDetailRecords = CallList.SelectedItems;
+    }
+
+    private void CallList_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+    {
+        ViewModel?.RowDoubleClickCommand?.Execute(null);
+    }
+
+    private void CallList_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+    {
+        ViewModel?.ContextActionsOpeningCommand?.Execute((e.OriginalSource as FrameworkElement)?.DataContext);
     }
 
     private void TextBoxBase_OnTextChanged(object sender, TextChangedEventArgs e)

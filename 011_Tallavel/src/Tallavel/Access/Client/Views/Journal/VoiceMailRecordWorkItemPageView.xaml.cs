@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using Tallavel.Access.ClientShared.ViewModels.Journal;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.ControlLibrary.Converters;
@@ -55,6 +56,20 @@ public partial class VoiceMailRecordWorkItemPageView : UserControl
             VoicemailList.SelectAll();
     }
      
+    private VoiceMailRecordWorkItemPageViewModel ViewModel => DataContext as VoiceMailRecordWorkItemPageViewModel;
+
+    private void VoicemailList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // Delete acts on this list of the selected records.
+        if (ViewModel is { } viewModel)
+            viewModel.SelectedVoiceMailRecords = VoicemailList.SelectedItems;
+    }
+
+    private void VoicemailList_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+    {
+        ViewModel?.RowDoubleClickCommand?.Execute(null);
+    }
+
     private void SearchTextTextBox_OnTextChanged(object sender, TextChangedEventArgs e)
     {
         if (sender is not TextBox textBox)

@@ -129,5 +129,12 @@ namespace Tallavel.Access.Client.Views.Settings
 
         #endregion
 
+
+        // Before the context menu opens it is filled for the camera under the mouse (move up/down, scan list).
+        private void LiveModeCameraList_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            (DataContext as ClientShared.ViewModels.Settings.CameraSettingsListSubWorkItemPageViewModel)?.ContextActionsOpeningCommand?.Execute(
+                (e.OriginalSource as System.Windows.FrameworkElement)?.DataContext);
+        }
     }
 }

@@ -123,5 +123,11 @@ namespace Tallavel.Access.Client.Views.SystemFunctions
       // Case-insensitive substring match using the invariant culture.
       return statePoint.DisplayName.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
     }
+
+    private void DoNotDisturbListing_OnMouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    {
+      // The point of the clicked row is toggled; a click outside the rows hands on none.
+      (DataContext as ClientShared.ViewModels.SystemFunctions.AwayWorkItemPageViewModel)?.RowDoubleClickCommand?.Execute((e.OriginalSource as FrameworkElement)?.DataContext);
+    }
   }
 }

@@ -31,5 +31,12 @@ namespace Tallavel.Access.Client.Views.Video
         CaptureList.SelectAll();
       }
     }
+
+    private void CaptureList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+      // Delete acts on this list of the selected images; setting it refreshes the buttons' states.
+      if (DataContext is ClientShared.ViewModels.Video.ImageMemoryPageWorkItemViewModel viewModel)
+        viewModel.SelectedImageMemoryViewModelList = CaptureList.SelectedItems;
+    }
   }
 }
