@@ -75,8 +75,8 @@ namespace Tallavel.Access.ControlLibrary.Controls
         public Style WidgetStyle { get; set; }
 
         /// <summary>
-        /// Closes the window without asking. The confirmation stays shown during the close (an override of
-        /// <see cref="OnClosing"/> reads it as confirmed) and is dropped once the close goes on.
+        /// Closes the window without asking. The confirmation stays shown during the close, so an override of
+        /// <see cref="OnClosing"/> that reads it takes the close as confirmed.
         /// </summary>
         public void ForceClose()
         {
