@@ -102,6 +102,11 @@ namespace Tallavel.Access.Concierge
                 "/Tallavel.Access.ControlLibrary;Component/Themes/TallavelConnect.BrightSkin.xaml",
                 UriKind.Relative)) as ResourceDictionary;
 
+            // A skin replaces the application's resources (here and in the general settings), so
+            // each skin carries App.xaml's view templates.
+            foreach (var skin in new[] { "Tallavel Connect Dark Skin", "Tallavel Connect Bright Skin" })
+                (Properties[skin] as ResourceDictionary)?.MergedDictionaries.Add(Resources);
+
             var theme = settingsHandler.ApplicationSettings.Theme;
             Current.Resources = Current.Properties[string.IsNullOrEmpty(theme) ? appSettings.StartSkin : theme] as ResourceDictionary;
 

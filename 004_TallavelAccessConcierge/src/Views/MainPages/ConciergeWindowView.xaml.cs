@@ -21,7 +21,7 @@ namespace Tallavel.Access.Concierge.Views.MainPages
         private readonly IAccessSessionHandler sessionHandler_;
         private readonly ICallHandler callHandler_;
         private readonly IWindowStateHandler windowStateHandler_;
-        private readonly WindowState previousWindowState_;
+        private WindowState previousWindowState_;
 
         #endregion
 
@@ -77,12 +77,21 @@ namespace Tallavel.Access.Concierge.Views.MainPages
 
         #region Overrides
 
+        protected override void OnStateChanged(EventArgs e)
+        {
+            // Remembers the state Activate restores a minimized window to.
+            if (WindowState != WindowState.Minimized)
+                previousWindowState_ = WindowState;
+            base.OnStateChanged(e);
+        }
+
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
 
-            // The close is cancelled whenever DoClose returns false.
-            var shallClose = !DoClose();
+            // The close is cancelled whenever DoClose returns false; CloseImmediately skips the
+            // confirmation.
+            var shallClose = !(ConciergeDataContext?.CloseImmediately == true || DoClose());
             // While connected, the first close is cancelled, calls are ended and the session
             // disconnects; the window closes again once the session reports Disconnected, and that
             // second pass no longer finds a connected session.
@@ -114,7 +123,15 @@ namespace Tallavel.Access.Concierge.Views.MainPages
         #endregion
 
         #region Eventhandler
-        
+
+        /// <summary>
+        /// The loaded window starts the page sequence (the log-on page first).
+        /// </summary>
+        private void ConciergeWindowView_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ConciergeDataContext?.MainWindowLoadedCommand?.Execute(null);
+        }
+
         private void WindowStateHandler__ApplicationCloseRequested(
             object sender,
             EventArgs e)

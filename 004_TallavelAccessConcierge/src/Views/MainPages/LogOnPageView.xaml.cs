@@ -23,5 +23,18 @@ namespace Tallavel.Access.Concierge.Views.MainPages
         }
 
         #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// A PasswordBox cannot bind: the password is handed on to the view model here.
+        /// </summary>
+        private void PwdPasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is LogOnPageViewModel viewModel)
+                viewModel.Password = PwdPasswordBox.Password;
+        }
+
+        #endregion
     }
 }
