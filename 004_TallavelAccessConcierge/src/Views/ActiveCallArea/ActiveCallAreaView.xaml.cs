@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Threading;
 using Tallavel.Access.ClientShared.ViewModels.ActiveCallArea;
 
@@ -26,8 +27,33 @@ namespace Tallavel.Access.Concierge.Views.ActiveCallArea
             if (!(DataContext is ActiveCallAreaViewModel viewModel))
                 return;
 
+            // The view model shows the calls' video in the displays this view creates.
+            viewModel.VideoDisplayControl = SourceVideoDisplay;
+            viewModel.TargetVideoDisplayControl = TargetVideoDisplay;
+
             WeakEventManager<ActiveCallAreaViewModel, EventArgs>.AddHandler(viewModel, nameof(ActiveCallAreaViewModel.CallListChanged), ViewModelCallListChanged);
             WeakEventManager<ActiveCallAreaViewModel, EventArgs>.AddHandler(viewModel, nameof(ActiveCallAreaViewModel.ViewModelClosing), ViewModelClosing);
+        }
+
+        /// <summary>
+        /// A click selects the call of the panel (a held call is swapped in), a double click
+        /// accepts or ends it.
+        /// </summary>
+        private void CallPanel_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (!(DataContext is ActiveCallAreaViewModel viewModel) || !(sender is FrameworkElement panel))
+                return;
+
+            var command = e.ClickCount == 2 ? viewModel.DoubleClickCommand : viewModel.CallSelectedCommand;
+            command.Execute(panel.Tag);
+        }
+
+        /// <summary>
+        /// The menu lists the actions of the panel's call.
+        /// </summary>
+        private void CallPanel_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            (DataContext as ActiveCallAreaViewModel)?.ContextActionsOpeningCommand.Execute((sender as FrameworkElement)?.Tag);
         }
 
         /// <summary>

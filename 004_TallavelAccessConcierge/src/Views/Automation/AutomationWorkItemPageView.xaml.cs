@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
+using Tallavel.Access.ClientShared.ViewModels.Automation;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.DomainLogic.Handler.AutomationHandler;
 
@@ -26,6 +28,18 @@ namespace Tallavel.Access.Concierge.Views.Automation
         public AutomationWorkItemPageView()
         {
             InitializeComponent();
+        }
+
+        private AutomationWorkItemPageViewModel ViewModel => DataContext as AutomationWorkItemPageViewModel;
+
+        private void AutomationObjectsList_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ViewModel?.RowDoubleClickCommand?.Execute(AutomationObjectsList.SelectedItem);
+        }
+
+        private void AutomationObjectsList_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            ViewModel?.ContextActionsOpeningCommand?.Execute(AutomationObjectsList.SelectedItem);
         }
 
         /// <summary>

@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
+using Tallavel.Access.ClientShared.ViewModels.Communication;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.DomainLogic.Handler.AutomationHandler;
 using Tallavel.Access.DomainLogic.Handler.VCardHandler;
@@ -33,6 +35,18 @@ namespace Tallavel.Access.Concierge.Views.Communication
         public FavoritesPageWorkItemView()
         {
             InitializeComponent();
+        }
+
+        private FavoritesPageWorkItemViewModel ViewModel => DataContext as FavoritesPageWorkItemViewModel;
+
+        private void GridUserFavorites_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ViewModel?.RowDoubleClickCommand?.Execute(GridUserFavorites.SelectedItem);
+        }
+
+        private void GridUserFavorites_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            ViewModel?.ContextActionsOpeningCommand?.Execute(GridUserFavorites.SelectedItem);
         }
 
         /// <summary>

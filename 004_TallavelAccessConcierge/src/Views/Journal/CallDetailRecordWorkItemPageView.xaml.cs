@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using Tallavel.Access.ClientShared.ViewModels.Journal;
 using Tallavel.Access.ControlLibrary.Controls;
 using Tallavel.Access.DomainLogic.Handler.CallDetailRecordHandler;
@@ -55,6 +56,21 @@ namespace Tallavel.Access.Concierge.Views.Journal
         #endregion
 
         #region Functions
+
+        /// <summary>
+        /// The grid's selected items are the view model's selection list, which delete and export
+        /// act on.
+        /// </summary>
+        private void CallList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is CallDetailRecordWorkItemPageViewModel viewModel)
+                viewModel.SelectedCallDetailRecords = CallList.SelectedItems;
+        }
+
+        private void CallList_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as CallDetailRecordWorkItemPageViewModel)?.RowDoubleClickCommand?.Execute(null);
+        }
 
         private void SelectAllButton(object sender, RoutedEventArgs e)
         {

@@ -58,6 +58,15 @@ public partial class VoiceMailRecordWorkItemPageView : UserControl
     #region Private Methods
 
     /// <summary>
+    /// The grid's selected items are the view model's selection list, which delete acts on.
+    /// </summary>
+    private void VoicemailList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        if (DataContext is VoiceMailRecordWorkItemPageViewModel viewModel)
+            viewModel.SelectedVoiceMailRecords = VoicemailList.SelectedItems;
+    }
+
+    /// <summary>
     /// Toggles selection over the rows the filtered view shows. For example, 5 shown and 5 selected
     /// clears the selection; 5 shown and 3 selected selects all five.
     /// </summary>

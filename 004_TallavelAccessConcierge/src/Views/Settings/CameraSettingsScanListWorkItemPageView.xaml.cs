@@ -26,6 +26,14 @@ namespace Tallavel.Access.Concierge.Views.Settings
         }
 
         /// <summary>
+        /// The menu lists the actions of the selected camera.
+        /// </summary>
+        private void ScanModeCameraList_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            (DataContext as Tallavel.Access.ClientShared.ViewModels.Settings.CameraSettingsListSubWorkItemPageViewModel)?.ContextActionsOpeningCommand?.Execute(ScanModeCameraList.SelectedItem);
+        }
+
+        /// <summary>
         /// Acts as the search string for the filter of the scan list
         /// </summary>
         public string ScanTextFilter

@@ -46,6 +46,14 @@ namespace Tallavel.Access.Concierge.Views.SystemFunctions
 
 
         /// <summary>
+        ///     A double click switches the away state point of the row
+        /// </summary>
+        private void DoNotDisturbListing_OnMouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            (DataContext as Tallavel.Access.ClientShared.ViewModels.SystemFunctions.AwayWorkItemPageViewModel)?.RowDoubleClickCommand?.Execute(DoNotDisturbListing.SelectedItem);
+        }
+
+        /// <summary>
         ///     Text that should be search in the list of state points
         /// </summary>
         public string TextFilter
@@ -246,6 +254,7 @@ namespace Tallavel.Access.Concierge.Views.SystemFunctions
                     return;
                 case 3:
                     this.DoNotDisturbListing = ((Tallavel.Access.ControlLibrary.Controls.TallavelDataGrid)(target));
+                    this.DoNotDisturbListing.MouseDoubleClick += DoNotDisturbListing_OnMouseDoubleClick;
                     return;
                 case 4:
                     this.FilterGrid = ((System.Windows.Controls.Grid)(target));

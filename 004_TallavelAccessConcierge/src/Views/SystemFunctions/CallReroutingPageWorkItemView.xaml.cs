@@ -27,6 +27,15 @@ namespace Tallavel.Access.Concierge.Views.SystemFunctions
         }
 
         /// <summary>
+        /// The offered delays are the TimeSpanType values after Inactive, in their order.
+        /// </summary>
+        private void ComboBoxForwardAfter_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is Tallavel.Access.Concierge.ViewModels.SystemFunctions.CallReroutingPageWorkItemViewModel viewModel && ComboBoxForwardAfter.SelectedIndex >= 0)
+                viewModel.ConfigurationViewModel.RouteCallAfter = Enum.GetValues<TimeSpanType>()[ComboBoxForwardAfter.SelectedIndex + 1];
+        }
+
+        /// <summary>
         /// Acts as the search string for the filter
         /// </summary>
         public string TextFilter

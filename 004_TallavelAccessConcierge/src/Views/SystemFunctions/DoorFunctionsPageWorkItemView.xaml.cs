@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
+using Tallavel.Access.Concierge.ViewModels.SystemFunctions;
 using Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler;
 
 namespace Tallavel.Access.Concierge.Views.SystemFunctions
@@ -37,6 +39,11 @@ namespace Tallavel.Access.Concierge.Views.SystemFunctions
             }
 
             get => textFilter_;
+        }
+
+        private void DoorList_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as DoorFunctionsPageWorkItemViewModel)?.RowDoubleClickCommand?.Execute(DoorList.SelectedItem);
         }
 
         private void TallavelTextBox_TextChanged(object sender, TextChangedEventArgs e)

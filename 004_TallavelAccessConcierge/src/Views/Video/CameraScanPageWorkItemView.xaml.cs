@@ -61,6 +61,18 @@ namespace Tallavel.Access.Concierge.Views.Video
         public CameraScanPageWorkItemView()
         {
             InitializeComponent();
+            DataContextChanged += CameraScanPageWorkItemView_DataContextChanged;
+        }
+
+        /// <summary>
+        ///     The view model shows the scanned camera in the display of CameraScanListing
+        /// </summary>
+        private void CameraScanPageWorkItemView_DataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
+        {
+            if (DataContext is Tallavel.Access.Concierge.ViewModels.Video.CameraScanPageWorkItemViewModel viewModel)
+            {
+                viewModel.ScanVideoDisplay = CameraScanListing.Content as Tallavel.Access.VideoReceiverModule.Controls.VideoDisplayControl;
+            }
         }
 
         /// <summary>

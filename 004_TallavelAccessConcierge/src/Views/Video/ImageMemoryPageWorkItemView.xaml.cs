@@ -168,6 +168,20 @@ namespace Tallavel.Access.Concierge.Views.Video
 
 
         /// <summary>
+        ///     The datagrid's selected items are the view model's selection list, which delete and
+        ///     save act on
+        /// </summary>
+        /// <param name="sender">Sender object</param>
+        /// <param name="e">Event</param>
+        private void CaptureList_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            if (DataContext is ImageMemoryPageWorkItemViewModel viewModel)
+            {
+                viewModel.SelectedImageMemoryViewModelList = CaptureList.SelectedItems;
+            }
+        }
+
+        /// <summary>
         ///     Filters the recorded screenshots
         /// </summary>
         /// <param name="item">Item to check agains the filter</param>
@@ -242,6 +256,7 @@ namespace Tallavel.Access.Concierge.Views.Video
                     return;
                 case 7:
                     this.CaptureList = ((Tallavel.Access.ControlLibrary.Controls.TallavelDataGrid)(target));
+                    this.CaptureList.SelectionChanged += CaptureList_SelectionChanged;
                     return;
             }
             this._contentLoaded = true;
