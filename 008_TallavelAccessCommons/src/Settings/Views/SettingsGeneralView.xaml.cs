@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Tallavel.Access.Concierge.Settings.Views
+namespace Tallavel.Access.Commons.Settings.Views
 {
 	/// <summary>
 	/// Interaction logic for SettingsGeneralView.xaml

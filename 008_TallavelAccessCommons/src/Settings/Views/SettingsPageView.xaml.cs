@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 
-namespace Tallavel.Access.Concierge.Settings.Views
+namespace Tallavel.Access.Commons.Settings.Views
 {
 	/// <summary>
 	/// Interaction logic for SettingsPageView.xaml

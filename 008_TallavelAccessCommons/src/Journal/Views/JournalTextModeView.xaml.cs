@@ -4,7 +4,7 @@ using Tallavel.Access.BusinessLogic.JournalHandling;
 using Tallavel.Access.Commons.Journal.Views;
 using Tallavel.Access.ControlLibrary.Converters;
 
-namespace Tallavel.Access.Concierge.Journal.Views
+namespace Tallavel.Access.Commons.Journal.Views
 {
     /// <summary>
     /// Interaction logic for JournalTextModeView.xaml

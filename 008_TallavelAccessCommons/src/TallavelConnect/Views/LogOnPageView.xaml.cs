@@ -2,7 +2,7 @@ using System.Windows.Controls;
 using Tallavel.Access.BusinessLogic;
 using Tallavel.Access.ControlLibrary.ViewModels;
 
-namespace Tallavel.Access.Concierge.TallavelConnect.Views
+namespace Tallavel.Access.Commons.TallavelConnect.Views
 {
     /// <summary>
     ///     Interaction logic for LogOnPageView.xaml

@@ -2,7 +2,7 @@ using Tallavel.Access.Commons.Communication.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Tallavel.Access.Concierge.Communication.Views
+namespace Tallavel.Access.Commons.Communication.Views
 {
     /// <summary>
     /// Interaktionslogik für CommunicationPageView.xaml

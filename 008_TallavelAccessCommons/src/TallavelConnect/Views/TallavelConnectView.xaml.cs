@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace Tallavel.Access.Concierge.TallavelConnect.Views
+namespace Tallavel.Access.Commons.TallavelConnect.Views
 {
 	public partial class TallavelConnectView : UserControl
 	{

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-namespace Tallavel.Access.Concierge.Journal.Views
+namespace Tallavel.Access.Commons.Journal.Views
 {
     /// <summary>
     /// Values are set explicitly, so adding a member does not renumber the others. All = 0 is the

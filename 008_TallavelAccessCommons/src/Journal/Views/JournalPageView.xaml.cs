@@ -1,4 +1,4 @@
-namespace Tallavel.Access.Concierge.Journal.Views;
+namespace Tallavel.Access.Commons.Journal.Views;
 
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Controls;

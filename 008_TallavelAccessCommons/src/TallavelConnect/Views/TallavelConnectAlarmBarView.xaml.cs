@@ -1,7 +1,7 @@
 using System.Windows.Controls;
 
 
-namespace Tallavel.Access.Concierge.TallavelConnect.Views
+namespace Tallavel.Access.Commons.TallavelConnect.Views
 {
     /// <summary>
     /// Interaktionslogik für TallavelConnectAlarmBarView.xaml
