@@ -244,8 +244,8 @@ namespace ValteTo
                 }
 
                 // Switching from NativeMax to Native still restores the saved normal position.
-                // Only Native to Native keeps the current one.
-                if (value == ClientView.Native || value == ClientView.NativeMax)
+                // Only Native to Native keeps the current one. Every view but Phone is a full one.
+                if (value != ClientView.Phone)
                 {
                     if (oldView != ClientView.Native)
                     {

@@ -1,6 +1,8 @@
+using System.Windows;
 using System.Windows.Controls;
 using Tallavel.Access.BusinessLogic;
 using Tallavel.Access.ControlLibrary.ViewModels;
+using Tallavel.Access.Commons.TallavelConnect.ViewModels;
 
 namespace Tallavel.Access.Commons.TallavelConnect.Views
 {
@@ -12,7 +14,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.Views
         #region ctor
 
         /// <summary>
-        /// Code-behind holds no logic; log-on fields and update-check buttons are declared in XAML.
+        /// Log-on fields and update-check buttons are declared in XAML; only the password is handed on here.
         /// </summary>
         public LogOnPageView()
         {
@@ -20,5 +22,16 @@ namespace Tallavel.Access.Commons.TallavelConnect.Views
         }
 
         #endregion
+
+        /// <summary>
+        /// A password box cannot be bound: each change is handed on to the view model.
+        /// </summary>
+        private void PwdPasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (this.DataContext is LogOnPageViewModel viewModel)
+            {
+                viewModel.Password = this.PwdPasswordBox.Password;
+            }
+        }
     }
 }

@@ -85,13 +85,13 @@ namespace ValteTo.Other
                 return;
             }
 
-            if (this.clientViewMode == ClientView.Widget)
+            if (this.clientViewMode == ClientView.Phone)
             {
                 return;
             }
 
             logger.Debug("Outgoing call placed, requesting the widget view");
-            this.OnClientViewModeChanged(new ViewModeChangedEventArgs(ClientView.Widget));
+            this.OnClientViewModeChanged(new ViewModeChangedEventArgs(ClientView.Phone));
         }
     }
 }

@@ -307,6 +307,10 @@ namespace ValteTo.Root.ViewModels
 
             this.masterCallHandler.CallListUpdated -= this.MasterCallHandler_CallListUpdated;
             this.masterCallHandler.CallListUpdated += this.MasterCallHandler_CallListUpdated;
+
+            // The shared call area opens with the page that shows it, so its context menu has its
+            // actions.
+            this.ActiveCallArea?.PageWillBeOpened();
         }
 
         protected override void Dispose(bool disposing)

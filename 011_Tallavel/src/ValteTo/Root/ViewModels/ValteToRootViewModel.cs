@@ -171,11 +171,21 @@ namespace ValteTo.Root.ViewModels
                 this.WindowPages.Add(this.valteToWidgetViewModel);
             }
 
+            // Removing first keeps one subscription when the pages are rebuilt after a disconnect.
+            this.clientModeHandler.ClientViewChangedEvent -= this.ClientViewChangedEvent;
             this.clientModeHandler.ClientViewChangedEvent += this.ClientViewChangedEvent;
         }
 
         protected override void OnWindowPageRequestClose(object sender, EventArgs e)
         {
+            // The log-on page and the content page close from session events raised off the UI
+            // thread; the pages are replaced and rebuilt on the UI thread.
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(() => this.OnWindowPageRequestClose(sender, e));
+                return;
+            }
+
             // Closing the content page also removes and releases the widget, which is handed the
             // same call area and call list on view switches.
             if (sender is ValteToContentViewModel viewModel)
@@ -248,8 +258,20 @@ namespace ValteTo.Root.ViewModels
 
         private void SessionHandler_SessionConnected(object sender, EventArgs e)
         {
+            // Raised off the UI thread: the content page is opened, and builds its pages, on the UI
+            // thread.
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(() => this.SessionHandler_SessionConnected(sender, e));
+                return;
+            }
+
             this.isAlreadyDisconnected = false;
             this.WidgetEnabled = true;
+
+            // A failed log-on dropped the shared call area; both pages take the current one.
+            this.valteToContentViewModel.ActiveCallArea = this.callAreaProvider.RetrieveActiveCallAreaViewModel();
+            this.valteToWidgetViewModel.ActiveCallArea = this.valteToContentViewModel.ActiveCallArea;
 
             // After connecting, the content page is shown even if the widget was showing before
             // the disconnect.
@@ -262,12 +284,12 @@ namespace ValteTo.Root.ViewModels
         }
 
         /// <summary>
-        /// Any view other than Widget counts as full content. Call state is copied only when the
+        /// Any view other than Phone (the window's widget view) counts as full content. Call state is copied only when the
         /// page being left is the one currently shown.
         /// </summary>
         private void ClientViewChangedEvent(object sender, ClientViewChangedEventArgs e)
         {
-            if (e.NewClientView == ClientView.Widget)
+            if (e.NewClientView == ClientView.Phone)
             {
                 if (this.CurrentWindowPage.GetType() == typeof(ValteToContentViewModel))
                 {

@@ -137,6 +137,7 @@ namespace ValteTo.Widget.ViewModels
             this.callHandler.CallListUpdated += this.CallHandlerCallListUpdated;
             // The contact selection is cleared on every open.
             this.callHandler.SelectedContact = null;
+            this.ActiveCallArea?.PageWillBeOpened();
 
             base.PageWillBeOpened();
         }
