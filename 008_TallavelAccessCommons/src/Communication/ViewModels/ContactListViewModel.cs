@@ -120,9 +120,14 @@ namespace Tallavel.Access.Commons.Communication.ViewModels
         public IContactHandler ContactHandler { get; }
 
         /// <summary>
-        /// Gets the currently selected contact view model
+        /// Gets the currently selected contact view model; a row picked in the list becomes the call
+        /// handler's selected contact, which the double-click dials.
         /// </summary>
-        public virtual ContactViewModel SelectedContact => this.callHandler.SelectedContact;
+        public virtual ContactViewModel SelectedContact
+        {
+            get => this.callHandler.SelectedContact;
+            set => this.callHandler.SelectedContact = value;
+        }
 
         /// <summary>
         /// Gets or sets a value indicating whether favorite actions are offered in the contextual menu.
@@ -627,12 +632,14 @@ namespace Tallavel.Access.Commons.Communication.ViewModels
                     }
                     break;
                 case ContextAction.AddToFavorites:
-                    // Only the view model flag is set here. favoriteHandler is not called in this
-                    // handler.
+                    // The flag is set and stored through the favorite handler, as the favorite
+                    // toggle does.
                     itemMenu.Item.IsFavorite = true;
+                    this.favoriteHandler.AddFavorite(itemMenu.Item.Key, FavoriteItemType.Contact);
                     break;
                 case ContextAction.RemoveFromFavorites:
                     itemMenu.Item.IsFavorite = false;
+                    this.favoriteHandler.RemoveFavorite(itemMenu.Item.Key);
                     break;
             }
         }

@@ -101,6 +101,14 @@ namespace Tallavel.Access.Commons.Favorites.Views
         }
 
         /// <summary>
+        /// The menu is built for the favorite it is opened on; a right click selects that row first.
+        /// </summary>
+        private void GridUserFavorites_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            (this.DataContext as ViewModels.FavoriteListViewModel)?.ContextActionsOpeningCommand.Execute(this.GridUserFavorites.SelectedItem);
+        }
+
+        /// <summary>
         /// Hooks ApplyFilter up once, on first use. Until the CollectionViewSource has a View, this
         /// returns without doing anything and tries again on the next search or toggle event.
         /// </summary>

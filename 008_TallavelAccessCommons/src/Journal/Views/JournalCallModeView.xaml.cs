@@ -160,6 +160,22 @@ public partial class JournalCallModeView
         this.filteredView?.Refresh();
     }
 
+    /// <summary>
+    /// The grid's selected rows are the view model's selection list, which the delete acts on.
+    /// </summary>
+    private void CallList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        if (this.DataContext is JournalCallModeViewModel viewModel)
+        {
+            viewModel.SelectedCallJournalEntryList = this.CallList.SelectedItems;
+        }
+    }
+
+    private void CallList_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+    {
+        (this.DataContext as JournalCallModeViewModel)?.ContextActionsOpeningCommand.Execute(this.CallList.SelectedItem);
+    }
+
     private void VerifyFilteredView()
     {
         // Resolved once only. If the resource or its View is missing, nothing is cached, so a

@@ -118,6 +118,20 @@ namespace Tallavel.Access.Commons.Journal.Views
             filteredView?.Refresh();
         }
 
+        /// <summary>
+        /// The grid's selected rows are the view model's selection list, which the delete acts on.
+        /// </summary>
+        private void VoicemailList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is Tallavel.Access.Commons.Journal.ViewModels.JournalVoiceModeViewModel viewModel)
+                viewModel.SelectedVoicemailJournalEntryList = VoicemailList.SelectedItems;
+        }
+
+        private void VoicemailList_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            (DataContext as Tallavel.Access.Commons.Journal.ViewModels.JournalVoiceModeViewModel)?.ContextActionsOpeningCommand.Execute(VoicemailList.SelectedItem);
+        }
+
         #endregion
 
         #region Methods

@@ -109,8 +109,6 @@ namespace Tallavel.Access.Commons.ServicePanel.ViewModels
             this.callHandler.CallDataUpdated += this.CallHandler_CallDataUpdated;
             this.viewModelCommunicationHelper.ServicePanelRefreshRequested += this.ViewModelCommunicationHelper_ServicePanelRefreshRequested;
 
-            // Initialize commands and other state values
-            UserDoormatic = doormaticHandler.UserDoormaticViewModel;
         }
 
         #endregion Constructors
@@ -137,7 +135,10 @@ namespace Tallavel.Access.Commons.ServicePanel.ViewModels
 
         #region Properties (21)
 
-        public DoormaticViewModel UserDoormatic { get; }
+        /// <summary>
+        /// The handler's own door function of the session; a reset on disconnect replaces it.
+        /// </summary>
+        public DoormaticViewModel UserDoormatic => this.doormaticHandler.UserDoormaticViewModel;
 
 
 
@@ -570,7 +571,7 @@ namespace Tallavel.Access.Commons.ServicePanel.ViewModels
 
         /// <summary>
         /// In ForwardUnattended with a contact selected, hang up deflects the selected call to the
-        /// contact selected in the contact handler, not the call handler's SelectedContact. A
+        /// contact the lists select on the call handler. A
         /// Number selection in that mode does nothing. In every other mode the selected call is
         /// hung up.
         /// </summary>
@@ -580,8 +581,8 @@ namespace Tallavel.Access.Commons.ServicePanel.ViewModels
             {
                 if (this.callHandler.CurrentSelectionType.Equals(SelectionType.Contact))
                 {
-                    logger.Debug("Deflecting call '{0}' to '{1}'", this.callHandler.SelectedCall, this.contactHandler.SelectedContact);
-                    this.callHandler.DeflectCall(this.callHandler.SelectedCall, this.contactHandler.SelectedContact);
+                    logger.Debug("Deflecting call '{0}' to '{1}'", this.callHandler.SelectedCall, this.callHandler.SelectedContact);
+                    this.callHandler.DeflectCall(this.callHandler.SelectedCall, this.callHandler.SelectedContact);
                 }
                 else if (this.callHandler.CurrentSelectionType == SelectionType.Call)
                 {

@@ -55,6 +55,17 @@ namespace ValteTo.SystemFunctions.Views
         /// Any sender other than the four named buttons, including AllFilterButton, falls through
         /// to All.
         /// </summary>
+        /// <summary>
+        /// The menu is built for the point it is opened on; a right click selects that row first.
+        /// </summary>
+        private void DoNotDisturbListing_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            if (this.DoNotDisturbListing.SelectedItem != null)
+            {
+                (this.DataContext as Tallavel.Access.Commons.SystemFunctions.ViewModels.SystemFunctionsDoNotDisturbViewModel)?.ContextActionsOpeningCommand.Execute(this.DoNotDisturbListing.SelectedItem);
+            }
+        }
+
         private void FilterDoNotDisturbViewModels(object sender, RoutedEventArgs e)
         {
             this.VerifyFilteredView();

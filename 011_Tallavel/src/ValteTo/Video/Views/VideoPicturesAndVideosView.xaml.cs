@@ -32,7 +32,7 @@ namespace ValteTo.Video.Views
         private void SelectAllButton(object sender, RoutedEventArgs e)
         {
             VerifyViewModel();
-            if (this.CaptureList.Items.Count != viewModel.SelectedSnapshotViewModelList.Count)
+            if (this.CaptureList.Items.Count != this.CaptureList.SelectedItems.Count)
             {
                 this.CaptureList.SelectAll();
             }
@@ -90,9 +90,17 @@ namespace ValteTo.Video.Views
                 }
             }
         }
+        /// <summary>
+        /// The grid's selected rows are the view model's selection list (delete, reload, save as).
+        /// </summary>
         private void CaptureList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             VerifyViewModel();
+            if (viewModel != null)
+            {
+                viewModel.SelectedSnapshotViewModelList = this.CaptureList.SelectedItems;
+            }
+
             viewModel?.UpdateProperties();
         }
 
