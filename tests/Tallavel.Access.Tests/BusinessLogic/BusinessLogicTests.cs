@@ -22,6 +22,7 @@ using Xunit;
 namespace Tallavel.Access.Tests.BusinessLogic
 {
     /// <summary>The older business logic (001) composed through its module, as ValteTo's kernel scan loads it.</summary>
+    [Collection("KernelProvider")]
     public sealed class BusinessLogicTests
     {
         private readonly StandardKernel kernel_;

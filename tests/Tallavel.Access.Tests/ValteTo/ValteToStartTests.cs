@@ -18,10 +18,13 @@ namespace Tallavel.Access.Tests.ValteTo
     /// Tallavel.*.dll in the program folder (here the test output folder), and the services
     /// ValteToApplication and the main window take from it. MasterKernelProvider's AutoMapperModule is
     /// left out: 001's mapping profile names view models with WPF members, and WPF does not run here.
+    /// 001's modules point its static KernelProvider at the kernel that loads them: each test builds its own
+    /// kernel, and the tests that load 001's modules do not run side by side.
     /// </summary>
+    [Collection("KernelProvider")]
     public class ValteToStartTests
     {
-        private static readonly IKernel Kernel = CreateKernel();
+        private readonly IKernel Kernel = CreateKernel();
 
         static ValteToStartTests()
         {
