@@ -571,9 +571,8 @@ namespace Tallavel.Access.Commons.ServicePanel.ViewModels
 
         /// <summary>
         /// In ForwardUnattended with a contact selected, hang up deflects the selected call to the
-        /// contact the lists select on the call handler. A
-        /// Number selection in that mode does nothing. In every other mode the selected call is
-        /// hung up.
+        /// contact the lists select on the call handler. A Number selection in that mode does
+        /// nothing. In every other mode the selected call is hung up.
         /// </summary>
         private void OnHangUp()
         {
