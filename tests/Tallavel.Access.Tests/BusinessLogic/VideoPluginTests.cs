@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tallavel.Access.Tests.BusinessLogic
 {
+    [Collection(nameof(Video.VideoReceiverTests))]
     public class VideoPluginTests
     {
         [Fact]

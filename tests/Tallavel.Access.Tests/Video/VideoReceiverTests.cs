@@ -11,6 +11,16 @@ using Xunit;
 
 namespace Tallavel.Access.Tests.Video
 {
+    /// <summary>
+    /// Runs alone: the jitter buffer waits 50 ms for a missing packet, and pool threads held by other tests can delay
+    /// the receive loop longer than that.
+    /// </summary>
+    [CollectionDefinition(nameof(VideoReceiverTests), DisableParallelization = true)]
+    public class VideoCollection
+    {
+    }
+
+    [Collection(nameof(VideoReceiverTests))]
     public class VideoReceiverTests : IDisposable
     {
         private static readonly byte[] Sps = { 0x67, 0x42, 0x00, 0x1F };
