@@ -56,9 +56,6 @@ namespace ValteTo.SwitchingFunctions.Views
         }
 
         /// <summary>
-        /// A sender that matches no button leaves the current filter unchanged and only refreshes.
-        /// </summary>
-        /// <summary>
         /// The menu is built for the state point it is opened on; a right click selects that row first.
         /// </summary>
         private void AutomationObjectsList_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -66,6 +63,9 @@ namespace ValteTo.SwitchingFunctions.Views
             (this.DataContext as Tallavel.Access.Commons.SwitchingFunctions.ViewModels.SwitchingFunctionsWorkplaceViewModel)?.ContextActionsOpeningCommand.Execute(this.AutomationObjectsList.SelectedItem);
         }
 
+        /// <summary>
+        /// A sender that matches no button leaves the current filter unchanged and only refreshes.
+        /// </summary>
         private void FilterObjects(object sender, RoutedEventArgs e)
         {
             this.VerifyFilteredView();

@@ -52,10 +52,6 @@ namespace ValteTo.SystemFunctions.Views
         }
 
         /// <summary>
-        /// Any sender other than the four named buttons, including AllFilterButton, falls through
-        /// to All.
-        /// </summary>
-        /// <summary>
         /// The menu is built for the point it is opened on; a right click selects that row first.
         /// </summary>
         private void DoNotDisturbListing_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -66,6 +62,10 @@ namespace ValteTo.SystemFunctions.Views
             }
         }
 
+        /// <summary>
+        /// Any sender other than the four named buttons, including AllFilterButton, falls through
+        /// to All.
+        /// </summary>
         private void FilterDoNotDisturbViewModels(object sender, RoutedEventArgs e)
         {
             this.VerifyFilteredView();
