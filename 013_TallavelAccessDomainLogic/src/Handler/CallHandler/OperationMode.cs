@@ -8,11 +8,12 @@ namespace Tallavel.Access.DomainLogic.Handler.CallHandler
     {
         Normal = 0,
         None = Normal,
-        Idle = Normal,
 
         MediateCall = 1,
         Transfer = MediateCall,
         Management = MediateCall,
+        // The door video forwarding acts here: with the door call and the called party both present.
+        Idle = MediateCall,
 
         DeflectCall = 2,
         Deflect = DeflectCall
