@@ -1,9 +1,11 @@
 using System;
 using System.Linq.Expressions;
+using System.Windows.Input;
 using Ninject.Extensions.Logging;
 using Tallavel.Access.Client.Handler;
 using Tallavel.Access.Client.Handler.ClientModeHandler;
 using Tallavel.Access.Client.ViewModels.ActiveCallArea;
+using Tallavel.Access.ClientShared.ComponentModel;
 using Tallavel.Access.ClientShared.Controller;
 using Tallavel.Access.ClientShared.ViewModels;
 using Tallavel.Access.ClientShared.ViewModels.MainPages;
@@ -56,6 +58,8 @@ namespace Tallavel.Access.Client.ViewModels.MainPages
 			CallList = ashtViewModelFactory.CreateClientCallListViewModel();
 			ActiveCallArea = ashtViewModelFactory.CreateClientActiveCallAreaViewModel();
 			clientModeHandler_ = clientHandlerFactory.CreateClientModeHandler();
+			// The work menu's view toggle: the widget window shows and the main window hides.
+			ShowWidgetCommand = new SmartRelayCommand(() => clientModeHandler_.CurrentClientView = ClientView.Widget);
         }
 
 		#endregion
@@ -89,6 +93,8 @@ namespace Tallavel.Access.Client.ViewModels.MainPages
 		}
 
 		public ClientViewModel ClientViewModelType => ClientViewModel.FullViewModel;
+
+		public ICommand ShowWidgetCommand { get; }
 
 		#endregion
 
