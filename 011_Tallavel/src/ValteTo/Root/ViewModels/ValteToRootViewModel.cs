@@ -289,6 +289,12 @@ namespace ValteTo.Root.ViewModels
         /// </summary>
         private void ClientViewChangedEvent(object sender, ClientViewChangedEventArgs e)
         {
+            // Only a connect leaves the log-on page: a failed log-on keeps it with its feedback.
+            if (this.CurrentWindowPage is LogOnPageViewModel)
+            {
+                return;
+            }
+
             if (e.NewClientView == ClientView.Phone)
             {
                 if (this.CurrentWindowPage.GetType() == typeof(ValteToContentViewModel))
