@@ -602,12 +602,15 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                     OpenHelpFile();
                     break;
                 case StatusBarItemType.Licensing:
-                    // Licensing and About each hide the settings page when shown. As with
-                    // SelectedItem, picking the already selected entry again has no effect.
+                    // Licensing and About each hide the settings page when shown. The flag is
+                    // cleared first: it stays set after another page was shown, and only its
+                    // change to true opens the page.
+                    this.applicationStateHandler.IsLicensingVisible = false;
                     this.applicationStateHandler.IsLicensingVisible = true;
                     this.applicationStateHandler.IsSettingsVisible = false;
                     break;
                 case StatusBarItemType.About:
+                    this.applicationStateHandler.IsAboutVisible = false;
                     this.applicationStateHandler.IsAboutVisible = true;
                     this.applicationStateHandler.IsSettingsVisible = false;
                     break;
