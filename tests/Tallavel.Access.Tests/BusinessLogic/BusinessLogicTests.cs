@@ -107,6 +107,14 @@ namespace Tallavel.Access.Tests.BusinessLogic
         }
 
         [Fact]
+        public void Ring_tones_list_the_placeholder_shipped_in_the_output_folder()
+        {
+            var ringTones = kernel_.Get<IRingtoneHandler>();
+            ringTones.LoadRingTones();
+            Assert.Contains("Suitcase 1", ringTones.AvailableRingTones);
+        }
+
+        [Fact]
         public void Timeout_fires_once_for_items_still_waiting()
         {
             var timeouts = kernel_.Get<ITimeoutService>();
