@@ -56,28 +56,12 @@ namespace Tallavel.Access.Concierge.Miscellaneous
 
             kernel.Bind<ILogManagerHelper>().To<LogManagerHelperImplementation>();
 
-            // Each guard skips a module already registered under that name; Ninject rejects
-            // loading two modules with the same name.
-            if (!kernel.HasModule("VideoReceiverNinjectModule"))
-            {
-                kernel.Load(new VideoReceiverNinjectModule());
-            }
-            if (!kernel.HasModule("WebSocketNInjectModule"))
-            {
-                kernel.Load(new WebSocketNInjectModule());
-            }
-            if (!kernel.HasModule("SipClientNinjectModule"))
-            {
-                kernel.Load(new SipClientNinjectModule());
-            }
-            if (!kernel.HasModule("ClientSharedNinjectModule"))
-            {
-                kernel.Load(new ClientSharedNinjectModule());
-            }
-            if (!kernel.HasModule("DomainLogicNinjectModule"))
-            {
-                kernel.Load(new DomainLogicNinjectModule());
-            }
+            // The shared modules: none of the modules above loads them, so each is loaded once here.
+            kernel.Load(new VideoReceiverNinjectModule());
+            kernel.Load(new WebSocketNInjectModule());
+            kernel.Load(new SipClientNinjectModule());
+            kernel.Load(new ClientSharedNinjectModule());
+            kernel.Load(new DomainLogicNinjectModule());
 
             // The session container creates the porter's function handler only for this type, and
             // the settings and local data live in the ASC folder.
