@@ -62,7 +62,8 @@ namespace Tallavel.Access.ClientShared.ViewModels.ActiveCallArea
             CallSelectedCommand = new SmartRelayCommand<CallViewModel>(ExecuteCallSelectedCommand);
             DoubleClickCommand = new SmartRelayCommand<CallViewModel>(ExecuteDoubleClickCommand);
             ContextActionsOpeningCommand = new SmartRelayCommand<CallViewModel>(ExecuteContextActionsOpeningCommand);
-            ForwardingCommand = new SmartRelayCommand(ExecuteForwardingCommand);
+            // A transfer needs both slots filled; WPF asks again on input, so the buttons follow the slots.
+            ForwardingCommand = new SmartRelayCommand(ExecuteForwardingCommand, () => sourceCall_ != null && targetCall_ != null);
             SaveCommand = new SmartRelayCommand(ExecuteSaveCommand);
             MuteCallCommand = new SmartRelayCommand<CallViewModel>(ExecuteMuteCallCommand);
 
