@@ -19,7 +19,7 @@ namespace Tallavel.Access.ControlLibrary.Controls
     {
         public static readonly DependencyProperty ClientViewProperty =
             DependencyProperty.Register(nameof(ClientView), typeof(ClientView), typeof(TallavelWindow),
-                new PropertyMetadata(ClientView.MainWindow, (d, e) => ((TallavelWindow)d).PrepareSize()));
+                new PropertyMetadata(ClientView.MainWindow, (d, e) => ((TallavelWindow)d).OnClientViewPropertyChanged((ClientView)e.OldValue)));
 
         public static readonly DependencyProperty ClientModeProperty =
             DependencyProperty.Register(nameof(ClientMode), typeof(ClientMode), typeof(TallavelWindow), new PropertyMetadata(ClientMode.Default));
@@ -133,6 +133,23 @@ namespace Tallavel.Access.ControlLibrary.Controls
         /// <summary>Sets the size limits for the current view; called whenever the view changes.</summary>
         protected virtual void PrepareSize()
         {
+        }
+
+        /// <summary>
+        /// Leaving the widget drops the size limits pinned for it, so the main view has its own again; then
+        /// <see cref="PrepareSize"/> sets those of the new view.
+        /// </summary>
+        private void OnClientViewPropertyChanged(ClientView oldView)
+        {
+            if (oldView == ClientView.Widget)
+            {
+                ClearValue(MinWidthProperty);
+                ClearValue(MinHeightProperty);
+                ClearValue(MaxWidthProperty);
+                ClearValue(MaxHeightProperty);
+            }
+
+            PrepareSize();
         }
 
         protected virtual void SavePosition()
