@@ -107,11 +107,13 @@ namespace Tallavel.Access.Tests.BusinessLogic
         }
 
         [Fact]
-        public void Ring_tones_list_the_placeholder_shipped_in_the_output_folder()
+        public void Ring_tones_shipped_in_the_output_folder_serve_the_default_mappings()
         {
             var ringTones = kernel_.Get<IRingtoneHandler>();
             ringTones.LoadRingTones();
-            Assert.Contains("Suitcase 1", ringTones.AvailableRingTones);
+            ringTones.LoadMappings();
+            // Door and storey calls ring "Suitcase 1", internal calls "Glockenspiel".
+            Assert.All(ringTones.SystemMappings, m => Assert.Contains(m.KeyName, ringTones.AvailableRingTones));
         }
 
         [Fact]
