@@ -62,7 +62,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.ActiveCallArea
             CallSelectedCommand = new SmartRelayCommand<CallViewModel>(ExecuteCallSelectedCommand);
             DoubleClickCommand = new SmartRelayCommand<CallViewModel>(ExecuteDoubleClickCommand);
             ContextActionsOpeningCommand = new SmartRelayCommand<CallViewModel>(ExecuteContextActionsOpeningCommand);
-            // A transfer needs both slots filled; WPF asks again on input, so the buttons follow the slots.
+            // A transfer needs both slots filled; each call-list message makes WPF ask again, so the buttons follow the slots.
             ForwardingCommand = new SmartRelayCommand(ExecuteForwardingCommand, () => sourceCall_ != null && targetCall_ != null);
             SaveCommand = new SmartRelayCommand(ExecuteSaveCommand);
             MuteCallCommand = new SmartRelayCommand<CallViewModel>(ExecuteMuteCallCommand);
@@ -550,6 +550,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.ActiveCallArea
                 Logger.Debug("CallListUpdatedMessage '{0}' received", message.CallListUpdate);
                 UpdateSourceCallAndTargetCall();
                 UpdateProperties();
+                CommandManager.InvalidateRequerySuggested();
 
                 // CallListChanged is raised only when a removal leaves no active calls.
                 if (message.CallListUpdate == CallListUpdate.Removed && message.ActiveCallCount == 0)
