@@ -29,6 +29,7 @@ namespace Tallavel.Access.ControlLibrary.Controls
 
         private bool forceClose_;
         private WindowBounds? savedBounds_;
+        private Size? sizeBeforeWidget_;
 
         static TallavelWindow()
         {
@@ -136,17 +137,29 @@ namespace Tallavel.Access.ControlLibrary.Controls
         }
 
         /// <summary>
-        /// Leaving the widget drops the size limits pinned for it, so the main view has its own again; then
-        /// <see cref="PrepareSize"/> sets those of the new view.
+        /// Entering the widget keeps the size of a window already shown, before the limits pinned for the widget
+        /// shrink it. Leaving the widget drops those limits, so the main view has its own again, and gives the
+        /// window back that size (its position stays with the windows' own location handling); then
+        /// <see cref="PrepareSize"/> sets the limits of the new view.
         /// </summary>
         private void OnClientViewPropertyChanged(ClientView oldView)
         {
-            if (oldView == ClientView.Widget)
+            if (ClientView == ClientView.Widget)
+            {
+                sizeBeforeWidget_ = IsLoaded ? new Size(ActualWidth, ActualHeight) : null;
+            }
+            else if (oldView == ClientView.Widget)
             {
                 ClearValue(MinWidthProperty);
                 ClearValue(MinHeightProperty);
                 ClearValue(MaxWidthProperty);
                 ClearValue(MaxHeightProperty);
+
+                if (sizeBeforeWidget_ is Size size)
+                {
+                    Width = size.Width;
+                    Height = size.Height;
+                }
             }
 
             PrepareSize();
