@@ -356,9 +356,12 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
 
         private void ExecuteShowSettingsCommand()
         {
-            // The other pages are hidden first so that only the settings page is visible.
+            // The other pages are hidden first so that only the settings page is visible. The flag is
+            // cleared first: it stays set after a shortcut or another page left the settings, and only
+            // its change to true opens the page.
             this.applicationStateHandler.IsAboutVisible = false;
             this.applicationStateHandler.IsLicensingVisible = false;
+            this.applicationStateHandler.IsSettingsVisible = false;
             this.applicationStateHandler.IsSettingsVisible = true;
         }
 
