@@ -247,8 +247,9 @@ namespace Tallavel.Access.BusinessLogic.AudioHandling
 
         /// <summary>
         /// Priority is a mapping whose Number equals the caller number (any type, ignoring case),
-        /// then the first mapping of the requested type. With no mappings it returns the first
-        /// loaded file as Internal, otherwise the first mapping. Keys.First() throws
+        /// then the first mapping of the requested type. External and Favorite lookups then return
+        /// null; other lookups with no mappings return the first loaded file as Internal, otherwise
+        /// the first mapping. Keys.First() throws
         /// InvalidOperationException when no files were loaded.
         /// </summary>
         private RingtoneMappingViewModel GetRingToneMapping(string number, Mapping mapping)
@@ -269,6 +270,11 @@ namespace Tallavel.Access.BusinessLogic.AudioHandling
             if (typeMapping != null)
             {
                 return typeMapping;
+            }
+
+            if (mapping == Mapping.External || mapping == Mapping.Favorite)
+            {
+                return null;
             }
 
             if (!ringToneMappings.Any())
