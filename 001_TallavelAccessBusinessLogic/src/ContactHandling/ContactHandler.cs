@@ -222,8 +222,8 @@ namespace Tallavel.Access.BusinessLogic.ContactHandling
                            (
                            !c.DisplayName.Equals(d.DisplayName, StringComparison.OrdinalIgnoreCase) ||
                            !c.CallNumber.Equals(d.CallNumber, StringComparison.OrdinalIgnoreCase) ||
-                           !c.ContactType.Equals(d.ContactType) ||
-                           !c.Status.Equals(d.Status) ||
+                           !c.ContactType.Equals(mapper.Map<DataPluginEntitiesRecord.ServerContactType, ContactType>(d.ContactType)) ||
+                           !c.Status.Equals(mapper.Map<DataPluginEntitiesRecord.ServerContactStatus, ContactStatus>(d.Status)) ||
                            !c.Comment.Equals(d.Comment, StringComparison.OrdinalIgnoreCase)))).ToArray();
 
                 var userSession = sessionHandler.AccessSessions.FirstOrDefault(s => s.Id.Equals(e.SystemId));
