@@ -38,7 +38,7 @@ namespace Tallavel.Access.BusinessLogic.DoNotDisturbHandling
         private readonly IFavoriteHandler favoriteHandler;
 
         /// <summary>
-        /// The user is cached after the first successful lookup and reused for any systemId until
+        /// The user is cached after the first successful lookup and reused for the same systemId until
         /// Reset clears it.
         /// </summary>
         private AccessUser currentAccessUser;
@@ -169,7 +169,7 @@ namespace Tallavel.Access.BusinessLogic.DoNotDisturbHandling
 
         private bool GetPrimaryAccessUser(int systemId)
         {
-            if (this.currentAccessUser != null)
+            if (this.currentAccessUser != null && this.currentAccessUser.Id.Equals(systemId))
             {
                 return true;
             }
