@@ -151,6 +151,7 @@ namespace Tallavel.Access.BusinessLogic.DoormaticHandling
       {
         IsReadOnly = true,
         IsUserDoormatic = true,
+        ContactType = this.UserDoormaticViewModel.ContactType,
       };
     }
 
@@ -309,11 +310,11 @@ namespace Tallavel.Access.BusinessLogic.DoormaticHandling
     #endregion
 
     /// <summary>
-    /// Caches the first match, and later calls return true without checking systemId.
+    /// Caches the match, and later calls for the same systemId return true without a new lookup.
     /// </summary>
     private bool GetPrimaryAccessUser(int systemId)
     {
-      if (this.currentAccessUser != null) return true;
+      if (this.currentAccessUser != null && this.currentAccessUser.Id.Equals(systemId)) return true;
 
       this.currentAccessUser = this.statePointService.AccessUsers.FirstOrDefault(id => id.Id.Equals(systemId));
       return this.currentAccessUser != null;
