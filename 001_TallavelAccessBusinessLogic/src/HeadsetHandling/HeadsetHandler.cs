@@ -88,7 +88,7 @@ namespace Tallavel.Access.BusinessLogic.HeadsetHandling
             settingsHandler.GetTelephonyDevice(true, out TelephonyDevice captureDevice);
             settingsHandler.GetTelephonyDevice(false, out TelephonyDevice renderDevice);
 
-            if (captureDevice == null || renderDevice == null || !fenlarioConnector.AvailableFenlarioDevices.Any())
+            if (fenlarioConnector == null || captureDevice == null || renderDevice == null || !fenlarioConnector.AvailableFenlarioDevices.Any())
             {
                 return;
             }
