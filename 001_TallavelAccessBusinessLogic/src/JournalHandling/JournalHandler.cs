@@ -326,12 +326,12 @@ namespace Tallavel.Access.BusinessLogic.JournalHandling
             var handleMissedCalls = false;
 
             // Materialised once, because the arrays are enumerated again for the event.
-            var addEntries = addedEntries.ToArray();
+            // TryAdd leaves the stored entry in place when the key already exists, and such
+            // entries are not kept here.
+            var addEntries = addedEntries.Where(entry => concurrentDictionary.TryAdd(entry.Key, entry)).ToArray();
             foreach (var entry in addEntries)
             {
                 logger.Trace("Adding VoicemailJournalEntryViewModel '{0}' to dictionary.", entry.Key);
-                // TryAdd leaves the stored entry in place when the key already exists.
-                concurrentDictionary.TryAdd(entry.Key, entry);
                 // Voice messages are compared against the same LastCallHistoryUpdate value as
                 // calls. One newer entry is enough to set the flag.
                 if (entry.TimeStamp > settingsHandler.UserSettings.LastCallHistoryUpdate)
