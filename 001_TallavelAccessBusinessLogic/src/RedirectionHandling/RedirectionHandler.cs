@@ -230,13 +230,21 @@ namespace Tallavel.Access.BusinessLogic.RedirectionHandling
         // Keys are matched ignoring case here, but the dictionary itself compares keys by ordinal.
         var newStatePoints = args.Content.Where(c => oldRedirectionViewModels.All(d => !d.Key.Equals(c.Key, StringComparison.OrdinalIgnoreCase))).ToArray();
         var avRedirectionViewiewModels = mapper.Map<StatePointDto<string>[], RedirectionViewModel[]>(newStatePoints);
+        var addedRedirectionsVM = new List<RedirectionViewModel>();
 
         foreach (var redirectionVM in avRedirectionViewiewModels)
         {
           logger.Trace("Adding DoormaticViewModel '{0}' to dictionary.", redirectionVM.Key);
           FillRedirectionProperties(redirectionVM);
           // TryAdd leaves any entry already stored under the same key in place.
-          currentRedirections.TryAdd(redirectionVM.Key, redirectionVM);
+          if (currentRedirections.TryAdd(redirectionVM.Key, redirectionVM))
+          {
+            addedRedirectionsVM.Add(redirectionVM);
+          }
+          else
+          {
+            logger.Debug("Unable to add RedirectionViewModel '{0}' to the dictionary", redirectionVM.Key);
+          }
         }
 
         var removedPreviews = oldRedirectionViewModels.Where(c => args.Content.All(d => !d.Key.Equals(c.Key, StringComparison.OrdinalIgnoreCase))).ToList();
@@ -271,7 +279,7 @@ namespace Tallavel.Access.BusinessLogic.RedirectionHandling
 
         // The updated list is always empty. In-place changes reach bindings through
         // PropertyChanged only.
-        OnRedirectionListUpdated(ListUpdatedEventArgs<RedirectionViewModel>.Create(avRedirectionViewiewModels, removedRedirectionsVM, new List<RedirectionViewModel>()));
+        OnRedirectionListUpdated(ListUpdatedEventArgs<RedirectionViewModel>.Create(addedRedirectionsVM.ToArray(), removedRedirectionsVM, new List<RedirectionViewModel>()));
       }
     }
 
