@@ -2,6 +2,7 @@ namespace Tallavel.Access.BusinessLogic.Services.Implementations
 {
     using System;
     using System.Collections.Concurrent;
+    using System.Collections.Generic;
     using System.Linq;
     using System.Timers;
 
@@ -115,7 +116,12 @@ namespace Tallavel.Access.BusinessLogic.Services.Implementations
             {
                 // Each item is removed before its event is raised, so it fires once. A handler can
                 // also re-add the same key without that entry being removed.
-                this.timeoutItems.TryRemove(timeout.Key, out var _);
+                if (!((ICollection<KeyValuePair<string, TimeoutItem>>)this.timeoutItems).Remove(
+                        new KeyValuePair<string, TimeoutItem>(timeout.Key, timeout)))
+                {
+                    continue;
+                }
+
                 this.OnTimeoutReached(TimeoutReachedEventArgs.Create(timeout.Key, timeout.Value, timeout.ItemType));
             }
         }
