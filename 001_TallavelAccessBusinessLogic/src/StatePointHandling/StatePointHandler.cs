@@ -415,7 +415,7 @@ namespace Tallavel.Access.BusinessLogic.StatePointHandling
 
     private bool GetPrimaryAccessUser(int systemId)
     {
-      if (this.currentAccessUser != null)
+      if (this.currentAccessUser != null && this.currentAccessUser.Id.Equals(systemId))
       {
         return true;
       }
