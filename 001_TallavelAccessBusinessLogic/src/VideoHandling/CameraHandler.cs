@@ -307,6 +307,7 @@ namespace Tallavel.Access.BusinessLogic.VideoHandling
             tableSubscriptionService.GrabPicUpdated -= TableSubscriptionService_GrabPicUpdated;
             tableSubscriptionService.ContactListUpdated -= TableSubscriptionService_ContactListUpdated;
             subscriptionService.PresenceStatePointChanged -= Service_PresenceStatePointChanged;
+            subscriptionService.CameraStatePointChanged -= SubscriptionService_CameraStatePointChanged;
         }
 
         #endregion IDisposable Implementation
