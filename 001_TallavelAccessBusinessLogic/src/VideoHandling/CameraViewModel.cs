@@ -308,7 +308,7 @@ namespace Tallavel.Access.BusinessLogic.VideoHandling
             return obj.GetType() == GetType() && Equals((CameraViewModel)obj);
         }
 
-        public override int GetHashCode() => ((SystemId * 397) ^ Id.GetHashCode()) * 397 ^ Address.GetHashCode();
+        public override int GetHashCode() => StringComparer.InvariantCultureIgnoreCase.GetHashCode(EntityKey);
 
         public override string ToString() => $"Camera '{Key}' => '{Status}/{CameraType}' \"{DisplayName}\"";
 
