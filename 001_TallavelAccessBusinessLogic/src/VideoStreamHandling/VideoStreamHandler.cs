@@ -257,8 +257,8 @@ namespace Tallavel.Access.BusinessLogic.VideoStreamHandling
         }
 
         /// <summary>
-        /// Each stream is cancelled once. Streams with more than one user stay listed, so Clear
-        /// drops them afterwards.
+        /// Each stream is cancelled once, with its user count first set to one, so every stream
+        /// is torn down.
         /// </summary>
         public void StopAndCancelAllLiveStreams()
         {
@@ -268,6 +268,7 @@ namespace Tallavel.Access.BusinessLogic.VideoStreamHandling
             {
                 // A stream that has any call passes callStream, so its call count drops once as
                 // well.
+                currentStream.Counter = 1;
                 CancelVideoStream(currentStream.SystemId, currentStream.Entity, out LiveStream _, currentStream.CallVideos > 0);
             }
 
@@ -511,9 +512,20 @@ namespace Tallavel.Access.BusinessLogic.VideoStreamHandling
         private bool CheckPortForData(int udpPortToCheck)
         {
             var timeout = TimeSpan.FromMilliseconds(100);
-            // Binding takes the port for the duration of the check. If binding fails, the
-            // exception is not caught here and reaches the caller.
-            using (var udpClient = new UdpClient(udpPortToCheck))
+            // Binding takes the port for the duration of the check. If binding fails, the port
+            // is reported as not usable.
+            UdpClient udpClient;
+            try
+            {
+                udpClient = new UdpClient(udpPortToCheck);
+            }
+            catch (SocketException ex)
+            {
+                logger.Warn(ex, "Unable to bind this port");
+                return false;
+            }
+
+            using (udpClient)
             {
                 IAsyncResult asyncResult = udpClient.BeginReceive(null, null);
                 asyncResult.AsyncWaitHandle.WaitOne(timeout);
