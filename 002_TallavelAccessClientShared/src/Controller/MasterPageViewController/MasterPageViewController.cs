@@ -36,12 +36,13 @@ namespace Tallavel.Access.ClientShared.Controller.MasterPageViewController
     private readonly IServerStatusCheckerService                                                serverStatusCheckerService_;
     /// <summary>
     /// Set when logging off as Duplicated. Read and cleared on the next entry into UserLogOnData
-    /// from Initializing or AwaitingUpdateCheckCompletion.
+    /// from Initializing, AwaitingUpdateCheckCompletion or Disconnecting.
     /// </summary>
     private          bool                                                                       duplicateSessionDetected_;
     /// <summary>
-    /// Set on entry into AwaitingServerAvailable. Read and cleared like duplicateSessionDetected_,
-    /// and wins over it.
+    /// Set on entry into AwaitingServerAvailable. Read and cleared on the next entry into
+    /// UserLogOnData from Initializing or AwaitingUpdateCheckCompletion, and wins over
+    /// duplicateSessionDetected_.
     /// </summary>
     private          bool                                                                       serverConnectionLost_;
     
@@ -187,9 +188,10 @@ namespace Tallavel.Access.ClientShared.Controller.MasterPageViewController
           else if (transition.Source == MasterPageViewState.Disconnecting)
           {
             // Disconnecting reaches here only via LogOffCompleted, so a plain log-off shows the
-            // LogOff variant.
-            var args = MasterPageUpdateRequestedEventArgs.Create(MasterPage.LogOnPage, LogOnPageState.LogOff);
+            // LogOff variant and a duplicate log-on shows DuplicateSession.
+            var args = MasterPageUpdateRequestedEventArgs.Create(MasterPage.LogOnPage, duplicateSessionDetected_ ? LogOnPageState.DuplicateSession : LogOnPageState.LogOff);
             OnMasterPageUpdateRequested(args);
+            duplicateSessionDetected_ = false;
           }
         })
         .Permit(MasterPageViewTrigger.ApplicationCloseRequested, MasterPageViewState.Stopped)

@@ -69,12 +69,13 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
             CancelCommand = new SmartRelayCommand(ExecuteCancelCommand, CanExecuteCancelCommand);
 
             // ConnectionLost makes PageOpening start a logon even when AutoLogin is off. LogOff
-            // suppresses AutoLogin so the user is not signed straight back in.
+            // and DuplicateSession suppress AutoLogin so the user is not signed straight back in.
             switch (logOnPageState)
             {
                 case LogOnPageState.DuplicateSession:
                     FeedbackType = FeedbackType.DuplicateSession;
                     ConnectionFeedback = Translate.Key("UserLogOnWithOtherMachine");
+                    noAutoLogOn_ = true;
                     break;
                 case LogOnPageState.ConnectionLost:
                     FeedbackType = FeedbackType.ServerConnectionLost;
