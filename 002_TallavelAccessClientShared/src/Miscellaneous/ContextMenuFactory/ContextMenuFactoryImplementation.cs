@@ -1171,12 +1171,12 @@
 
                           case AvailableContextAction.AddToFavorites:
                               contextMenuItem.Item.IsFavorite = true;
-                              doorFunctionHandler.RemoveFromFavorites(doorFunctionViewModel);
+                              doorFunctionHandler.AddToFavorites(doorFunctionViewModel);
                               break;
 
                           case AvailableContextAction.RemoveFromFavorites:
                               contextMenuItem.Item.IsFavorite = false;
-                              doorFunctionHandler.AddToFavorites(doorFunctionViewModel);
+                              doorFunctionHandler.RemoveFromFavorites(doorFunctionViewModel);
                               break;
                       }
                   });
@@ -1267,12 +1267,12 @@
 
                           case AvailableContextAction.AddToFavorites:
                               contextMenuItem.Item.IsFavorite = true;
-                              awayHandler.RemoveFromFavorites(awayViewModel);
+                              awayHandler.AddToFavorites(awayViewModel);
                               break;
 
                           case AvailableContextAction.RemoveFromFavorites:
                               contextMenuItem.Item.IsFavorite = false;
-                              awayHandler.AddToFavorites(awayViewModel);
+                              awayHandler.RemoveFromFavorites(awayViewModel);
                               break;
                       }
                   });
@@ -1416,7 +1416,7 @@
                               {
                                   case AvailableContextAction.RemoveFromFavorites:
                                       contextMenuItem.Item.IsFavorite = false;
-                                      awayHandler.AddToFavorites(awayViewModel);
+                                      awayHandler.RemoveFromFavorites(awayViewModel);
                                       break;
 
                                   case AvailableContextAction.EnableFunction:
@@ -1446,7 +1446,7 @@
                               {
                                   case AvailableContextAction.RemoveFromFavorites:
                                       contextMenuItem.Item.IsFavorite = false;
-                                      doorFunctionHandler.AddToFavorites(doorFunctionViewModel);
+                                      doorFunctionHandler.RemoveFromFavorites(doorFunctionViewModel);
                                       break;
 
                                   case AvailableContextAction.EnableFunction:
