@@ -212,6 +212,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.AddressBook
         public void SetActiveVCard(RequestedMode mode, VCardViewModel vCardViewModel)
         {
             currentMode_ = mode;
+            IsCustomJingleEnabled = false;
             // This default is replaced below when a stored mapping exists for the contact's
             // number.
             SelectedCustomJingle = AvailableJingles.FirstOrDefault();
