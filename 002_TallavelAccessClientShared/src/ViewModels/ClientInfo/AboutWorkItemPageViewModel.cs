@@ -96,6 +96,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.ClientInfo
         private static void CopyFilesRecursively(string sourcePath, string targetPath)
         {
             // Now Create all of the directories
+            _ = Directory.CreateDirectory(targetPath);
             foreach (var dirPath in Directory.GetDirectories(sourcePath, "*", SearchOption.AllDirectories))
             {
                 // Target paths are built by plain string replacement of sourcePath. Directories
@@ -169,7 +170,9 @@ namespace Tallavel.Access.ClientShared.ViewModels.ClientInfo
                 ZipFile.CreateFromDirectory(tempPath, saveFile.FileName);
 
                 Directory.Delete(tempPath, true);
-            });
+            }).ContinueWith(
+                t => Logger.Error(t.Exception, "Writing support information file failed."),
+                TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void WriteSystemData(string tmpFolder)
