@@ -285,6 +285,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
                 {
                     case SessionState.Offline:
                         IsConnecting = false;
+                        OnPropertyChanged(nameof(IsLogOnPossible));
 
                         // Reasons not listed only reset IsConnecting and leave the previous
                         // feedback text in place.
@@ -438,8 +439,8 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
                 return;
             }
 
-            // isConnecting_ stays true here; the session state events clear it when the session
-            // goes Offline.
+            // Once Connect is called, isConnecting_ stays true; the session state events clear it
+            // when the session goes Offline.
             if (TryParseAccessServer(out var serverAddress))
             {
                 FeedbackType = FeedbackType.None;
@@ -450,6 +451,12 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
                 // language.
                 accessSessionHandler_.SetSessionCulture(Translator.Culture);
                 accessSessionHandler_.Connect(UserName, Password, serverAddress);
+            }
+            else
+            {
+                isConnecting_ = false;
+                OnPropertyChanged(nameof(IsLogOnPossible));
+                OnPropertyChanged(nameof(IsConnecting));
             }
         }
 
