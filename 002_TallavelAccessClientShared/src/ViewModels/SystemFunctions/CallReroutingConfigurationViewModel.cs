@@ -618,6 +618,13 @@ public sealed class CallReroutingConfigurationViewModel : NotificationLoggingBas
         // Marshalled to the dispatcher because it updates properties the view is bound to.
         dispatcher_.InvokeAsync(() =>
         {
+            // Only updates for the selected entry are shown.
+            if (selectedCallReroutingViewModel_ == null ||
+                !Equals(e.Item.Key, selectedCallReroutingViewModel_.Key))
+            {
+                return;
+            }
+
             // Set from IsActive first, then forced to false when only the stored setting exists.
             IsActivated = e.Item.IsActive;
             if (string.IsNullOrEmpty(e.Item.Value))
