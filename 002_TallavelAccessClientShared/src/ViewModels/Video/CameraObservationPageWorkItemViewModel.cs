@@ -320,6 +320,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Video
 
             if(LiveVideoViewModel.VisibleCameras.Any())
             {
+                selectedCameraIndex_ = 0;
                 SelectedCameraViewModel = LiveVideoViewModel.VisibleCameras[0];
             }
 
@@ -414,6 +415,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Video
             OnPropertyChanged("IsCameraThreeVisible");
             OnPropertyChanged("IsCameraFourVisible");
 
+            selectedCameraIndex_ = LiveVideoViewModel.VisibleCameras.IndexOf(SelectedCameraViewModel);
             OnPropertyChanged("IsSnapshotPossible");
 
             // With no visible cameras the old selection is left as it is.
@@ -426,8 +428,8 @@ namespace Tallavel.Access.ClientShared.ViewModels.Video
             // the first visible camera becomes selected and takes slot 0.
             if(SelectedCameraViewModel == null || !LiveVideoViewModel.VisibleCameras.Contains(SelectedCameraViewModel))
             {
-                SelectedCameraViewModel = LiveVideoViewModel.VisibleCameras.First();
                 selectedCameraIndex_ = 0;
+                SelectedCameraViewModel = LiveVideoViewModel.VisibleCameras.First();
             }
         }
 
