@@ -155,8 +155,8 @@ internal class LiveVideoBaseViewModel : NotificationLoggingBase, ILiveVideoViewM
                 }
                 break;
             case CameraListFilter.ActiveCameras:
-                CanScrollLeft = cameraViewModelList_.Count > 2;
-                CanScrollRight = cameraViewModelList_.Count > 2;
+                CanScrollLeft = cameraViewModelList_.Count > VisibleCameras.Count;
+                CanScrollRight = cameraViewModelList_.Count > VisibleCameras.Count;
                 break;
             default:
                 CanScrollLeft = false;
@@ -241,6 +241,8 @@ internal class LiveVideoBaseViewModel : NotificationLoggingBase, ILiveVideoViewM
 
     private void FillVisibleCameras(int firstVisibleCameraIndex)
     {
+        CameraViewModel[] previouslyVisibleCameras = VisibleCameras.ToArray();
+
         VisibleCameras.Clear();
         foreach (CameraViewModel cameraViewModel in cameraViewModelList_)
         {
@@ -257,6 +259,12 @@ internal class LiveVideoBaseViewModel : NotificationLoggingBase, ILiveVideoViewM
             {
                 break;
             }
+        }
+
+        // Cameras that left the window have their streams stopped; cameras still shown keep theirs.
+        foreach (CameraViewModel cameraViewModel in previouslyVisibleCameras.Except(VisibleCameras))
+        {
+            streamHandler_.StopObservation(cameraViewModel.Key);
         }
 
         OnVisibleCamerasUpdated();
