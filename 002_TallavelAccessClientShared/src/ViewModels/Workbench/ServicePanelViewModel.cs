@@ -446,7 +446,7 @@ public class ServicePanelViewModel : NotificationLoggingBase
     {
         var call = CallHandler.SelectedCall;
 
-        if (call == null)
+        if (call == null && CallHandler.OperationMode != OperationMode.Transfer)
         {
             return;
         }
