@@ -363,10 +363,10 @@ namespace Tallavel.Access.ClientShared.ViewModels.Workbench
 
                 try
                 {
-                    // Only FileName is set, so the file opens with whatever program the shell
-                    // associates with it. Disposing the Process object afterwards releases the
-                    // handle and leaves the viewer running.
-                    process = new Process { StartInfo = { FileName = helpFile } };
+                    // Shell execution opens the file with whatever program the shell associates
+                    // with it. Disposing the Process object afterwards releases the handle and
+                    // leaves the viewer running.
+                    process = new Process { StartInfo = { FileName = helpFile, UseShellExecute = true } };
                     process.Start();
                 }
                 catch (FileNotFoundException)
@@ -378,6 +378,10 @@ namespace Tallavel.Access.ClientShared.ViewModels.Workbench
                     Logger.Warn("Can't open linked file '{0}'.", helpFile);
                 }
                 catch (FileFormatException)
+                {
+                    Logger.Warn("Can't open linked file '{0}'.", helpFile);
+                }
+                catch (Win32Exception)
                 {
                     Logger.Warn("Can't open linked file '{0}'.", helpFile);
                 }
@@ -471,8 +475,10 @@ namespace Tallavel.Access.ClientShared.ViewModels.Workbench
 
         private void UserViewModel__PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only IsReadOnly changes refresh the away item here.
-            if (e.PropertyName != nameof(AwayViewModel.IsReadOnly)) return;
+            // Only IsReadOnly, Value and IsTransitioning changes refresh the away item here.
+            if (e.PropertyName != nameof(AwayViewModel.IsReadOnly)
+                && e.PropertyName != nameof(AwayViewModel.Value)
+                && e.PropertyName != nameof(AwayViewModel.IsTransitioning)) return;
 
             if (sender is AwayViewModel)
             {
@@ -587,6 +593,8 @@ namespace Tallavel.Access.ClientShared.ViewModels.Workbench
         {
             dispatcher_.InvokeAsync(() =>
             {
+                if (!IsLoggedIn) return;
+
                 UpdateStateStatusBarItem();
                 UpdateCallReroutingStatusBarItem();
                 UpdateLogOffStatusBarItem();
