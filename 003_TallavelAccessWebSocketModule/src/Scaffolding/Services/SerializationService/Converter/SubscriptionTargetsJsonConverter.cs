@@ -53,7 +53,7 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.SerializationServ
             var description = reader.GetString();
             // Keys are upper case and the lookup is case-sensitive, so incoming text must already
             // be upper case; unknown text reads as None.
-            return descriptionToValueDictionary.ContainsKey(description) ? descriptionToValueDictionary[description] : SubscriptionTargets.None;
+            return description != null && descriptionToValueDictionary.ContainsKey(description) ? descriptionToValueDictionary[description] : SubscriptionTargets.None;
         }
 
         public override void Write(
