@@ -23,6 +23,6 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.SerializationServ
             Utf8JsonWriter writer,
             DateTime value,
             JsonSerializerOptions options) =>
-                writer.WriteNumberValue(DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+                writer.WriteNumberValue(new DateTimeOffset(value).ToUnixTimeSeconds());
     }
 }
