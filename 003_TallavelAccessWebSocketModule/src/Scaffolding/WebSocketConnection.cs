@@ -139,6 +139,13 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
 
         public async void SendMessage(Envelope envelope, ReceivedEnvelopeCallbackDelegate temporaryReceivedEnvelopeCallbackDelegate = null)
         {
+            var clientWebSocket = clientWebSocket_;
+            if (clientWebSocket == null)
+            {
+                Logger.Warn("WebSocket is not open, message not sent.");
+                return;
+            }
+
             if (!webSocketMessageService_.CreateSendMessage(envelope, out string messageString))
             {
                 Logger.Error("Unable to generate json message from envelope with id '{0}' and command '{1}'", envelope.Meta.Guid, envelope.Meta.Command);
@@ -152,7 +159,7 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
 
             Logger.Trace("Sending message: [{0} / {1}]", envelope.Meta.Guid, envelope.Meta.Command);
 
-            if (!await clientWebSocket_.SendAsync(messageString, System.Net.WebSockets.WebSocketMessageType.Text, sendAsyCancellationTokenSource_.Token))
+            if (!await clientWebSocket.SendAsync(messageString, System.Net.WebSockets.WebSocketMessageType.Text, sendAsyCancellationTokenSource_.Token))
             {
                 Logger.Warn("Failed to send message!");
             }
@@ -188,6 +195,15 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
 
             if (dispose)
             {
+                tokenSource_?.Cancel();
+                try
+                {
+                    envelopeIteratorTask_?.Wait();
+                }
+                catch (AggregateException)
+                {
+                }
+
                 incomingMessages_?.Dispose();
                 tokenSource_?.Dispose();
                 clientWebSocket_?.Dispose();
@@ -265,7 +281,14 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
                         lock (locker_)
                         {
                             Logger.Trace("[{0}] Consuming message of length {1}", userAgentId_, msg.Length);
-                            ConsumeIncomingMessage(msg);
+                            try
+                            {
+                                ConsumeIncomingMessage(msg);
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Error(ex, "[{0}] Failed to consume message of length {1}", userAgentId_, msg.Length);
+                            }
                             Interlocked.Decrement(ref unhandledMessages_);
                         }
                     }
