@@ -224,7 +224,7 @@ namespace Tallavel.Access.WebSocketModule.Services
           !envelope.CastToEnvelope<ClientSubscribeTableResponsePayload>( out var refEnvelope ))
         OnSubscribeRequestResponseReceived( RequestResponseEventArgs.Create( envelope!.Meta.Guid, true ));
       else
-        OnSubscribeRequestResponseReceived( RequestResponseEventArgs.Create( refEnvelope!.Meta.Guid, refEnvelope.Data.Result ));
+        OnSubscribeRequestResponseReceived( RequestResponseEventArgs.Create( refEnvelope!.Meta.Guid, refEnvelope.Data.Result == false ));
     }
 
     private void HandleReceivedClientUnsubscribeCommand([NotNull] Envelope envelope, bool hasFailed)
@@ -237,7 +237,7 @@ namespace Tallavel.Access.WebSocketModule.Services
       if ( !envelope.CastToEnvelope<ClientSubscribeTableResponsePayload>( out var refEnvelope ))
         return;
 
-      // Unlike the subscribe handler, this handler negates Result before raising the event.
+      // Like the subscribe handler, this handler negates Result before raising the event.
       OnSubscribeRequestResponseReceived( RequestResponseEventArgs.Create( refEnvelope!.Meta.Guid, refEnvelope.Data.Result == false ));
     }
 
