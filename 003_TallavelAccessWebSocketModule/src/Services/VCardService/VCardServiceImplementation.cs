@@ -293,7 +293,7 @@ namespace Tallavel.Access.WebSocketModule.Services.VCardService
 			}
 
 			//send response for subscribe request
-			OnSubscribeRequestResponseReceived(RequestResponseEventArgs.Create(envelope.Meta.Guid, receivedData.Data));
+			OnSubscribeRequestResponseReceived(RequestResponseEventArgs.Create(envelope.Meta.Guid, !receivedData.Data));
 		}
 
 		/// <summary>
