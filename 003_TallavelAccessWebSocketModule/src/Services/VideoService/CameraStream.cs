@@ -1,6 +1,7 @@
 namespace Tallavel.Access.WebSocketModule.Services.VideoService
 {
   using System;
+  using System.Linq;
   using System.Text.Json.Serialization;
 
   /// <summary>
@@ -25,7 +26,7 @@ namespace Tallavel.Access.WebSocketModule.Services.VideoService
         return true;
 
       return StreamId.Equals( other.StreamId )       &&
-             Equals( EndPoints, other.EndPoints );
+             EndPoints.SequenceEqual( other.EndPoints );
     }
 
     public override bool Equals(object obj)
