@@ -157,6 +157,7 @@ namespace Tallavel.Access.Concierge.SystemFunctions.ViewModels
         /// </summary>
         private void InitForwardingViewModel()
         {
+            this.UpdatePossibleRedirectionList(new List<RedirectionViewModel>(), this.RedirectionList.ToArray());
             this.RedirectionList.Clear();
 
             var initialViewModels = this.RedirectionHandler.CurrentRedirections.Where(
@@ -171,6 +172,7 @@ namespace Tallavel.Access.Concierge.SystemFunctions.ViewModels
             this.SelectedRedirection = this.RedirectionList.FirstOrDefault(rvm => rvm.Entity == this.AppCommons.EntityId);
 
             // Subscribe to list updates
+            this.RedirectionHandler.RedirectionListUpdated -= this.RedirectionHandler_RedirectionListUpdated;
             this.RedirectionHandler.RedirectionListUpdated += this.RedirectionHandler_RedirectionListUpdated;
             this.RedirectionHandler.LoadRedirections();
 
