@@ -80,6 +80,9 @@ namespace Tallavel.Access.Concierge.SystemFunctions.Views
                     filter = DoorModeFilter.All;
                     break;
             }
+
+            VerifyFilteredView();
+            filteredView?.Refresh();
         }
 
         /// <summary>
