@@ -110,9 +110,14 @@ namespace Tallavel.Access.Concierge.ViewModels.Communication
 
 			if (!IsActiveCameraVideoHidden)
 			{
-				// If the area was not built in the constructor, this skips it and no live video
-				// starts.
-				activeCameraArea_?.PageOpening();
+				// If the area was not built in the constructor, it is built here before it is
+				// opened.
+				if (activeCameraArea_ == null)
+				{
+					activeCameraArea_ = ascViewModelFactory_.CreateActiveCameraAreaViewModel();
+					OnPropertyChanged(nameof(ActiveCameraArea));
+				}
+				activeCameraArea_.PageOpening();
 			}
 			else if (activeCameraArea_ == null)
 			{
