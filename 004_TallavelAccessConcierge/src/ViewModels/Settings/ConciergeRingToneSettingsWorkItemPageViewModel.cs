@@ -200,6 +200,7 @@ namespace Tallavel.Access.Concierge.ViewModels.Settings
 					AvailableRenderDevices.Add(audioDevice);
 				}
 
+				isPageClosing_ = false;
 				SelectedRenderDevice = settingsHandler_.AudioSettings.RenderDevice;
 			}
 
