@@ -295,7 +295,14 @@ namespace Tallavel.Access.Concierge.ViewModels.Video
 
         // Switches camera on each interval boundary. Example: with an interval of 10, it switches
         // at 10000, 20000, … ms.
-        if (playbackTime_ % (sharedData_.VideoSettings.ScanChangeInterval * 1000) == 0)
+        var scanInterval = sharedData_.VideoSettings.ScanChangeInterval;
+        // A non-positive interval falls back to 10 seconds, as when computing the cycle length.
+        if (scanInterval <= 0)
+        {
+          scanInterval = 10;
+        }
+
+        if (playbackTime_ % (scanInterval * 1000) == 0)
         {
           Logger.Debug("Switching to next camera to scan");
           LiveVideoViewModel.RightButtonCommand.Execute(sender);
