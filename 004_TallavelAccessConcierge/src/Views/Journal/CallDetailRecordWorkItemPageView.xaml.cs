@@ -122,6 +122,8 @@ namespace Tallavel.Access.Concierge.Views.Journal
                     _textSearchColumn = SearchColumnFilter.All;
                     break;
             }
+
+            _filteredView?.Refresh();
         }
 
 
@@ -204,14 +206,18 @@ namespace Tallavel.Access.Concierge.Views.Journal
                 if (string.IsNullOrEmpty(_textFilter))
                     return true;
 
-                return model.DisplayName.IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
+                bool nameMatches = model.DisplayName.IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
+                if (nameMatches || _textSearchColumn.Equals(SearchColumnFilter.Name))
+                    return nameMatches;
             }
 
             if (_textSearchColumn.Equals(SearchColumnFilter.All) || _textSearchColumn.Equals(SearchColumnFilter.Number))
             {
                 // An empty search text matches every entry, since IndexOf of an empty string
                 // returns 0.
-                return model.CallNumber.IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
+                bool numberMatches = model.CallNumber.IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
+                if (numberMatches || _textSearchColumn.Equals(SearchColumnFilter.Number))
+                    return numberMatches;
             }
 
             if (_textSearchColumn.Equals(SearchColumnFilter.All) || _textSearchColumn.Equals(SearchColumnFilter.Date))
