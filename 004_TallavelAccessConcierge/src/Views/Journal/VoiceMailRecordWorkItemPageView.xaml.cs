@@ -191,12 +191,20 @@ public partial class VoiceMailRecordWorkItemPageView : UserControl
         if (searchColumn_ is SearchColumnFilter.All or SearchColumnFilter.Name)
         {
             // An empty filter matches every entry, since IndexOf of an empty string returns 0.
-            return voicemailRecordViewModel.DisplayName.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
+            var nameMatches = voicemailRecordViewModel.DisplayName.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
+            if (nameMatches || searchColumn_ is SearchColumnFilter.Name)
+            {
+                return nameMatches;
+            }
         }
 
         if (searchColumn_ is SearchColumnFilter.All or SearchColumnFilter.Number)
         {
-            return voicemailRecordViewModel.CallNumber.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
+            var numberMatches = voicemailRecordViewModel.CallNumber.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
+            if (numberMatches || searchColumn_ is SearchColumnFilter.Number)
+            {
+                return numberMatches;
+            }
         }
 
         if (searchColumn_ is SearchColumnFilter.All or SearchColumnFilter.Date)
