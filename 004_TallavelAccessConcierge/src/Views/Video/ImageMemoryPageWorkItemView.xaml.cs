@@ -197,7 +197,11 @@ namespace Tallavel.Access.Concierge.Views.Video
             if (_textSearchColumn.Equals(ImageMemoryViewModelFiler.All)
                 || _textSearchColumn.Equals(ImageMemoryViewModelFiler.DisplayName))
             {
-                return string.IsNullOrEmpty(_textFilter) || capture.DisplayName.IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
+                var nameMatch = string.IsNullOrEmpty(_textFilter) || capture.DisplayName.IndexOf(_textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
+                if (nameMatch || _textSearchColumn.Equals(ImageMemoryViewModelFiler.DisplayName))
+                {
+                    return nameMatch;
+                }
             }
 
             return (_textSearchColumn.Equals(ImageMemoryViewModelFiler.All) ||
