@@ -40,7 +40,7 @@ namespace Tallavel.Access.Utilities
                 // the dictionary Add throw on the duplicate key.
                 var right = rights.FirstOrDefault(x => isSame(left, x));
                 // Lefts with no match are already in Removed.
-                if (right == null)
+                if (!rights.Any(x => isSame(left, x)))
                     continue;
 
                 //equal Or changed
