@@ -132,7 +132,7 @@ namespace Tallavel.Access.Utilities.SpecialConfig
              var specialGuiNodes = configDoc.SelectNodes("/config/gui");
             if (specialGuiNodes != null && specialGuiNodes.Count > 0)
                 GuiConfig = new SpecialConfigGui(specialGuiNodes);
-            return false;
+            return true;
         }
 
         /// <summary>
