@@ -104,7 +104,7 @@ namespace Tallavel.Access.FenlarioPlugin
         /// </summary>
         public IReadOnlyCollection<IDevice> AvailableFenlarioDevices
         {
-            get => this.fenlarioDeviceService.AvailableDevices;
+            get => this.fenlarioDeviceService?.AvailableDevices ?? new List<IDevice>().AsReadOnly();
         }
 
         /// <summary>
@@ -169,6 +169,7 @@ namespace Tallavel.Access.FenlarioPlugin
             {
                 this.logger.Debug($"Reset 'IIntegrationService' instance.");
 
+                this.integrationServiceConnected = false;
                 this.integrationService?.DisconnectClient(this.clientGuid);
             }
         }
