@@ -735,6 +735,8 @@ namespace Tallavel.Access.Commons.ActiveCallArea.ViewModels
     {
       this.VideoAvailability = VideoAvailability.Undefined;
       this.ContextActions = new ObservableCollection<TallavelContextMenuItem<CallViewModel>>();
+      this.appStateHandler.SettingsChanged -= this.AppStateHandler_SettingsChanged;
+      this.appStateHandler.SettingsChanged += this.AppStateHandler_SettingsChanged;
       this.callRenderVolume = this.settingsHandler.TelephonySettings.RenderVolume;
       this.OnPropertyChanged("IsVideoLarge");
       this.OnPropertyChanged("SoundVolume");
@@ -1173,7 +1175,7 @@ namespace Tallavel.Access.Commons.ActiveCallArea.ViewModels
         this.SourceCall = callViewModel;
         this.SelectedCallType = ActiveCallSelectionType.Source;
       }
-      else if (callViewModel.CallState.Equals(AccessCallState.Calling))
+      else if (callViewModel.CallState.Equals(AccessCallState.Calling) && (!callViewModel.IsStoreycall || this.DisplayStoreyCalls))
       {
         // A new ringing call becomes the target while the source is a forward source; otherwise it
         // takes over the source slot. Calls added in other states are not placed.
