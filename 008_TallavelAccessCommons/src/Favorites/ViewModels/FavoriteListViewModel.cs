@@ -242,6 +242,7 @@ namespace Tallavel.Access.Commons.Favorites.ViewModels
             contactHandler.ContactListUpdated -= ContactHandler_ContactListUpdated;
             doormaticHandler.DoormaticListUpdated -= DoormaticHandler_DoormaticListUpdated;
             statePointHandler.StatePointListUpdated -= StatePointHandler_StatePointListUpdated;
+            doNotDisturbHandler.CurrentViewModelsUpdated -= DoNotDisturbHandler_CurrentViewModelsUpdated;
             var addressesToUnsubscribe = new List<string>();
 
             // ToArray must be used otherwise we get the Exception
@@ -441,7 +442,7 @@ namespace Tallavel.Access.Commons.Favorites.ViewModels
                         .CanToggleDoormatic(
                             doormaticViewModel.SystemId,
                             doormaticViewModel.Address)
-                        .ConfigureAwait(false);
+                        .ConfigureAwait(true);
                 }
 
                 if (isReadOnly)
@@ -472,7 +473,7 @@ namespace Tallavel.Access.Commons.Favorites.ViewModels
                         .CanSwitchDoNotDisturb(
                             doNotDisturbViewModel.SystemId,
                             doNotDisturbViewModel.Address)
-                        .ConfigureAwait(false);
+                        .ConfigureAwait(true);
                 }
 
                 if (isReadOnly)
@@ -500,7 +501,7 @@ namespace Tallavel.Access.Commons.Favorites.ViewModels
                 {
                     isReadOnly = !await statePointHandler
                         .CanToggleStatePoint(svm.SystemId, svm.Address)
-                        .ConfigureAwait(false);
+                        .ConfigureAwait(true);
                 }
 
                 if (isReadOnly)
@@ -516,12 +517,12 @@ namespace Tallavel.Access.Commons.Favorites.ViewModels
                 if (svm.StatePointType == StatePointType.DoorOpener)
                 {
                     contextAction = ContextAction.OpenDoor;
-                    isPermitted = await statePointHandler.CanToggleStatePoint(svm.SystemId, svm.Address).ConfigureAwait(false);
+                    isPermitted = await statePointHandler.CanToggleStatePoint(svm.SystemId, svm.Address).ConfigureAwait(true);
                 }
                 else if (svm.StatePointType == StatePointType.DoorLight)
                 {
                     contextAction = ContextAction.SwitchDoorLight;
-                    isPermitted = await statePointHandler.CanToggleStatePoint(svm.SystemId, svm.Address).ConfigureAwait(false);
+                    isPermitted = await statePointHandler.CanToggleStatePoint(svm.SystemId, svm.Address).ConfigureAwait(true);
                 }
 
                 if (isPermitted)
