@@ -35,6 +35,7 @@ public class JournalVoiceModeViewModel : PageViewModelBase
     private ObservableCollection<TallavelContextMenuItem<VoicemailJournalEntryViewModel>> contextActions;
     private bool contextMenuEnabled = true;
     private VoicemailJournalEntryViewModel selectedVoicemailJournalEntry;
+    private string downloadingVoicemailKey;
     private IList selectedVoicemailJournalEntryList;
     private TimeSpan takenTime;
     private ObservableCollection<VoicemailJournalEntryViewModel> voicemailJournalList;
@@ -306,6 +307,7 @@ public class JournalVoiceModeViewModel : PageViewModelBase
         }
 
         logger.Debug("A local copy of '{0}' does not exist, downloading it now", entry.FileName);
+        downloadingVoicemailKey = entry.Key;
         fileHandler.DownloadFile(SupportedDownload.Voicemail, entry.SystemId, entry.FileName);
     }
 
@@ -322,9 +324,10 @@ public class JournalVoiceModeViewModel : PageViewModelBase
             else
             {
                 logger.Debug("Download of voicemail '{0}' successful, adding it to the cache", e.File);
-                if (WriteStreamToDisk(SelectedVoicemailJournalEntry.Key, e.File, e.Content))
+                string key = downloadingVoicemailKey;
+                if (key != null && WriteStreamToDisk(key, e.File, e.Content))
                 {
-                    PlayVoiceMessage(messageFileTracker[SelectedVoicemailJournalEntry.Key]);
+                    PlayVoiceMessage(messageFileTracker[key]);
                 }
             }
         }
@@ -425,7 +428,7 @@ public class JournalVoiceModeViewModel : PageViewModelBase
         {
             // On finish the position is shown as the full length of the selected entry rather than
             // the last reported position.
-            TakenTime = SelectedVoicemailJournalEntry.Length;
+            TakenTime = SelectedVoicemailJournalEntry?.Length ?? TimeSpan.Zero;
             OnPropertyChanged(nameof(IsPlaying));
             OnPropertyChanged(nameof(TakenTime));
         }
