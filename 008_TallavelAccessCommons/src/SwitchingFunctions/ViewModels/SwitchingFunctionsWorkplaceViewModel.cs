@@ -428,7 +428,7 @@ namespace Tallavel.Access.Commons.SwitchingFunctions.ViewModels
             // Other types rely on the list item's own flag.
             if (statePoint.StatePointType == StatePointType.DoorLight)
             {
-                var currentStatePoint = await statePointHandler.GetStatepointViewModel(statePoint.SystemId, statePoint.Address).ConfigureAwait(false);
+                var currentStatePoint = await statePointHandler.GetStatepointViewModel(statePoint.SystemId, statePoint.Address).ConfigureAwait(true);
                 if (currentStatePoint != null && !currentStatePoint.IsReadOnly)
                 {
                     caption = Translator<UIStrings>.Translate("SwitchDoorLight", Translator.CurrentCulture);
@@ -437,7 +437,7 @@ namespace Tallavel.Access.Commons.SwitchingFunctions.ViewModels
             }
             else if (statePoint.StatePointType == StatePointType.DoorOpener)
             {
-                var currentStatePoint = await statePointHandler.GetStatepointViewModel(statePoint.SystemId, statePoint.Address).ConfigureAwait(false);
+                var currentStatePoint = await statePointHandler.GetStatepointViewModel(statePoint.SystemId, statePoint.Address).ConfigureAwait(true);
                 if (currentStatePoint != null && !currentStatePoint.IsReadOnly)
                 {
                     caption = Translator<UIStrings>.Translate("OpenDoor", Translator.CurrentCulture);
