@@ -481,6 +481,7 @@ namespace Tallavel.Access.Commons.SystemFunctions.ViewModels
             // through UpdateRedirection(null).
             SelectedRedirection = null;
             RedirectionTarget = null;
+            removedTarget = null;
 
             // Stops state events from updating a closed page.
             SubscriptionHandler.RedirectionStateChanged -= SubscriptionHandler_RedirectionStateChanged;
@@ -590,7 +591,15 @@ namespace Tallavel.Access.Commons.SystemFunctions.ViewModels
 
             // ConfigureAwait(true) resumes on the captured context, so UpdateRedirection sets
             // bound properties on the UI thread.
-            var response = await redirectionHandler.GetRedirection(SelectedRedirection.SystemId, SelectedRedirection.Address).ConfigureAwait(true);
+            var selected = SelectedRedirection;
+            var response = await redirectionHandler.GetRedirection(selected.SystemId, selected.Address).ConfigureAwait(true);
+
+            // The selection may have changed or been cleared while the response was pending.
+            if (!ReferenceEquals(selected, SelectedRedirection))
+            {
+                return;
+            }
+
             if (response != null)
             {
                 // Parses the raw value into properties before they are read. Call monitor contacts
