@@ -872,6 +872,12 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
         /// </summary>
         private void SessionHandler_SessionConnected(object sender, EventArgs e)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new EventHandler(SessionHandler_SessionConnected), sender, e);
+                return;
+            }
+
             logger.Debug("Session is now connected, initializing handlers...");
             cameraHandler.Init();
             ringtoneHandler.LoadMappings();
