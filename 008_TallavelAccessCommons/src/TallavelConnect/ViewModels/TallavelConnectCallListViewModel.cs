@@ -493,7 +493,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
         /// </summary>
         private void OnDoubleClick(object parameter)
         {
-            switch (this.SelectedCall.CallState)
+            switch (this.SelectedCall?.CallState)
             {
                 case AccessCallState.OutgoingCall:
                     this.CallHandler.HangupCall(this.SelectedCall);
