@@ -278,6 +278,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                 // CallForwardingTypeText notification raised by that setter reads the new flag.
                 isTimeControlledForwarding = extRedirView.Time > 0;
                 IsCallForwardingActive = true;
+                OnPropertyChanged(nameof(CallForwardingTypeText));
             });
         }
 
