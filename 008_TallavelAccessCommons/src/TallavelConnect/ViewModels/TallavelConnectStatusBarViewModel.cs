@@ -373,11 +373,16 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
         {
             // The Initialize methods return early when their collection is not empty, so both
             // collections must be cleared first for the items to be rebuilt with the new culture's
-            // texts.
-            this.StatusBarItems.Clear();
-            this.StatusBarHelpItems.Clear();
-            this.InitializeStatusBarItems();
-            this.InitializeStatusBarHelpItems();
+            // texts. While logged out the bar stays empty; SessionConnected builds it in the new
+            // culture.
+            if (this.IsLoggedIn)
+            {
+                this.StatusBarItems.Clear();
+                this.StatusBarHelpItems.Clear();
+                this.InitializeStatusBarItems();
+                this.InitializeStatusBarHelpItems();
+            }
+
             // The session receives the new culture after the status bar texts have been rebuilt.
             this.sessionHandler.SetSessionCulture(e.Culture);
         }
@@ -556,7 +561,12 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
         private async void CheckAndHandleRedirections()
         {
             RedirectionViewModel viewModel = await this.redirectionHandler
-                .GetRedirection(this.masterSession.Id, this.masterSession.RedirAddress).ConfigureAwait(false);
+                .GetRedirection(this.masterSession.Id, this.masterSession.RedirAddress).ConfigureAwait(true);
+
+            if (this.StatusBarItems.Count < 2)
+            {
+                return;
+            }
 
             // Forwarding is selectable only when a redirection exists, has a non-empty target and
             // is not read-only; otherwise it is shown as off.
@@ -655,7 +665,11 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                         RedirectionViewModel viewModel = await this.redirectionHandler
                             .GetRedirection(this.masterSession.Id, this.masterSession.RedirAddress).ConfigureAwait(false);
 
-                        if (viewModel.IsActive)
+                        if (viewModel == null)
+                        {
+                            logger.Debug("Unable to set Redirection");
+                        }
+                        else if (viewModel.IsActive)
                         {
                             this.redirectionHandler.HandleRedirection(this.masterSession.Id,
                                 this.masterSession.RedirAddress, string.Empty);
