@@ -505,9 +505,10 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
         WindowPages.Add(logOnPageViewModel);
         OnShowApplication();
       }
-      finally
+      catch
       {
         logOnPageViewModel?.Dispose();
+        throw;
       }
     }
 
@@ -643,6 +644,8 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
 
     private void JournalHandler_MissedCallAvailableChanged(object sender, EventArgs e)
     {
+      OnPropertyChanged(nameof(LoggedInNoMissedActivity));
+      OnPropertyChanged(nameof(LoggedInMissedActivity));
       OnPropertyChanged(nameof(ApplicationNotifyIcon));
     }
 
