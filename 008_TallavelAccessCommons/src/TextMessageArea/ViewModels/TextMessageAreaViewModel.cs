@@ -153,7 +153,7 @@ namespace Tallavel.Access.Commons.TextMessageArea.ViewModels
 
         /// <summary>
         /// Appends the contact's display name to the comma-separated recipient text unless that
-        /// text already contains it. E.g. "Anna" plus Bob gives "Anna, Bob", and dropping Bob again
+        /// text already lists it. E.g. "Anna" plus Bob gives "Anna, Bob", and dropping Bob again
         /// leaves it unchanged. A null or empty start gives just "Bob".
         /// </summary>
         private static string CreateTotalAddress(ContactViewModel viewModel, string actualTargetContactName)
@@ -161,7 +161,7 @@ namespace Tallavel.Access.Commons.TextMessageArea.ViewModels
             var toReturn = actualTargetContactName ?? string.Empty;
 
             var addDisplayName = viewModel.DisplayName;
-            if (toReturn.Contains(addDisplayName))
+            if (Array.Exists(toReturn.Split(','), name => string.Equals(name.Trim(), addDisplayName, StringComparison.Ordinal)))
             {
                 return toReturn;
             }
