@@ -440,7 +440,7 @@ namespace Tallavel.Access.Commons.Video.ViewModels
             if (index < this.VisibleCameras.Count)
             {
                 var vm = this.VisibleCameras[index];
-                if (vm != null)
+                if (vm != null && this.CurrentVideoDisplays[index] != null)
                 {
                     var stream = this.VideoStreamHandler.GetLiveStream(vm.SystemId, vm.Entity);
                     this.CurrentVideoDisplays[index].VideoDecoder = stream.VideoDecoder;
@@ -683,7 +683,10 @@ namespace Tallavel.Access.Commons.Video.ViewModels
                     if (i < this.VisibleCameras.Count)
                     {
                         this.VisibleCameras[i] = null;
-                        this.CurrentVideoDisplays[i].VideoDecoder = null;
+                        if (this.CurrentVideoDisplays[i] != null)
+                        {
+                            this.CurrentVideoDisplays[i].VideoDecoder = null;
+                        }
                     }
                     continue;
                 }
