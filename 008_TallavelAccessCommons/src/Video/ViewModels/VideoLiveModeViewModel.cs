@@ -445,6 +445,7 @@ namespace Tallavel.Access.Commons.Video.ViewModels
                 && !propertyName.Equals(nameof(this.ThirdVideoDisplay), StringComparison.InvariantCultureIgnoreCase)
                 && !propertyName.Equals(nameof(this.FourthVideoDisplay), StringComparison.InvariantCultureIgnoreCase))
             {
+                this.OnPropertyChanged(propertyName);
                 return;
             }
 
@@ -711,7 +712,7 @@ namespace Tallavel.Access.Commons.Video.ViewModels
             var firstCameraDisplayed = 0;
             var newCameras = new CameraViewModel[4];
 
-            if (videoDisplayModeToSelect.Equals(VideoDisplayMode.SingleVideoMode) && this.selectedCameraViewModel != null)
+            if (videoDisplayModeToSelect.Equals(VideoDisplayMode.SingleVideoMode) && this.selectedCameraViewModel != null && this.AvailableCameras.Contains(this.selectedCameraViewModel))
             {
                 // Switch back to single video mode when required
                 firstCameraDisplayed = this.AvailableCameras.IndexOf(this.selectedCameraViewModel);
@@ -909,7 +910,11 @@ namespace Tallavel.Access.Commons.Video.ViewModels
             var cameraViewModel = userTask.ContextItems.Value;
             if (userTask.ContextItems.Key == ContextAction.MakeSnapshot)
             {
-                this.OnSaveCommand(cameraViewModel);
+                if (cameraViewModel != null && cameraViewModel.VideoAvailability.Equals(VideoAvailability.Available))
+                {
+                    this.CameraHandler.MakeSnapshot(cameraViewModel.SystemId, cameraViewModel.Entity);
+                }
+
                 return;
             }
 
