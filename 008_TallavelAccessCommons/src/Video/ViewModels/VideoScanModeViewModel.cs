@@ -470,8 +470,11 @@ namespace Tallavel.Access.Commons.Video.ViewModels
                 OnPropertyChanged("PlaybackTime");
 
                 // Restarts the timer that the off-thread branch stopped before re-queuing this
-                // tick.
-                timer.Start();
+                // tick, unless the scan is paused.
+                if (IsScanRunning)
+                {
+                    timer.Start();
+                }
             }
             else
             {
