@@ -38,16 +38,22 @@ namespace Tallavel.Access.SipPlugin.EventAggregator
             {
                 List<WeakReference> subscribers = this.currentSubscriptions[type];
 
-                if (!subscribers.Contains(weakReference))
+                lock (subscribers)
                 {
-                    logger.Debug("Extending listener of type '{0}' with new subscriptions.", type);
-                    subscribers.Add(weakReference);
+                    if (!subscribers.Contains(weakReference))
+                    {
+                        logger.Debug("Extending listener of type '{0}' with new subscriptions.", type);
+                        subscribers.Add(weakReference);
+                    }
                 }
             }
             else
             {
                 logger.Debug("Adding new listener of type '{0}' to subscriptions.", type);
-                this.currentSubscriptions.TryAdd(type, new List<WeakReference> { weakReference });
+                if (!this.currentSubscriptions.TryAdd(type, new List<WeakReference> { weakReference }))
+                {
+                    this.Add(subscriber);
+                }
             }
         }
 
@@ -67,15 +73,22 @@ namespace Tallavel.Access.SipPlugin.EventAggregator
                 return new ISubscriber<TMessage>[0];
             }
 
-            List<WeakReference> subscribers = this.currentSubscriptions[type].ToList();
+            List<WeakReference> subscribers;
+            lock (this.currentSubscriptions[type])
+            {
+                subscribers = this.currentSubscriptions[type].ToList();
+            }
 
             var subscriberList = subscribers.Where(w => w.IsAlive).Select(wr => wr.Target as ISubscriber<TMessage>).ToArray();
 
             // Dead references are pruned only here, so a type's list shrinks only when that type
             // is looked up.
-            foreach (var subscriber in subscribers.Where(w => !w.IsAlive).ToList())
+            lock (this.currentSubscriptions[type])
             {
-                this.currentSubscriptions[type].Remove(subscriber);
+                foreach (var subscriber in subscribers.Where(w => !w.IsAlive).ToList())
+                {
+                    this.currentSubscriptions[type].Remove(subscriber);
+                }
             }
 
             return subscriberList;
