@@ -55,7 +55,7 @@ namespace Tallavel.Access.DataPlugin.EventAggregator
                 .Select(wr => wr.Target as ISubscriber<TMessage>)
                 .ToArray();
 
-            foreach (var reference in subscriptions.Where(w => !w.IsAlive))
+            foreach (var reference in subscriptions.Where(w => !w.IsAlive).ToList())
                 subscriptions.Remove(reference);
             return result;
         }
