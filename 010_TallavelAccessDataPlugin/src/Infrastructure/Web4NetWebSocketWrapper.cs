@@ -23,7 +23,11 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
     public Web4NetWebSocketWrapper(string uri, string subProtocol = "", List<KeyValuePair<string, string>> cookies = null, List<KeyValuePair<string, string>> customHeaderItems = null, string userAgent = "", string origin = "", WebSocketVersion version = WebSocketVersion.None, EndPoint httpConnectProxy = null)
       : base(uri, subProtocol, cookies, customHeaderItems, userAgent, origin, version, httpConnectProxy) { }
 
-    public bool AllowUntrustedCertificate { get; set; }
+    public bool AllowUntrustedCertificate
+    {
+      get => Security.AllowUnstrustedCertificate;
+      set => Security.AllowUnstrustedCertificate = value;
+    }
 
     public IClientCommandReader<WebSocketCommandInfo> CommandReader => base.CommandReader;
 
