@@ -140,7 +140,7 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
             logger.Info($"Closing WebSocket of AccessUser '{AccessUser.Id}'.");
             isDisconnecting = true;
             webSocket.Close(410, "User log off");
-            // Cancelling stops the consumer loop only when its next envelope arrives.
+            // Cancelling also stops the consumer loop while it waits for the next envelope.
             tokenSource.Cancel(throwOnFirstException: false);
         }
 
@@ -192,7 +192,8 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
 
             receivedEnvelopes.Dispose();
             tokenSource?.Dispose();
-            envelopeConsumerTask?.Dispose();
+            if (envelopeConsumerTask?.IsCompleted == true)
+                envelopeConsumerTask.Dispose();
             webSocket?.Dispose();
             syncEvent.Dispose();
         }
@@ -211,6 +212,7 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
             // connection's close as a duplicate session.
             isDuplicateSession = false;
 
+            tokenSource?.Cancel(throwOnFirstException: false);
             tokenSource = new CancellationTokenSource();
             envelopeToken = tokenSource.Token;
 
@@ -428,14 +430,15 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
         }
 
         /// <summary>
-        /// GetConsumingEnumerable is called without the token, so the loop sees cancellation only
-        /// after the next envelope arrives.
+        /// The loop keeps the token it started with and passes it to GetConsumingEnumerable, so
+        /// cancellation also ends a wait for the next envelope.
         /// </summary>
         private void ConsumeEnvelopes()
         {
-            foreach (var envelope in receivedEnvelopes.GetConsumingEnumerable())
+            var token = envelopeToken;
+            foreach (var envelope in receivedEnvelopes.GetConsumingEnumerable(token))
             {
-                if (envelopeToken.IsCancellationRequested)
+                if (token.IsCancellationRequested)
                 {
                     logger.Debug("Cancellation for WebSocket receiver loop has been requested.");
                     break;
