@@ -25,7 +25,7 @@ namespace Tallavel.Access.DataPlugin.Services.JsonService.JsonConverter
         {
             // Matching is case-sensitive, so "in_ok" is not recognised. Any code not in the map
             // reads as Unknown.
-            var v = reader.Value.ToString();
+            var v = reader.Value?.ToString() ?? string.Empty;
             if (statusMapping.ContainsKey(v))
             {
                 return statusMapping[v];
