@@ -179,7 +179,14 @@ namespace Tallavel.Access.DataPlugin.Services.SubscriptionService
                     break;
                 }
 
-                HandleUpdateServiceMessage(message);
+                try
+                {
+                    HandleUpdateServiceMessage(message);
+                }
+                catch(Exception ex)
+                {
+                    Logger.Warn(ex, "Encountered an unknown exception while handling an update.");
+                }
             }
 
             Logger.Trace("Ending update consumer loop.");
