@@ -222,7 +222,7 @@ namespace Tallavel.Access.Client
       };
       // Czech is added only when the command-line switch is set.
       if (CommandLineOptions.Instance.EnableCzechLanguage)
-        cultureArray.Add(new CultureInfo("cz"));
+        cultureArray.Add(new CultureInfo("cs"));
 
       if (!cultureArray.Contains(installedUiCulture) && !cultureArray.Contains(installedUiCulture.Parent))
         return "en";
