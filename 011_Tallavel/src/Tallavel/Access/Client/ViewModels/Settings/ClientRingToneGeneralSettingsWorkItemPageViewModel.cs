@@ -125,6 +125,7 @@ namespace Tallavel.Access.Client.ViewModels.Settings
         }
 
         // Re-applies the stored device through the setter, which saves it again.
+        isPageClosing_ = false;
         SelectedRenderDevice = settingsHandler_.AudioSettings.RenderDevice;
       }
 
