@@ -108,6 +108,8 @@ public partial class CallDetailRecordWorkItemPageView : UserControl
                 textSearchColumn_ = SearchColumnFilter.All;
                 break;
         }
+
+        filteredView_?.Refresh();
     }
 
     private void FilterJournalEntries(object sender, RoutedEventArgs e)
@@ -181,12 +183,22 @@ public partial class CallDetailRecordWorkItemPageView : UserControl
             if (string.IsNullOrEmpty(textFilter_))
                 return true;
 
-            return record.DisplayName.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
+            if (record.DisplayName.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                return true;
+
+            if (textSearchColumn_.Equals(SearchColumnFilter.Name))
+                return false;
         }
 
         // IndexOf returns 0 for empty text, so empty text keeps every item here too.
         if (textSearchColumn_.Equals(SearchColumnFilter.All) || textSearchColumn_.Equals(SearchColumnFilter.Number))
-            return record.CallNumber.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
+        {
+            if (record.CallNumber.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                return true;
+
+            if (textSearchColumn_.Equals(SearchColumnFilter.Number))
+                return false;
+        }
 
         // The timestamp is formatted with its default culture-dependent ToString, so the search
         // text has to follow that format.
