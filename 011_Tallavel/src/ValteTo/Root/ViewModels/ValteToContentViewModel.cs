@@ -269,6 +269,9 @@ namespace ValteTo.Root.ViewModels
             this.applicationStateHandler.SettingsVisibleChanged -= this.ApplicationStateHandler_SettingsVisibleChanged;
 
             this.clientModeHandler.ClientModeChangedEvent -= this.ClientModeHandler_ClientModeChangedEvent;
+            this.clientModeHandler.ClientModeChangedEvent -= this.OnClientModeChanged;
+            this.sessionHandler.SessionDisconnected -= this.SessionHandler_SessionDisconnected;
+            this.masterCallHandler.CallListUpdated -= this.MasterCallHandler_CallListUpdated;
 
         }
 
@@ -301,6 +304,7 @@ namespace ValteTo.Root.ViewModels
             this.sessionHandler.SessionDisconnected += this.SessionHandler_SessionDisconnected;
 
 
+            this.clientModeHandler.ClientModeChangedEvent -= this.OnClientModeChanged;
             this.clientModeHandler.ClientModeChangedEvent += this.OnClientModeChanged;
             // Seeds the flag from the current mode, because the event reports only later changes.
             this.IsClientModeNormal = this.clientModeHandler.ClientMode.Equals(ClientMode.Normal);
