@@ -250,8 +250,15 @@ namespace ValteTo.Root.ViewModels
             // The area is reset in the provider and both pages drop their reference, so neither
             // keeps the area of the ended session.
             this.callAreaProvider.ResetActiveCallAreaViewModel();
-            this.valteToContentViewModel.ActiveCallArea = null;
-            this.valteToWidgetViewModel.ActiveCallArea = null;
+            if (this.valteToContentViewModel != null)
+            {
+                this.valteToContentViewModel.ActiveCallArea = null;
+            }
+
+            if (this.valteToWidgetViewModel != null)
+            {
+                this.valteToWidgetViewModel.ActiveCallArea = null;
+            }
 
             base.SessionHandler_SessionDisconnected(sender, e);
         }
@@ -301,7 +308,7 @@ namespace ValteTo.Root.ViewModels
                 {
                     this.valteToWidgetViewModel.ActiveCall = this.valteToContentViewModel.ActiveCall;
                     this.valteToWidgetViewModel.ActiveCallArea = this.valteToContentViewModel.ActiveCallArea;
-                    this.valteToContentViewModel.ActiveCallType = this.valteToWidgetViewModel.ActiveCallType;
+                    this.valteToWidgetViewModel.ActiveCallType = this.valteToContentViewModel.ActiveCallType;
                     // The widget always receives the content page's call list, so both views use
                     // the same list instance.
                     this.valteToWidgetViewModel.CallList = this.valteToContentViewModel.CallList;
