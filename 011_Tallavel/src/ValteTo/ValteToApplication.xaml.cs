@@ -233,10 +233,10 @@ namespace ValteTo
 
             if (CommandLineOptions.Instance.EnableCzechLanguage)
             {
-                cultures.Add(new CultureInfo("cz"));
+                cultures.Add(new CultureInfo("cs"));
             }
 
-            if (!cultures.Contains(culture))
+            if (!cultures.Contains(culture) && !cultures.Contains(culture.Parent))
             {
                 return "en";
             }
