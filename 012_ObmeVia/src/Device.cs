@@ -361,7 +361,7 @@ namespace ObmeVia
             {
                 IsLocked = false;
             }
-            return IsLocked;
+            return !IsLocked;
         }
 
         /// <summary>
