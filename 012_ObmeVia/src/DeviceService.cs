@@ -34,7 +34,7 @@ namespace ObmeVia
         #region Private Properties
 
         /// <summary>
-        /// Locked on the list itself in AvailableDevices, DeviceAttachedEvent and Dispose. The
+        /// Locked on the list itself in AvailableDevices, DeviceAttachedEvent, DeviceDetachedEvent and Dispose. The
         /// callbacks also hold deviceLock.
         /// </summary>
         private readonly List<IDevice> _availableDevices;
@@ -60,9 +60,9 @@ namespace ObmeVia
             {
                 lock (_availableDevices)
                 {
-                    // AsReadOnly wraps the live list rather than copying it, so later attaches and
-                    // detaches show through the returned collection.
-                    return _availableDevices.AsReadOnly();
+                    // A copy is wrapped, so later attaches and detaches do not show through the
+                    // returned collection.
+                    return _availableDevices.ToList().AsReadOnly();
                 }
             }
         }
@@ -195,9 +195,13 @@ namespace ObmeVia
                 // Does nothing when no devices are known.
                 if (_availableDevices.Count > 0)
                 {
-                    var device = _availableDevices.Single(s => s.DeviceId == deviceId);
-                    _availableDevices.Remove(device);
-                    if (DeviceRemoved != null)
+                    IDevice device;
+                    lock (_availableDevices)
+                    {
+                        device = _availableDevices.FirstOrDefault(s => s.DeviceId == deviceId);
+                        if (device != null) _availableDevices.Remove(device);
+                    }
+                    if (device != null && DeviceRemoved != null)
                     {
                         DeviceRemoved(this, new DeviceRemovedEventArgs { Device = device });
                     }
