@@ -154,9 +154,17 @@ namespace ObmeVia
                                 }
                                 else if (settingDetailsInStruct[index].SettingInfo.SettingDataType == DataType.String)
                                 {
-                                    // Read as ANSI, then passed through Utf8ToUtf16. Any null
+                                    // Raw bytes up to the terminating zero are read one char per
+                                    // byte, then passed through Utf8ToUtf16. Any null
                                     // characters left afterwards are trimmed from both ends.
-                                    string tmp2 = Marshal.PtrToStringAnsi(settingDetailsInStruct[index].SettingInfo.CurrentValue);
+                                    int rawLength = 0;
+                                    while (Marshal.ReadByte(settingDetailsInStruct[index].SettingInfo.CurrentValue, rawLength) != 0)
+                                    {
+                                        rawLength++;
+                                    }
+                                    byte[] rawBytes = new byte[rawLength];
+                                    Marshal.Copy(settingDetailsInStruct[index].SettingInfo.CurrentValue, rawBytes, 0, rawLength);
+                                    string tmp2 = new string(rawBytes.Select(b => (char)b).ToArray());
                                     settingDetailsInStruct[index].CurrentValue = DeviceSettings.Utf8ToUtf16(tmp2);
                                     settingDetailsInStruct[index].CurrentValue = settingDetailsInStruct[index].CurrentValue.TrimEnd('\0').Trim('\0');
                                 }
@@ -301,6 +309,10 @@ namespace ObmeVia
             finally
             {
                 // Releases the array and header blocks only after the native call has returned.
+                foreach (Native.SettingInfo info in settingInfo)
+                {
+                    Marshal.FreeHGlobal(info.CurrentValue);
+                }
                 Marshal.FreeHGlobal(settingInfoIntPtr);
                 Marshal.FreeHGlobal(deviceSettingsIntPtr);
             }
@@ -489,6 +501,10 @@ namespace ObmeVia
             finally
             {
                 // Releases the info array and header only after the native call has returned.
+                foreach (Native.ButtonTakeOverEventInfo info in configInfo)
+                {
+                    Marshal.FreeHGlobal(info.buttonTakeOverEventType);
+                }
                 Marshal.FreeHGlobal(configInfoIntPtr);
                 Marshal.FreeHGlobal(buttonTakeOverEventIntPtr);
             }
