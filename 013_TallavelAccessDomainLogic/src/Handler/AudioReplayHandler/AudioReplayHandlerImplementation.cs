@@ -147,6 +147,7 @@ namespace Tallavel.Access.DomainLogic.Handler.AudioReplayHandler
 				settingsRingTonePlaybackService_.StopPlayback();
 
 			settingsRingTonePlaybackService_.Volume = SharedData.AudioSettings.RingToneVolume;
+			settingsRingTonePlaybackService_.PlaybackDevice = SharedData.AudioSettings.RenderDevice;
 			return settingsRingTonePlaybackService_.StartPlayback(ringToneJingles_[fileToPlay], false);
 		}
 
@@ -165,10 +166,10 @@ namespace Tallavel.Access.DomainLogic.Handler.AudioReplayHandler
 			if (addOrUpdateResult.IsSuccess && mapping.TypeMapping == RingToneTypeMapping.Unique)
 			{
 				if (!uniqueRingToneMappings_.Any(x => x.Value.Id == mapping.Id))
-					uniqueRingToneMappings_.Add(mapping.CallNumber, mapping);
+					uniqueRingToneMappings_.TryAdd(mapping.CallNumber, mapping);
 			}
 
-			return Result.Ok();
+			return addOrUpdateResult.IsSuccess ? Result.Ok() : Result.Fail(addOrUpdateResult.Error);
 		}
 
 		/// <summary>
@@ -372,7 +373,7 @@ namespace Tallavel.Access.DomainLogic.Handler.AudioReplayHandler
 			foreach (var file in filesToScan)
 			{
 				var fileName = Path.GetFileNameWithoutExtension(file);
-				ringToneJingles_.Add(fileName, file);
+				ringToneJingles_.TryAdd(fileName, file);
 			}
 		}
 
