@@ -44,6 +44,8 @@ namespace Tallavel.Access.DomainLogic.Handler.AutomationHandler
 
         private bool isDisposed_;
 
+        private readonly Dictionary<Guid, AutomationViewModel> pendingSetRequests_ = new Dictionary<Guid, AutomationViewModel>();
+
         #endregion
 
         #region Constructors and Deconstructors
@@ -163,7 +165,13 @@ namespace Tallavel.Access.DomainLogic.Handler.AutomationHandler
 
             if (Guid.Empty.Equals(requestId))
             {
+                item.IsTransitioning = false;
                 return Result.Fail<Guid>("Unable to send the request.");
+            }
+
+            lock (pendingSetRequests_)
+            {
+                pendingSetRequests_[requestId] = item;
             }
 
             Logger.Trace("Request [{0}] sent.", requestId);
@@ -190,7 +198,13 @@ namespace Tallavel.Access.DomainLogic.Handler.AutomationHandler
 
             if (Guid.Empty.Equals(requestId))
             {
+                item.IsTransitioning = false;
                 return Result.Fail<Guid>("Unable to send the request.");
+            }
+
+            lock (pendingSetRequests_)
+            {
+                pendingSetRequests_[requestId] = item;
             }
 
             Logger.Trace("Request [{0}] sent.", requestId);
@@ -284,9 +298,23 @@ namespace Tallavel.Access.DomainLogic.Handler.AutomationHandler
             object sender,
             RequestResponseEventArgs e)
         {
+            AutomationViewModel requestItem;
+            lock (pendingSetRequests_)
+            {
+                if (pendingSetRequests_.TryGetValue(e.RequestId, out requestItem))
+                {
+                    _ = pendingSetRequests_.Remove(e.RequestId);
+                }
+            }
+
             if (e.HasFailed)
             {
                 Logger.Warn("Request [{0}] has failed!", e.RequestId);
+
+                if (requestItem != null)
+                {
+                    requestItem.IsTransitioning = false;
+                }
             }
             else
             {
