@@ -125,6 +125,7 @@ namespace Tallavel.Access.DomainLogic.Handler.AwayHandler
             var requestId = awayStatePointService_.SetStatePoint(item.WrappedStatePoint, targetState);
             if (requestId == Guid.Empty)
             {
+                item.IsTransitioning = false;
                 return Result.Fail<Guid>("Unable to send the request.");
             }
 
