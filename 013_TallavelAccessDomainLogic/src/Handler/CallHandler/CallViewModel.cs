@@ -278,6 +278,7 @@ public sealed class CallViewModel : PropertyChangedImplementation
         OnPropertyChanged(nameof(DisplayName));
         OnPropertyChanged(nameof(CallType));
         OnPropertyChanged(nameof(State));
+        OnPropertyChanged(nameof(IsHidden));
         OnPropertyChanged(nameof(CallListState));
         OnPropertyChanged(nameof(IsVideoSink));
         OnPropertyChanged(nameof(IsVideoSource));
