@@ -534,7 +534,10 @@ namespace Tallavel.Access.DomainLogic.Handler.CallReroutingHandler
             {
                 CallReroutingViewModel toBeAdded = new(receivedDictionary[addedKey]);
                 var isFavoriteResult = favoritesStorageService_.CheckIsFavorite(addedKey);
-                toBeAdded.IsFavorite = isFavoriteResult.Value;
+                if (isFavoriteResult.IsSuccess)
+                {
+                    toBeAdded.IsFavorite = isFavoriteResult.Value;
+                }
 
                 var currentValueResult = callReroutingStorageService_.RetrieveCallReroutingValue(addedKey);
 
