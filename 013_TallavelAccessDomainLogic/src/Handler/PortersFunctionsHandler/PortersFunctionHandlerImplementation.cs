@@ -92,10 +92,12 @@ namespace Tallavel.Access.DomainLogic.Handler.PortersFunctionsHandler
             if (activePortersFunction == null)
                 return Result.Fail($"No active porters video function for the selected call.");
 
-            // The entry stays in the dictionary until the stop response arrives, so a count of 1
-            // means this call is the last camera user and the local stream can be stopped.
+            // Other entries already waiting for a plain stop response are not counted, so a count
+            // of 1 means this call is the last camera user and the local stream can be stopped.
             int existingPortersCameraFunctions =
-                activeConciergeVideoFunctions_.Values.Count(x => x.ActiveType == ActivePortersFunctionType.Camera);
+                activeConciergeVideoFunctions_.Values.Count(x => x.ActiveType == ActivePortersFunctionType.Camera &&
+                    (x == activePortersFunction || x.RequestType != PortersFunctionRequestType.PortersCameraStop ||
+                     x.IsPortersCameraPausedChangeRequested || x.IsPortersCameraPaused));
 
             if (existingPortersCameraFunctions == 1 && StopLocalPortersCameraStream().IsFailure)
             {
@@ -406,8 +408,9 @@ namespace Tallavel.Access.DomainLogic.Handler.PortersFunctionsHandler
 
         private void HandleCallViewModelRemovedMessage(CallViewModel messageCallViewModel)
         {
-            // A call without a sink entity is skipped before any lookup.
-            if (string.IsNullOrEmpty(messageCallViewModel.VideoSinkEntity))
+            // A call with neither a sink nor a source entity is skipped before any lookup.
+            if (string.IsNullOrEmpty(messageCallViewModel.VideoSinkEntity) &&
+                string.IsNullOrEmpty(messageCallViewModel.VideoSourceEntity))
             {
                 Logger.Trace("Empty video entity, no porters function possible.");
                 return;
@@ -425,7 +428,7 @@ namespace Tallavel.Access.DomainLogic.Handler.PortersFunctionsHandler
             activePortersFunction = activeConciergeVideoFunctions_.Values.FirstOrDefault(x =>
                 x.VideoTarget == messageCallViewModel.VideoSinkEntity || x.VideoSource == messageCallViewModel.VideoSourceEntity);
 
-            if (activePortersFunction != null) activePortersFunctions.Add(activePortersFunction);
+            if (activePortersFunction != null && !activePortersFunctions.Contains(activePortersFunction)) activePortersFunctions.Add(activePortersFunction);
 
             if (!activePortersFunctions.Any())
             {
