@@ -363,7 +363,8 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                           } )
                 .Permit( SessionStateMachineTrigger.SipStackConnectionRequested, SessionStateMachineState.AwaitingSipStackConnected )
                 .Permit( SessionStateMachineTrigger.NoSipStackConnectionRequired, SessionStateMachineState.AwaitingCallFieldSubscription )
-                .Permit( SessionStateMachineTrigger.WebSocketInvalidDevice, SessionStateMachineState.AwaitingWebSocketDisconnect);
+                .Permit( SessionStateMachineTrigger.WebSocketInvalidDevice, SessionStateMachineState.AwaitingWebSocketDisconnect)
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingWebSocketDisconnect );
 
             // state: AwaitingSipStackConnection
             sessionStateMachine_
@@ -406,7 +407,8 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                               logOnDataContainer_.Clear();
                           } )
                 .Permit( SessionStateMachineTrigger.SipStackConnectionFailed, SessionStateMachineState.AwaitingWebSocketDisconnect )
-                .Permit( SessionStateMachineTrigger.SipStackConnectionEstablished, SessionStateMachineState.AwaitingCallFieldSubscription );
+                .Permit( SessionStateMachineTrigger.SipStackConnectionEstablished, SessionStateMachineState.AwaitingCallFieldSubscription )
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
 
             // state: AwaitingCallFieldSubscription
             sessionStateMachine_
@@ -431,65 +433,75 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                               // the trigger for the next state. The order is: call, camera, vCard,
                               // call detail record, voice mail, image memory, automation, call
                               // rerouting, door function, away function, then Connected. Only
-                              // Connected permits the tear-down triggers, so a disconnect request
-                              // during this chain is logged and ignored.
+                              // Connected permits a disconnect request, so one made during this
+                              // chain is logged and ignored.
                               RequestHandlerInitialization( InitializedHandler.CallHandler );
                           } )
-                .Permit( SessionStateMachineTrigger.CallFieldSubscriptionCompleted, SessionStateMachineState.AwaitingCameraListSubscription );
+                .Permit( SessionStateMachineTrigger.CallFieldSubscriptionCompleted, SessionStateMachineState.AwaitingCameraListSubscription )
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
 
             // state: AwaitingEntranceCameraListSubscription
             sessionStateMachine_
                 .Configure( SessionStateMachineState.AwaitingCameraListSubscription )
                 .OnEntry( () => RequestHandlerInitialization( InitializedHandler.CameraHandler ) )
-                .Permit( SessionStateMachineTrigger.CameraListSubscriptionCompleted, SessionStateMachineState.AwaitingVCardListSubscription );
+                .Permit( SessionStateMachineTrigger.CameraListSubscriptionCompleted, SessionStateMachineState.AwaitingVCardListSubscription )
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
 
             // state: AwaitingVisitorCardListSubscription
             sessionStateMachine_
                 .Configure( SessionStateMachineState.AwaitingVCardListSubscription )
                 .OnEntry( () => RequestHandlerInitialization( InitializedHandler.VCardHandler ) )
-                .Permit( SessionStateMachineTrigger.VCardListSubscriptionCompleted, SessionStateMachineState.AwaitingCallDetailRecordListSubscription );
+                .Permit( SessionStateMachineTrigger.VCardListSubscriptionCompleted, SessionStateMachineState.AwaitingCallDetailRecordListSubscription )
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
 
             // state: AwaitingCallDetailRecordListSubscription
             sessionStateMachine_
                 .Configure( SessionStateMachineState.AwaitingCallDetailRecordListSubscription )
                 .OnEntry( () => RequestHandlerInitialization( InitializedHandler.CallDetailRecordHandler ) )
-                .Permit( SessionStateMachineTrigger.CallDetailRecordSubscriptionCompleted, SessionStateMachineState.AwaitingVoiceMailListSubscription );
+                .Permit( SessionStateMachineTrigger.CallDetailRecordSubscriptionCompleted, SessionStateMachineState.AwaitingVoiceMailListSubscription )
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
 
             // state: AwaitingVoiceMailListSubscription
             sessionStateMachine_
                 .Configure( SessionStateMachineState.AwaitingVoiceMailListSubscription )
                 .OnEntry( () => RequestHandlerInitialization( InitializedHandler.VoiceMailRecordHandler ) )
-                .Permit( SessionStateMachineTrigger.VoiceMailRecordSubscriptionCompleted, SessionStateMachineState.AwaitingImageMemoryRecordList);
+                .Permit( SessionStateMachineTrigger.VoiceMailRecordSubscriptionCompleted, SessionStateMachineState.AwaitingImageMemoryRecordList)
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
             
             // state: AwaitingImageMemoryRecordList
             sessionStateMachine_
                 .Configure( SessionStateMachineState.AwaitingImageMemoryRecordList )
                 .OnEntry( () => RequestHandlerInitialization( InitializedHandler.ImageMemoryHandler ) )
-                .Permit( SessionStateMachineTrigger.ImageMemoryRecordListLoaded, SessionStateMachineState.AwaitingAutomationStatePointList);
+                .Permit( SessionStateMachineTrigger.ImageMemoryRecordListLoaded, SessionStateMachineState.AwaitingAutomationStatePointList)
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
             
             // state : AwaitingAutomationStatePointList
             sessionStateMachine_
                 .Configure( SessionStateMachineState.AwaitingAutomationStatePointList )
                 .OnEntry( () => RequestHandlerInitialization( InitializedHandler.AutomationHandler ) )
-                .Permit( SessionStateMachineTrigger.AutomationStatePointListLoaded, SessionStateMachineState.AwaitingRedirectionStatePointList );
+                .Permit( SessionStateMachineTrigger.AutomationStatePointListLoaded, SessionStateMachineState.AwaitingRedirectionStatePointList )
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
 
             // state : AwaitingRedirectionStatePointList
             sessionStateMachine_
                 .Configure( SessionStateMachineState.AwaitingRedirectionStatePointList )
                 .OnEntry( () => RequestHandlerInitialization( InitializedHandler.CallReroutingHandler ) )
-                .Permit( SessionStateMachineTrigger.RedirectionStatePointListLoaded, SessionStateMachineState.AwaitingDoorFunctionStatePointList );
+                .Permit( SessionStateMachineTrigger.RedirectionStatePointListLoaded, SessionStateMachineState.AwaitingDoorFunctionStatePointList )
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
 
             // state : AwaitingDoorFunctionStatePointList
             sessionStateMachine_
                 .Configure( SessionStateMachineState.AwaitingDoorFunctionStatePointList )
                 .OnEntry( () => RequestHandlerInitialization( InitializedHandler.DoorFunctionHandler ) )
-                .Permit( SessionStateMachineTrigger.DoorFunctionStatePointListLoaded, SessionStateMachineState.AwaitingAwayFunctionStatePointList );
+                .Permit( SessionStateMachineTrigger.DoorFunctionStatePointListLoaded, SessionStateMachineState.AwaitingAwayFunctionStatePointList )
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
 
             // state : AwaitingAwayFunctionStatePointList
             sessionStateMachine_
                 .Configure( SessionStateMachineState.AwaitingAwayFunctionStatePointList )
                 .OnEntry( () => RequestHandlerInitialization( InitializedHandler.AwayFunctionHandler ) )
-                .Permit( SessionStateMachineTrigger.AwayFunctionStatePointListLoaded, SessionStateMachineState.Connected );
+                .Permit( SessionStateMachineTrigger.AwayFunctionStatePointListLoaded, SessionStateMachineState.Connected )
+                .Permit( SessionStateMachineTrigger.ServerConnectionLost, SessionStateMachineState.AwaitingJinglePlaybackCompleted );
 
             // state: Connected
             sessionStateMachine_
@@ -583,6 +595,10 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                 .Configure( SessionStateMachineState.AwaitingWebSocketDisconnect )
                 .OnEntry( transition =>
                           {
+                              if ( transition.Trigger == SessionStateMachineTrigger.ServerConnectionLost )
+                              {
+                                  connectionLossDetected_ = true;
+                              }
                               // After a duplicate session or a connection loss, no TryDisconnect
                               // is issued. The service then sends no Disconnected change, so this
                               // entry action raises WebSocketDisconnectCompleted itself.
@@ -663,8 +679,12 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                         }
                         else if (e.ChangeReason == ChangeReason.Requested)
                         {
-                            /* if user conn and disconn. to quickly the closing reason will be requested. So transit back to closed state*/
-                            Fire( SessionStateMachineTrigger.WebSocketDisconnectCompleted );
+                            /* if user conn and disconn. to quickly the closing reason will be requested. So report the closed state*/
+                            OnAccessSessionStateChanged( AccessSessionStateChangedEventArgs.Create( SessionState.Disconnected, SessionStateChangeReason.UserDisconnect ) );
+                        }
+                        else
+                        {
+                            OnAccessSessionStateChanged( AccessSessionStateChangedEventArgs.Create( SessionState.Disconnected, SessionStateChangeReason.ConnectionLost ) );
                         }
                     }
                     else if (sessionStateMachine_.IsInState(SessionStateMachineState.AwaitingWebSocketDisconnect))
@@ -681,7 +701,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                         // must stay above this line for that to hold.
                         OnAccessSessionStateChanged( AccessSessionStateChangedEventArgs.Create( SessionState.Disconnected, SessionStateChangeReason.UserDisconnect ) );
                     }
-                    else if ( sessionStateMachine_.IsInState( SessionStateMachineState.Connected ) &&
+                    else if ( !sessionStateMachine_.IsInState( SessionStateMachineState.Disconnected ) &&
                               e.ConnectionState == ConnectionState.Disconnected &&
                               e.ChangeReason == ChangeReason.Unspecified )
                     {
