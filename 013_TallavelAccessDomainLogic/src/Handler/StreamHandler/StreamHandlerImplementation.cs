@@ -266,7 +266,7 @@ namespace Tallavel.Access.DomainLogic.Handler.StreamHandler
                         RequestVideoStreamStart(videoStream);
                         OnStreamListChanged(StreamListChangedEventArgs.Create(StreamListChange.Added, cameraEntity));
                     }
-                    else if (!SessionData.IsCtiClient && !videoStream.IsRemoteStreamActive && videoStream.StreamState != VideoStreamState.StartRequested)
+                    else if (!SessionData.IsCtiClient && videoStream.VideoSource is not null && !videoStream.IsRemoteStreamActive && videoStream.StreamState != VideoStreamState.StartRequested)
                     {
                         Logger.Debug("Requested stream [{0}] is in list but no stream data is available, sending new request.", cameraEntity);
                         RequestVideoStreamStart(videoStream);
@@ -720,6 +720,12 @@ namespace Tallavel.Access.DomainLogic.Handler.StreamHandler
                 if ((!adgruAvailabilityBefore && camera.HasMediaInfo) || (camera.IsPortersCamera && camera.HasMediaInfo && camera.IsStreamCameraOnline))
                 {
                     // Stream available from now, start VideoReceiver
+                    if (videoStream.VideoSource is null)
+                    {
+                        Logger.Debug("Stream [{0}] has no video source yet.", updatedCameraKey);
+                        continue;
+                    }
+
                     if (videoStream.VideoSource.IsRunning)
                     {
                         Logger.Trace("RTP receiver and decoder of stream [{0}] already running", updatedCameraKey);
