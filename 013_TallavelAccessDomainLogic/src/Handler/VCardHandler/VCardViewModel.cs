@@ -46,6 +46,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VCardHandler
         public VCardViewModel(VCardViewModel viewModel)
         {
             wrappedVCard_ = new VCardWrapper(viewModel.WrappedVCard);
+            EntityId = viewModel.EntityId;
             IsFavorite = viewModel.IsFavorite;
             IsRedirected = viewModel.IsRedirected;
             IsDoNotDisturbed = viewModel.IsDoNotDisturbed;
@@ -191,6 +192,17 @@ namespace Tallavel.Access.DomainLogic.Handler.VCardHandler
             OnPropertyChanged(nameof(EntityType));
             OnPropertyChanged(nameof(VCardStatus));
 
+            OnPropertyChanged(nameof(Key));
+            OnPropertyChanged(nameof(IsAsht));
+            OnPropertyChanged(nameof(IsDoor));
+            OnPropertyChanged(nameof(SortEntityType));
+            OnPropertyChanged(nameof(RedirectionAddress));
+            OnPropertyChanged(nameof(LightAddress));
+            OnPropertyChanged(nameof(OpenerAddress));
+            OnPropertyChanged(nameof(AltOpenerAddress));
+            OnPropertyChanged(nameof(CanPortersDesk));
+            OnPropertyChanged(nameof(CameraEntityId));
+
             // Fields are written directly rather than through the setters, so each notification
             // below is raised exactly once, even when the value did not change.
             isFavorite_ = update.IsFavorite;
@@ -218,6 +230,17 @@ namespace Tallavel.Access.DomainLogic.Handler.VCardHandler
             OnPropertyChanged(nameof(Comment));
             OnPropertyChanged(nameof(EntityType));
             OnPropertyChanged(nameof(VCardStatus));
+
+            OnPropertyChanged(nameof(Key));
+            OnPropertyChanged(nameof(IsAsht));
+            OnPropertyChanged(nameof(IsDoor));
+            OnPropertyChanged(nameof(SortEntityType));
+            OnPropertyChanged(nameof(RedirectionAddress));
+            OnPropertyChanged(nameof(LightAddress));
+            OnPropertyChanged(nameof(OpenerAddress));
+            OnPropertyChanged(nameof(AltOpenerAddress));
+            OnPropertyChanged(nameof(CanPortersDesk));
+            OnPropertyChanged(nameof(CameraEntityId));
 
             // Do-not-disturb follows the status: Busy sets it, any other status clears it.
             isDoNotDisturbed_ = update.Status == VCardStatusWrapper.Busy;
