@@ -357,6 +357,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler
                         if (item is not null)
                         {
                             VoiceMailRecordList.Remove(item);
+                            CheckForMissedVoiceMails();
                         }
                     }
                 });
