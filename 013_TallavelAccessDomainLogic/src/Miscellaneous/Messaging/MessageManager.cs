@@ -46,7 +46,7 @@ internal sealed class MessageManager : IMessageManager
             throw new ArgumentNullException(nameof(subscriptionHandler));
         }
 
-        if (messages_.All(x => subscriber != x))
+        if (messages_.All(x => x.Subscriber != subscriber || x.MessageType != typeof(T)))
         {
             // The as-cast always succeeds because Send delivers only messages whose type equals T.
             messages_.Add(
