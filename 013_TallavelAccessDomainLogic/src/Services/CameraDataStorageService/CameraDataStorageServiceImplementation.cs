@@ -109,6 +109,8 @@ namespace Tallavel.Access.DomainLogic.Services.CameraDataStorageService
                     {
                         collection.Delete(cameraDataItem.Id);
 
+                        cameraDataDictionary_.TryRemove(cameraDataItem.CameraKey, out _);
+
                         success = true;
                     }
                 }
