@@ -73,7 +73,7 @@ namespace Tallavel.Access.DomainLogic.Services.PlaybackService
 
 		public override int GetHashCode()
 		{
-			return Id.GetHashCode();
+			return DeviceSource == DeviceSource.Wasapi ? Id.GetHashCode() : Index.GetHashCode();
 		}
 	}
 }
