@@ -30,6 +30,17 @@ namespace Tallavel.Access.DomainLogic.Services.PlaybackService
       var index = 0;
 
       var deviceCount = DirectSoundOut.Devices.Count();
+      var defaultGuid = Guid.Empty;
+      try
+      {
+        // The endpoint's DirectSound device GUID is its own property, not part of its ID.
+        var properties = new MMDeviceEnumerator().GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia).Properties;
+        if (properties.Contains(PropertyKeys.PKEY_AudioEndpoint_GUID))
+          Guid.TryParse(properties[PropertyKeys.PKEY_AudioEndpoint_GUID].Value as string, out defaultGuid);
+      }
+      catch (System.Runtime.InteropServices.COMException)
+      {
+      }
       for (var n = 0; n < deviceCount; n++)
       {
         var caps = DirectSoundOut.Devices.ElementAt(n);
@@ -39,7 +50,7 @@ namespace Tallavel.Access.DomainLogic.Services.PlaybackService
         var audioDevice = new AudioDevice(caps.Guid, caps.Description, AudioDeviceType.Playback)
         {
           Index = index++,
-          IsDefault = caps.Guid == DirectSoundOut.DSDEVID_DefaultPlayback
+          IsDefault = caps.Guid == defaultGuid
         };
 
         audioDevices.Add(audioDevice);
@@ -53,12 +64,13 @@ namespace Tallavel.Access.DomainLogic.Services.PlaybackService
       var audioDevices = new List<AudioDevice>();
       var enumerator = new MMDeviceEnumerator();
       var index = 0;
-      for (var n = 0; n < WaveOut.DeviceCount; n++)
+      var endpoints = enumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active);
+      for (var n = 0; n < endpoints.Count; n++)
       {
         // An endpoint that throws while being read or indexed is skipped, and the listing goes on.
         try
         {
-          var device = enumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active)[n];
+          var device = endpoints[n];
           if (!TryGenerateGuid(device.ID, out var guid) || Equals(guid, Guid.Empty))
             continue;
 
