@@ -166,7 +166,8 @@ namespace Tallavel.Access.DomainLogic.Services.PlaybackService
 
       try
       {
-        waveStream_ = CreateInputStream(in memoryStream, in looping);
+        streamVolume_ = new WaveChannel32(CreateInputStream(in memoryStream, in looping)) { PadWithZeroes = false };
+        waveStream_ = streamVolume_;
         wavePlayer_.Init(waveStream_);
       }
       catch (Exception e)
