@@ -177,7 +177,7 @@ namespace Tallavel.Access.DomainLogic.Services.QueuedTimeService
 				// first. Example: due 1.5 s ahead gives Interval 1500.
 				if (!(dueTimeSpan.TotalMilliseconds > 0d))
 				{
-					return;
+					dueTimeSpan = TimeSpan.FromMilliseconds(1d);
 				}
 
 				queueTimer_.Interval = dueTimeSpan.TotalMilliseconds;
