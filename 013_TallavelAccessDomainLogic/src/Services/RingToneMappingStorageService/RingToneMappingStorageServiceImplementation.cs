@@ -103,9 +103,12 @@ namespace Tallavel.Access.DomainLogic.Services.RingToneMappingStorageService
 				if (updateMapping)
 				{
 					mappings.Update(mapping);
-					// Only JingleName is copied into the cached instance. Other changed fields
-					// stay as cached until the next Initialize.
-					currentMappings_[mapping.Id].JingleName = mapping.JingleName;
+					// Changed fields are copied into the cached instance, which the audio replay
+					// handler shares, so the cache matches the database.
+					var cachedMapping = currentMappings_[mapping.Id];
+					cachedMapping.CallNumber = mapping.CallNumber;
+					cachedMapping.TypeMapping = mapping.TypeMapping;
+					cachedMapping.JingleName = mapping.JingleName;
 				}
 				else
 				{
