@@ -66,7 +66,7 @@ namespace Tallavel.Access.DomainLogic.Services.SubscriptionTracking
 		}
 
 		/// <summary>
-		/// Returns only keys that were not tracked before. Example: ["a", "a"] on an empty tracker
+		/// Returns only keys that were not tracked before or whose count had dropped to zero. Example: ["a", "a"] on an empty tracker
 		/// returns ["a"] and leaves Counter at 2.
 		/// </summary>
 		public string[] AddSubscriptions(string[] subscriptions)
@@ -77,7 +77,14 @@ namespace Tallavel.Access.DomainLogic.Services.SubscriptionTracking
 			{
 				if (subscriptionTrackingDictionary_.ContainsKey(subscription))
 				{
-					subscriptionTrackingDictionary_[subscription].Counter++;
+					var item = subscriptionTrackingDictionary_[subscription];
+					lock (item)
+					{
+						if (++item.Counter == 1)
+						{
+							newSubscriptions.Add(subscription);
+						}
+					}
 					continue;
 				}
 
@@ -91,15 +98,17 @@ namespace Tallavel.Access.DomainLogic.Services.SubscriptionTracking
 
 		public bool AddSubscription(string address)
 		{
-			if (subscriptionTrackingDictionary_.ContainsKey(address))
+			var newItem = new TrackedSubscriptionItem();
+			if (subscriptionTrackingDictionary_.TryAdd(address, newItem))
 			{
-				subscriptionTrackingDictionary_[address].Counter++;
-				return false;
+				return true;
 			}
 
-			var newItem = new TrackedSubscriptionItem();
-			subscriptionTrackingDictionary_.TryAdd(address, newItem);
-			return true;
+			var item = subscriptionTrackingDictionary_[address];
+			lock (item)
+			{
+				return ++item.Counter == 1;
+			}
 		}
 
 		/// <summary>
@@ -118,14 +127,17 @@ namespace Tallavel.Access.DomainLogic.Services.SubscriptionTracking
 				}
 
 				var item = subscriptionTrackingDictionary_[subscription];
-				if (item.Counter < 1)
+				lock (item)
 				{
-					continue;
-				}
+					if (item.Counter < 1)
+					{
+						continue;
+					}
 
-				if (--item.Counter == 0)
-				{
-					removedSubscriptions.Add(subscription);
+					if (--item.Counter == 0)
+					{
+						removedSubscriptions.Add(subscription);
+					}
 				}
 			}
 
@@ -144,12 +156,15 @@ namespace Tallavel.Access.DomainLogic.Services.SubscriptionTracking
 			}
 
 			var item = subscriptionTrackingDictionary_[subscription];
-			if (item.Counter < 1)
+			lock (item)
 			{
-				return false;
-			}
+				if (item.Counter < 1)
+				{
+					return false;
+				}
 
-			return --item.Counter == 0;
+				return --item.Counter == 0;
+			}
 		}
 
 		#endregion
