@@ -124,12 +124,20 @@ namespace Tallavel.Access.VideoReceiverModule.Controls
                 return;
             }
 
+            displayResetEvent_.Reset();
+
             Dispatcher.InvokeAsync(() =>
              {
-                 AssignNextPicture(picture);
-                 // Set only after the copy, so a new frame is accepted once this one is on the
-                 // bitmap.
-                 displayResetEvent_.Set();
+                 try
+                 {
+                     AssignNextPicture(picture);
+                 }
+                 finally
+                 {
+                     // Set only after the copy, so a new frame is accepted once this one is on the
+                     // bitmap.
+                     displayResetEvent_.Set();
+                 }
              });
 
             var timeSpanSinceLastLog = DateTime.Now - lastLogTime_;
