@@ -153,8 +153,8 @@ namespace Tallavel.SIP.Client.Services.Configuration
 		/// <returns>Returns the percentage equivalent of the byte volume.</returns>
 		private static int CalculatePercentageVolume(byte byteVolume)
 		{
-			// Truncates toward zero: 127 / 2.55 = 49.8 becomes 49.
-			return (int)(byteVolume / 2.55f);
+			// Rounds to nearest: 127 / 2.55 = 49.8 becomes 50.
+			return (int)(byteVolume / 2.55f + 0.5f);
 		}
 
 		/// <summary>
@@ -164,8 +164,8 @@ namespace Tallavel.SIP.Client.Services.Configuration
 		/// <returns>Returns the byte equivalent of the percentage volume.</returns>
 		private static byte CalculateByteVolume(int percentageVolume)
 		{
-			// Callers are expected to pass 0–100; 50 * 2.55 = 127.5 truncates to 127.
-			return (byte)(percentageVolume * 2.55f);
+			// Callers are expected to pass 0–100; the result is rounded to the nearest byte.
+			return (byte)(percentageVolume * 2.55f + 0.5f);
 		}
 	}
 }
