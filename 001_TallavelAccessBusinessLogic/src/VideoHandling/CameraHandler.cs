@@ -519,14 +519,13 @@ namespace Tallavel.Access.BusinessLogic.VideoHandling
         {
             ConcurrentDictionary<string, SnapshotViewModel> currentCollection = currentSnapshotViewModels;
 
-            SnapshotViewModel[] addEntries = addedEntries.ToArray();
+            // TryAdd skips a key that is already present, and such entries are not listed as
+            // added in the event.
+            SnapshotViewModel[] addEntries = addedEntries.Where(entry => currentCollection.TryAdd(entry.Key, entry)).ToArray();
 
             foreach (SnapshotViewModel entry in addEntries)
             {
                 logger.Trace("Adding SnapshotViewModel '{0}' to dictionary.", entry.Key);
-                // TryAdd skips a key that is already present, but the entry is still listed as
-                // added in the event.
-                currentCollection.TryAdd(entry.Key, entry);
             }
 
             System.Collections.Generic.List<SnapshotViewModel> removeEntries = new System.Collections.Generic.List<SnapshotViewModel>();
