@@ -274,6 +274,11 @@ namespace Tallavel.Access.Commons.Video.ViewModels
                     _playbackTime = 0;
 
                     _displayTimeInSeconds = SettingsHandler.VideoSettings.ScanChangeInterval;
+                    // A non-positive interval falls back to 10 seconds, as in the porter's desk scan.
+                    if (_displayTimeInSeconds <= 0)
+                    {
+                        _displayTimeInSeconds = 10;
+                    }
                     _snapshotBlockTimeInSeconds = SettingsHandler.VideoSettings.SnapshotBlockTime;
 
                     IsScanRunning = false;
