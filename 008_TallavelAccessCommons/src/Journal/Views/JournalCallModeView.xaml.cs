@@ -112,8 +112,7 @@ public partial class JournalCallModeView
             return;
         }
 
-        // Index 0 and any unknown index search all columns. The new column applies at the next
-        // refresh, from a text change or a filter click.
+        // Index 0 and any unknown index search all columns. The list is filtered again at once.
         switch (filterCombo.SelectedIndex)
         {
             case 1:
@@ -129,6 +128,8 @@ public partial class JournalCallModeView
                 this.textSearchColumn = SearchColumnFilter.All;
                 break;
         }
+
+        this.filteredView?.Refresh();
     }
 
     private void FilterJournalEntries(object sender, RoutedEventArgs e)
