@@ -147,10 +147,22 @@ public partial class VoiceMailRecordWorkItemPageView : UserControl
 
         // IndexOf returns 0 for empty text, so empty search text matches every name.
         if (searchColumn_.Equals(SearchColumnFilter.All) || searchColumn_.Equals(SearchColumnFilter.Name))
-            return record.DisplayName.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
+        {
+            if (record.DisplayName.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                return true;
+
+            if (searchColumn_.Equals(SearchColumnFilter.Name))
+                return false;
+        }
 
         if (searchColumn_.Equals(SearchColumnFilter.All) || searchColumn_.Equals(SearchColumnFilter.Number))
-            return record.CallNumber.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0;
+        {
+            if (record.CallNumber.IndexOf(textFilter_, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                return true;
+
+            if (searchColumn_.Equals(SearchColumnFilter.Number))
+                return false;
+        }
 
         // The date is matched against the UI culture's short "g" pattern. A null conversion result
         // compares false, which hides the item.
