@@ -28,16 +28,20 @@ namespace Tallavel.Access.DataPlugin.EventAggregator
 
                 // WeakReference compares by reference, so a new one never matches. Adding the same
                 // subscriber twice stores two entries, and it then gets every message twice.
-                if (!existingSubscriptions.Contains(wr))
+                lock (existingSubscriptions)
                 {
-                    logger.Debug($"Extending listener of type '{messageType}' with new subscriptions.");
-                    existingSubscriptions.Add(wr);
+                    if (!existingSubscriptions.Contains(wr))
+                    {
+                        logger.Debug($"Extending listener of type '{messageType}' with new subscriptions.");
+                        existingSubscriptions.Add(wr);
+                    }
                 }
             }
             else
             {
                 logger.Debug($"Adding new listener of type '{messageType}' to subscriptions.");
-                currentSubscriptions.TryAdd(messageType, new List<WeakReference> {wr});
+                if (!currentSubscriptions.TryAdd(messageType, new List<WeakReference> {wr}))
+                    Add(subscriber);
             }
         }
 
@@ -49,7 +53,9 @@ namespace Tallavel.Access.DataPlugin.EventAggregator
         {
             var messageType = typeof(TMessage);
             if (!currentSubscriptions.ContainsKey(messageType)) return new ISubscriber<TMessage>[] { };
-            var subscriptions = currentSubscriptions[messageType].ToList();
+            List<WeakReference> subscriptions;
+            lock (currentSubscriptions[messageType])
+                subscriptions = currentSubscriptions[messageType].ToList();
             var result = subscriptions
                 .Where(w => w.IsAlive)
                 .Select(wr => wr.Target as ISubscriber<TMessage>)
