@@ -258,6 +258,9 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
 
         private void InitMessageReceivedTask()
         {
+            // An iterator left from a connection the server closed is ended, so only one drains
+            // the queue.
+            tokenSource_?.Cancel();
             tokenSource_ = new CancellationTokenSource();
             envelopeIteratorTask_ = Task.Factory.StartNew(() =>
             {
