@@ -191,7 +191,8 @@ namespace Tallavel.Access.DataPlugin.Services.FileService
                 tokenSource.Dispose();
 
                 fileOperations.Dispose();
-                envelopeConsumerTask.Dispose();
+                if (envelopeConsumerTask.IsCompleted)
+                    envelopeConsumerTask.Dispose();
                 
                 fileOperationResetEvent.Dispose();
             }
