@@ -39,7 +39,7 @@ namespace Tallavel.Access.DataPlugin.Services.JsonService.JsonConverter
         public override TableUpdateType ReadJson(JsonReader reader, System.Type objectType, TableUpdateType existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
             // Any key not in the map reads as Unknown.
-            var key = reader.Value.ToString();
+            var key = reader.Value?.ToString() ?? string.Empty;
             if (enumMapping.ContainsKey(key))
             {
                 return enumMapping[key];
