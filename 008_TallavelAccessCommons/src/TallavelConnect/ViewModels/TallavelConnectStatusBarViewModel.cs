@@ -321,11 +321,12 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                     {
                         StartInfo =
                         {
-                            FileName = helpfile
+                            FileName = helpfile,
+                            UseShellExecute = true
                         }
                     };
-                    // Opening a document by file name relies on shell execution, which is the
-                    // default for Process in .NET Framework.
+                    // Opening a document by file name relies on shell execution, which was the
+                    // default for Process in .NET Framework and is set here.
                     process.Start();
                 }
                 catch (FileNotFoundException)
@@ -337,6 +338,10 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                     logger.Info($"Can't open linked file '{helpfile}'.");
                 }
                 catch (FileFormatException)
+                {
+                    logger.Info($"Can't open linked file '{helpfile}'.");
+                }
+                catch (System.ComponentModel.Win32Exception)
                 {
                     logger.Info($"Can't open linked file '{helpfile}'.");
                 }
