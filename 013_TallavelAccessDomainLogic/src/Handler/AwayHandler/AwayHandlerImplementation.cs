@@ -36,6 +36,8 @@ namespace Tallavel.Access.DomainLogic.Handler.AwayHandler
 
         private bool isDisposed_;
 
+        private readonly Dictionary<Guid, AwayViewModel> pendingSetRequests_ = new Dictionary<Guid, AwayViewModel>();
+
         public AwayHandlerImplementation(
             ILogger logger,
             Dispatcher dispatcher,
@@ -127,6 +129,11 @@ namespace Tallavel.Access.DomainLogic.Handler.AwayHandler
             {
                 item.IsTransitioning = false;
                 return Result.Fail<Guid>("Unable to send the request.");
+            }
+
+            lock (pendingSetRequests_)
+            {
+                pendingSetRequests_[requestId] = item;
             }
 
             Logger.Trace("Request [{0}] sent.", requestId);
@@ -234,9 +241,24 @@ namespace Tallavel.Access.DomainLogic.Handler.AwayHandler
 
         private void AwayStatePointService_StatePointSetResponseReceived(object sender, RequestResponseEventArgs e)
         {
+            AwayViewModel requestItem;
+            lock (pendingSetRequests_)
+            {
+                if (pendingSetRequests_.TryGetValue(e.RequestId, out requestItem))
+                {
+                    _ = pendingSetRequests_.Remove(e.RequestId);
+                }
+            }
+
             if (e.HasFailed)
             {
                 Logger.Warn("Request [{0}] has failed!", e.RequestId);
+
+                // A refused switch gets no state point update, so the pending flag is cleared here.
+                if (requestItem != null)
+                {
+                    requestItem.IsTransitioning = false;
+                }
             }
             else
             {

@@ -114,8 +114,19 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
       object sender,
       RequestResponseEventArgs e )
     {
+      DoorFunctionViewModel requestItem;
+      lock ( this.pendingSetRequests_ )
+      {
+        if ( this.pendingSetRequests_.TryGetValue( e.RequestId, out requestItem ) )
+          this.pendingSetRequests_.Remove( e.RequestId );
+      }
       if ( e.HasFailed )
+      {
         this.Logger.Warn( "Request [{0}] has failed!", (object) e.RequestId );
+        // A refused switch gets no state point update, so the pending flag is cleared here.
+        if ( requestItem != null )
+          requestItem.IsTransitioning = false;
+      }
       else
         this.Logger.Trace( "Request [{0}] has been executed.", (object) e.RequestId );
       // Raised for failed and successful requests alike. Listeners tell the switch apart by the id
@@ -316,6 +327,8 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
         }
         else
         {
+          lock ( this.pendingSetRequests_ )
+            this.pendingSetRequests_[ requestId ] = item;
           this.Logger.Trace( "Request [{0}] sent.", (object) requestId );
           return Result.Ok<Guid>( requestId );
         }
@@ -376,6 +389,7 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
     private readonly IFavoritesStorageService favoritesStorageService_;
     private readonly ISubscriptionTrackingService subscriptionTrackingService_;
     private bool isDisposed_;
+    private readonly System.Collections.Generic.Dictionary<Guid, DoorFunctionViewModel> pendingSetRequests_ = new System.Collections.Generic.Dictionary<Guid, DoorFunctionViewModel>();
     /// <summary>
     /// Being static, this lock is shared by all instances.
     /// </summary>
