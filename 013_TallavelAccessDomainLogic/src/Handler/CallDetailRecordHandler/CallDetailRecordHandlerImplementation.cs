@@ -255,6 +255,7 @@ internal sealed class CallDetailRecordHandlerImplementation : MessageEnabledBase
                     if (callDetailRecord != null)
                     {
                         CallDetailRecordList.Remove(callDetailRecord);
+                        CheckForMissedCalls();
                     }
                 }
             });
