@@ -75,22 +75,20 @@ namespace Tallavel.Access.DomainLogic.Services.SubscriptionTracking
 
 			foreach (var subscription in subscriptions)
 			{
-				if (subscriptionTrackingDictionary_.ContainsKey(subscription))
+				if (subscriptionTrackingDictionary_.TryAdd(subscription, new TrackedSubscriptionItem()))
 				{
-					var item = subscriptionTrackingDictionary_[subscription];
-					lock (item)
-					{
-						if (++item.Counter == 1)
-						{
-							newSubscriptions.Add(subscription);
-						}
-					}
+					newSubscriptions.Add(subscription);
 					continue;
 				}
 
-				newSubscriptions.Add(subscription);
-				var newItem = new TrackedSubscriptionItem();
-				subscriptionTrackingDictionary_.TryAdd(subscription, newItem);
+				var item = subscriptionTrackingDictionary_[subscription];
+				lock (item)
+				{
+					if (++item.Counter == 1)
+					{
+						newSubscriptions.Add(subscription);
+					}
+				}
 			}
 
 			return newSubscriptions.ToArray();
