@@ -97,6 +97,8 @@ namespace Tallavel.Access.Tests.DataPlugin
             var contacts = new TaskCompletionSource<ContactDto[]>();
             var added = new TaskCompletionSource<bool>();
             subscriptions.DndStatePointChanged += (_, e) => dnd.Add(e.Content.Value);
+            var thrown = false;
+            subscriptions.DndStatePointChanged += (_, e) => { if (e.Content.Value && !thrown) { thrown = true; throw new InvalidOperationException("listener fault"); } };
             subscriptions.PresenceStatePointChanged += (_, e) => presence.TrySetResult(e.Content.Value);
             tables.ContactListUpdated += (_, e) => contacts.TrySetResult(e.Content);
             tables.SystemSubscriptionChanged += (_, e) => { if (e.State == SystemSubscriptionState.Added) added.TrySetResult(true); };
@@ -110,6 +112,10 @@ namespace Tallavel.Access.Tests.DataPlugin
             Assert.True(Wait(added));
             server_.State.SetStatePointValue("S1/1007/dnd", true);
             Assert.True(Take(dnd));
+
+            // A listener that threw does not end the update loop.
+            server_.State.SetStatePointValue("S1/1007/dnd", false);
+            Assert.False(Take(dnd));
         }
 
         [Fact]

@@ -13,6 +13,7 @@ using Tallavel.Access.DomainLogic.Miscellaneous.Messaging;
 using Tallavel.Access.DomainLogic.Miscellaneous.Messaging.Messages;
 using Tallavel.Access.DomainLogic.Services;
 using Tallavel.Access.DomainLogic.Services.QueuedTimeService;
+using Tallavel.Access.DomainLogic.Services.SubscriptionTracking;
 using Xunit;
 
 namespace Tallavel.Access.Tests.DomainLogic
@@ -33,13 +34,29 @@ namespace Tallavel.Access.Tests.DomainLogic
             var ran = new ConcurrentQueue<string>();
             var lastRan = new ManualResetEventSlim();
 
+            // An item already due runs at once and does not hold up the later ones.
+            queue.EnqueueItem(QueuedItem<int>.Create(4, DateTime.Now.AddMilliseconds(-10), x => ran.Enqueue(x.Key), "overdue"));
             queue.EnqueueItem(QueuedItem<int>.Create(1, DateTime.Now.AddMilliseconds(300), x => { ran.Enqueue(x.Key); lastRan.Set(); }, "late"));
             queue.EnqueueItem(QueuedItem<int>.Create(2, DateTime.Now.AddMilliseconds(100), x => ran.Enqueue(x.Key), "early"));
             queue.EnqueueItem(QueuedItem<int>.Create(3, DateTime.Now.AddMilliseconds(150), x => ran.Enqueue(x.Key), "dropped"));
             queue.DequeuedItem("dropped");
 
             Assert.True(lastRan.Wait(5000));
-            Assert.Equal(new[] { "early", "late" }, ran);
+            Assert.Equal(new[] { "overdue", "early", "late" }, ran);
+        }
+
+        [Fact]
+        public void Subscriptions_are_counted_and_a_key_dropped_to_zero_is_new_again()
+        {
+            var tracker = kernel_.Get<IBusinessLogicServiceFactory>().CreateSubscriptionTrackingService();
+            tracker.Initialize();
+
+            Assert.Equal(new[] { "srv/1/light" }, tracker.AddSubscriptions(new[] { "srv/1/light", "srv/1/light" }));
+            Assert.Empty(tracker.RemoveSubscriptions(new[] { "srv/1/light" }));
+            Assert.Equal(new[] { "srv/1/light" }, tracker.RemoveSubscriptions(new[] { "srv/1/light" }));
+            Assert.True(tracker.AddSubscription("srv/1/light"));
+            Assert.True(tracker.RemoveSubscription("srv/1/light"));
+            Assert.Equal(new[] { "srv/1/light" }, tracker.AddSubscriptions(new[] { "srv/1/light" }));
         }
 
         [Fact]

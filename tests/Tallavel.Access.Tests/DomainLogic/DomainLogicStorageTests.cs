@@ -79,6 +79,7 @@ namespace Tallavel.Access.Tests.DomainLogic
             Assert.True(cameras.TryCreateCameraDataItem(new CameraDataItem { CameraKey = "cam2" }));
             Assert.True(cameras.TryGetCameraDataItem("cam2", out var second));
             Assert.True(cameras.TryDeleteCameraDataItem(second));
+            Assert.False(cameras.TryGetCameraDataItem("cam2", out _));
 
             var restarted = Start().CreateCameraDataStorageService();
             restarted.Initialize();
@@ -116,6 +117,18 @@ namespace Tallavel.Access.Tests.DomainLogic
             restarted.Initialize();
             Assert.Equal("Suitcase 1", restarted.ReadMappingForNumber("0301234").Value.JingleName);
             Assert.Equal(2, restarted.ReadMappings().Value.Count);
+        }
+
+        [Fact]
+        public void Ring_tone_mapping_updated_by_id_is_found_under_its_new_number()
+        {
+            var ringTones = Start().CreateRingToneMappingStorageService();
+            ringTones.Initialize();
+            var stored = new RingToneMapping("42", "0301234", "Glockenspiel");
+            Assert.True(ringTones.AddOrUpdateMapping(stored).IsSuccess);
+
+            Assert.True(ringTones.AddOrUpdateMapping(new RingToneMapping("42", "0305678", "Glockenspiel") { Id = stored.Id }).IsSuccess);
+            Assert.Equal(stored.Id, ringTones.ReadMappingForNumber("0305678").Value.Id);
         }
 
         [Fact]

@@ -143,6 +143,15 @@ namespace Tallavel.Access.Tests.Sip
             Assert.Equal(CallSessionStatus.Online, Telephony.ActiveCallSessions[0].Status);
         }
 
+        [Fact]
+        public void VolumesReadBackAsSet()
+        {
+            agent_.ConfigService.RenderVolume = 50;
+            agent_.ConfigService.CaptureVolume = 1;
+
+            Assert.Equal((50, 1), (agent_.ConfigService.RenderVolume, agent_.ConfigService.CaptureVolume));
+        }
+
         private int PlaceConnectedCall()
         {
             Register();

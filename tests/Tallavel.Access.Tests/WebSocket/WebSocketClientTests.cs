@@ -122,6 +122,21 @@ namespace Tallavel.Access.Tests.WebSocket
         }
 
         [Fact]
+        public void MessagesAfterAListenerThrewAreStillHandled()
+        {
+            LogOn();
+            var telephony = agent_.TelephonyService;
+            var updates = Events<CallFieldUpdatedEventArgs>(h => telephony.CallFieldUpdated += h);
+            var thrown = false;
+            telephony.CallFieldUpdated += (s, e) => { if (!thrown) { thrown = true; throw new InvalidOperationException("listener fault"); } };
+            telephony.SubscribeCallField();
+            Assert.Single(Next(updates).CurrentCallField);
+
+            server_.State.RemoveCall("1001", 17);
+            Assert.Empty(Next(updates).CurrentCallField);
+        }
+
+        [Fact]
         public void CtiClientDialsThroughItsDeskPhone()
         {
             Assert.True(Connection.TryConnect("desk", "desk", IPAddress.Loopback));
@@ -144,7 +159,9 @@ namespace Tallavel.Access.Tests.WebSocket
             var vCards = agent_.VCardService;
             var lists = Events<ItemListRetrievedEventArgs<VCard>>(h => vCards.VCardListUpdatedReceived += h);
             var done = Events<RequestResponseEventArgs>(h => vCards.VCardOperationCompleted += h);
+            var answers = Events<RequestResponseEventArgs>(h => vCards.SubscribeRequestResponseReceived += h);
             vCards.SubscribeVCardList();
+            Assert.False(Next(answers).HasFailed);
             Assert.Equal("Flat 14", Assert.Single(Next(lists).RetrievedItems).DisplayName);
 
             var plumber = new VCard { DisplayName = "Plumber", CallNumber = "0301234567" };
@@ -160,6 +177,9 @@ namespace Tallavel.Access.Tests.WebSocket
             vCards.DeleteVCard(plumber);
             Assert.False(Next(done).HasFailed);
             Assert.DoesNotContain(Next(lists).RetrievedItems, c => c.Address == plumber.Address);
+
+            vCards.UnsubscribeVCardList();
+            Assert.False(Next(answers).HasFailed);
         }
 
         [Fact]
@@ -171,7 +191,7 @@ namespace Tallavel.Access.Tests.WebSocket
             var retrieved = Events<ItemListRetrievedEventArgs<CallDetailRecord>>(h => records.TableRecordsRetrieved += h);
             var updates = Events<TableRecordUpdateReceivedEventArgs<CallDetailRecord>>(h => records.TableUpdateReceived += h);
             records.SubscribeTable();
-            Next(subscribed);
+            Assert.False(Next(subscribed).HasFailed);
             records.RetrieveTableRecords();
 
             var list = Next(retrieved).RetrievedItems;
