@@ -62,15 +62,15 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
       var doorFunctionSwitched = this.DoorFunctionSwitched;
       if ( doorFunctionSwitched == null )
         return;
-      doorFunctionSwitched( (object) this, e );
+      doorFunctionSwitched( this, e );
     }
 
     private void DoorFunctionService_SubscribeRequestResponseReceived(
       object sender,
       RequestResponseEventArgs e )
     {
-      this.Logger.Debug( "Subscribe/unsubscribe response for request [{0}] received, request [{1}]", (object) e.RequestId,
-        e.HasFailed ? (object) "failed" : (object) "succeeded" );
+      this.Logger.Debug( "Subscribe/unsubscribe response for request [{0}] received, request [{1}]", e.RequestId,
+        e.HasFailed ? "failed" : "succeeded" );
     }
 
     private void DoorFunctionService_StatePointUpdatesReceived(
@@ -100,7 +100,7 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
               // Unchanged values are skipped, so Update(bool) only sees a differing value here.
               if ( viewModel.Value != statePointUpdate.Value )
               {
-                this.Logger.Trace( "Updating [{0}] door function state point", (object) statePointUpdate.Address );
+                this.Logger.Trace( "Updating [{0}] door function state point", statePointUpdate.Address );
                 viewModel.Update( statePointUpdate.Value );
               }
             }
@@ -122,16 +122,16 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
       }
       if ( e.HasFailed )
       {
-        this.Logger.Warn( "Request [{0}] has failed!", (object) e.RequestId );
+        this.Logger.Warn( "Request [{0}] has failed!", e.RequestId );
         // A refused switch gets no state point update, so the pending flag is cleared here.
         if ( requestItem != null )
           requestItem.IsTransitioning = false;
       }
       else
-        this.Logger.Trace( "Request [{0}] has been executed.", (object) e.RequestId );
+        this.Logger.Trace( "Request [{0}] has been executed.", e.RequestId );
       // Raised for failed and successful requests alike. Listeners tell the switch apart by the id
       // SwitchDoorFunction returned.
-      this.OnDoorFunctionSwitched( (Basics.ItemEventArgs<Guid>) e.RequestId );
+      this.OnDoorFunctionSwitched( e.RequestId );
     }
 
     private void DoorFunctionService_StatePointListRetrieved(
@@ -206,8 +206,8 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
       if ( !statePointsToUnsubscribe.Any() )
         return;
       Guid unsubscribeRequestId = this.doorFunctionService_.UnsubscribeStatePoints( statePointsToUnsubscribe );
-      this.Logger.Debug( "Trying to unsubscribe from [{0}] statepoints, request id [{1}]", (object) statePointsToUnsubscribe.Count,
-        (object) unsubscribeRequestId );
+      this.Logger.Debug( "Trying to unsubscribe from [{0}] statepoints, request id [{1}]", statePointsToUnsubscribe.Count,
+        unsubscribeRequestId );
     }
 
     private void AddDoorFunctionViewModels(
@@ -227,7 +227,7 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
 
         viewModelToAdd.IsFavorite = idResult.Value;
 
-        this.Logger.Trace( "Adding [{0}] to AutomationItemList", (object) newKey );
+        this.Logger.Trace( "Adding [{0}] to AutomationItemList", newKey );
         this.DoorFunctionList.Add( viewModelToAdd );
 
         if ( statePointKeysToSubscribe.Contains( newKey ) )
@@ -243,8 +243,8 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
       }
 
       Guid subscribeRequestId = this.doorFunctionService_.SubscribeStatePoints( statePointsToSubscribe );
-      this.Logger.Debug( "Trying to subscribe to [{0}] statepoints, request id [{1}]", (object) statePointsToSubscribe.Count,
-        (object) subscribeRequestId );
+      this.Logger.Debug( "Trying to subscribe to [{0}] statepoints, request id [{1}]", statePointsToSubscribe.Count,
+        subscribeRequestId );
     }
 
     private void UpdateDoorFunctionViewModels(
@@ -263,7 +263,7 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
              !string.Equals( newItem.Label, currentItem.DisplayName ) ||
              newItem.Value != currentItem.Value )
         {
-          this.Logger.Debug( "Updating viewmodel [{0}]", (object) key );
+          this.Logger.Debug( "Updating viewmodel [{0}]", key );
           currentItem.Update( newItem );
         }
       }
@@ -276,7 +276,7 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
       if ( message.Target != InitializedHandler.DoorFunctionHandler )
         return;
       Guid requestId = this.doorFunctionService_.RetrieveStatePointList();
-      this.Logger.Debug( "Loading 'DoorFunctionStatePointList', request [{0}]", (object) requestId );
+      this.Logger.Debug( "Loading 'DoorFunctionStatePointList', request [{0}]", requestId );
     }
 
     public override void Initialize()
@@ -308,7 +308,7 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
 
     public Result<Guid> SwitchDoorFunction( DoorFunctionViewModel item, bool targetState )
     {
-      this.Logger.Info( "Setting door function state point [{0}] to [{1}]", (object) item.Key, (object) targetState );
+      this.Logger.Info( "Setting door function state point [{0}] to [{1}]", item.Key, targetState );
       // A pending switch blocks a second one on the same item until IsTransitioning is cleared.
       if ( item.IsTransitioning )
       {
@@ -329,7 +329,7 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
         {
           lock ( this.pendingSetRequests_ )
             this.pendingSetRequests_[ requestId ] = item;
-          this.Logger.Trace( "Request [{0}] sent.", (object) requestId );
+          this.Logger.Trace( "Request [{0}] sent.", requestId );
           return Result.Ok<Guid>( requestId );
         }
       }
@@ -357,7 +357,7 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
     public void Dispose()
     {
       this.Dispose( true );
-      GC.SuppressFinalize( (object) this );
+      GC.SuppressFinalize( this );
     }
 
     private void Dispose( bool dispose )
