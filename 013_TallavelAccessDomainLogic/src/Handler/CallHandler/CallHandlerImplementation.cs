@@ -194,9 +194,8 @@ namespace Tallavel.Access.DomainLogic.Handler.CallHandler
             {
                 // Returns true only when no listed call has this number and no call is in Invite.
                 // Only one outgoing call can be in setup at a time.
-                var outgoingCallInProgress = CurrentCallList.All(x => x.CallNumber != callNumber)
-                                             && CurrentCallList.All(x => x.State != CallViewModelState.Invite);
-                return outgoingCallInProgress;
+                return CurrentCallList.All(x => x.CallNumber != callNumber)
+                       && CurrentCallList.All(x => x.State != CallViewModelState.Invite);
             }
         }
 
@@ -368,9 +367,8 @@ namespace Tallavel.Access.DomainLogic.Handler.CallHandler
                 return false;
             }
 
-            var currentCalls = CurrentCallList;
             // At most one call can be on hold at a time.
-            return currentCalls.All(cvm => cvm.State != CallViewModelState.OnHold);
+            return CurrentCallList.All(cvm => cvm.State != CallViewModelState.OnHold);
         }
 
         public void HoldCall(CallViewModel callToHold)
@@ -1271,8 +1269,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CallHandler
                 }
             });
 
-            object sender = this;
-            var message = CallHandlerCallListUpdatedMessage.Create(in sender, in callListUpdate, in callViewModel, in activeCallCount);
+            var message = CallHandlerCallListUpdatedMessage.Create(this, callListUpdate, callViewModel, activeCallCount);
             Logger.Debug("Sending message [{0}]", message);
             SendMessage(message);
         }

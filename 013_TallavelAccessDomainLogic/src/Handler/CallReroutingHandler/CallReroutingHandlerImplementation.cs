@@ -485,7 +485,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CallReroutingHandler
                 // added.
                 RemoveCallReroutingViewModels(deletedCallReroutingKeyList, currentItems);
 
-                UpdateDoorFunctionViewModels(existingCallReroutingKeyList, currentItems, retrievedItemsDictionary);
+                UpdateCallReroutingViewModels(existingCallReroutingKeyList, currentItems, retrievedItemsDictionary);
 
                 Logger.Debug("Adding [{0}] call rerouting.", addedCallReroutingKeyList.Length);
                 AddCallReroutingViewModels(addedCallReroutingKeyList, retrievedItemsDictionary);
@@ -576,7 +576,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CallReroutingHandler
             Logger.Debug("Trying to subscribe to [{0}] state points, request id [{1}]", subscribeList.Count, requestId);
         }
 
-        private void UpdateDoorFunctionViewModels(
+        private void UpdateCallReroutingViewModels(
          IEnumerable<string> existingKeyList,
          IReadOnlyDictionary<string, CallReroutingViewModel> currentItems,
          IReadOnlyDictionary<string, RedirectionStatePoint> receivedDictionary)

@@ -538,7 +538,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CameraHandler
             }
 
             // Sorts outside the lock; only cameraList is touched, not Cameras.
-            SortObservableDictionary(cameraList);
+            SortCameraList(cameraList);
 
             return Result.Ok();
         }
@@ -586,7 +586,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CameraHandler
             }
 
             // With a custom live sort, ObserveIndex decides the order; otherwise DisplayName does.
-            SortObservableDictionary(cameraList, 
+            SortCameraList(cameraList, 
                 SharedData.VideoSettings.UseCustomSortInLiveMode
                     ? SortOrderType.LiveIndex
                     : SortOrderType.DisplayName);
@@ -648,7 +648,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CameraHandler
             }
 
             // With a custom scan sort, ScanIndex decides the order; otherwise DisplayName does.
-            SortObservableDictionary(cameraList,
+            SortCameraList(cameraList,
                 SharedData.VideoSettings.UseCustomSortInScanMode
                     ? SortOrderType.ScanIndex
                     : SortOrderType.DisplayName);
@@ -674,7 +674,7 @@ namespace Tallavel.Access.DomainLogic.Handler.CameraHandler
         /// order. Clearing and re-adding raises one reset followed by one add notification per
         /// camera.
         /// </summary>
-        private void SortObservableDictionary(ObservableCollection<CameraViewModel> source, SortOrderType sortOrderType = SortOrderType.DisplayName)
+        private void SortCameraList(ObservableCollection<CameraViewModel> source, SortOrderType sortOrderType = SortOrderType.DisplayName)
         {
             List<CameraViewModel> resultList = new List<CameraViewModel>();
             switch (sortOrderType)

@@ -41,14 +41,10 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
       this.doorFunctionService_ = webSocketUserAgent.DoormaticService;
       this.favoritesStorageService_ = businessLogicServiceFactory.CreateFavoritesStorageService();
       this.subscriptionTrackingService_ = businessLogicServiceFactory.CreateSubscriptionTrackingService();
-      this.doorFunctionService_.StatePointListRetrieved +=
-        new EventHandler<ItemListRetrievedEventArgs<DoormaticStatePoint>>( this.DoorFunctionService_StatePointListRetrieved );
-      this.doorFunctionService_.StatePointSetResponseReceived +=
-        new EventHandler<RequestResponseEventArgs>( this.DoorFunctionService_StatePointSetResponseReceived );
-      this.doorFunctionService_.StatePointUpdatesReceived +=
-        new EventHandler<ListUpdateReceivedEventArgs<StatePointUpdate<bool>>>( this.DoorFunctionService_StatePointUpdatesReceived );
-      this.doorFunctionService_.SubscribeRequestResponseReceived +=
-        new EventHandler<RequestResponseEventArgs>( this.DoorFunctionService_SubscribeRequestResponseReceived );
+      this.doorFunctionService_.StatePointListRetrieved += this.DoorFunctionService_StatePointListRetrieved;
+      this.doorFunctionService_.StatePointSetResponseReceived += this.DoorFunctionService_StatePointSetResponseReceived;
+      this.doorFunctionService_.StatePointUpdatesReceived += this.DoorFunctionService_StatePointUpdatesReceived;
+      this.doorFunctionService_.SubscribeRequestResponseReceived += this.DoorFunctionService_SubscribeRequestResponseReceived;
       messageManager.Subscribe<DomainLogicHandlerInitializationRequestedMessage>( this,
         this.DomainLogicHandlerInitializationRequestedMessageReceived );
     }
@@ -367,16 +363,10 @@ namespace Tallavel.Access.DomainLogic.Handler.DoorFunctionHandler
         return;
       if ( dispose && this.doorFunctionService_ != null)
       {
-        // The new delegate instances compare equal to the ones added in the constructor, since
-        // delegate equality uses target and method.
-        this.doorFunctionService_.StatePointListRetrieved -=
-          new EventHandler<ItemListRetrievedEventArgs<DoormaticStatePoint>>( this.DoorFunctionService_StatePointListRetrieved );
-        this.doorFunctionService_.StatePointSetResponseReceived -=
-          new EventHandler<RequestResponseEventArgs>( this.DoorFunctionService_StatePointSetResponseReceived );
-        this.doorFunctionService_.StatePointUpdatesReceived -=
-          new EventHandler<ListUpdateReceivedEventArgs<StatePointUpdate<bool>>>( this.DoorFunctionService_StatePointUpdatesReceived );
-        this.doorFunctionService_.SubscribeRequestResponseReceived -=
-          new EventHandler<RequestResponseEventArgs>( this.DoorFunctionService_SubscribeRequestResponseReceived );
+        this.doorFunctionService_.StatePointListRetrieved -= this.DoorFunctionService_StatePointListRetrieved;
+        this.doorFunctionService_.StatePointSetResponseReceived -= this.DoorFunctionService_StatePointSetResponseReceived;
+        this.doorFunctionService_.StatePointUpdatesReceived -= this.DoorFunctionService_StatePointUpdatesReceived;
+        this.doorFunctionService_.SubscribeRequestResponseReceived -= this.DoorFunctionService_SubscribeRequestResponseReceived;
       }
 
       this.isDisposed_ = true;

@@ -739,7 +739,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
         {
             Logger.Debug("Initialization completed message of handler [{0}] received, in state [{1}].", message.Source, sessionStateMachine_.State);
 
-            var throwException = false;
+            var isUnexpectedState = false;
 
             switch (message.Source)
             {
@@ -750,7 +750,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingCallFieldSubscription );
                     }
                     break;
@@ -761,7 +761,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingCameraListSubscription );
                     }
                     break;
@@ -772,7 +772,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingVCardListSubscription );
                     }
                     break;
@@ -783,7 +783,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingCallDetailRecordListSubscription );
                     }
                     break;
@@ -794,7 +794,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingVoiceMailListSubscription);
                     }
                     break;
@@ -805,7 +805,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingAutomationStatePointList );
                     }
                     break;
@@ -816,7 +816,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingRedirectionStatePointList );
                     }
                     break;
@@ -827,7 +827,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingDoorFunctionStatePointList );
                     }
                     break;
@@ -838,7 +838,7 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingAwayFunctionStatePointList );
                     }
                     break;
@@ -850,14 +850,14 @@ namespace Tallavel.Access.DomainLogic.Handler.SessionHandler
                     }
                     else
                     {
-                        throwException = true;
+                        isUnexpectedState = true;
                         Logger.Warn("StateMachine not in expected state [{0}]", SessionStateMachineState.AwaitingImageMemoryRecordList);
                     }
                     break;
             }
 
             // The flag only adds the current state to the log.
-            if (throwException)
+            if (isUnexpectedState)
             {
                 foreach ( SessionStateMachineState  item in Enum.GetValues(typeof(SessionStateMachineState)))
                 {

@@ -385,8 +385,8 @@ namespace Tallavel.Access.DomainLogic.Handler.SettingsHandler
 
                 // The file name is the enum name plus "Settings.cson", for example Audio becomes
                 // "AudioSettings.cson" in the local data folder.
-                var deviceOperator = Path.Combine(settingsFolder, $"{type}Settings.cson");
-                settingPathDictionary_.Add(type, deviceOperator);
+                var settingsFilePath = Path.Combine(settingsFolder, $"{type}Settings.cson");
+                settingPathDictionary_.Add(type, settingsFilePath);
             }
         }
 

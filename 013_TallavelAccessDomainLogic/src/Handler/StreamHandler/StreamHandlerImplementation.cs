@@ -700,7 +700,7 @@ namespace Tallavel.Access.DomainLogic.Handler.StreamHandler
                 var camera = cameraList_[updatedCameraKey];
                 // Read before camera.Update overwrites them, so the transitions below can be
                 // detected.
-                var adgruAvailabilityBefore = camera.HasMediaInfo;
+                var hasMediaInfoBefore = camera.HasMediaInfo;
                 var observableBefore = camera.Observable;
                 var updatedCamera = receivedDictionary[updatedCameraKey];
 
@@ -717,7 +717,7 @@ namespace Tallavel.Access.DomainLogic.Handler.StreamHandler
                 // The "before" values were captured ahead of camera.Update, so these branches
                 // react to transitions, not states. A porter's camera with media info that is
                 // online restarts the decoder on every update unless it is already running.
-                if ((!adgruAvailabilityBefore && camera.HasMediaInfo) || (camera.IsPortersCamera && camera.HasMediaInfo && camera.IsStreamCameraOnline))
+                if ((!hasMediaInfoBefore && camera.HasMediaInfo) || (camera.IsPortersCamera && camera.HasMediaInfo && camera.IsStreamCameraOnline))
                 {
                     // Stream available from now, start VideoReceiver
                     if (videoStream.VideoSource is null)
@@ -740,7 +740,7 @@ namespace Tallavel.Access.DomainLogic.Handler.StreamHandler
                     videoStream.DecoderConfig = decoderConfig;
                     videoStream.Start();
                 }
-                else if (adgruAvailabilityBefore && !camera.HasMediaInfo)
+                else if (hasMediaInfoBefore && !camera.HasMediaInfo)
                 {
                     if (videoStream.StreamState == VideoStreamState.Running)
                     {

@@ -40,10 +40,10 @@ namespace Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler
 
             // Handlers are attached here and detached in Dispose. The table subscription itself is
             // only requested once an initialization message targets this handler.
-            voiceMailRecordsService_.TableUpdateReceived += CallDetailRecordsService_TableUpdateReceived;
-            voiceMailRecordsService_.SubscribeRequestResponseReceived += CallDetailRecordsService_SubscribeRequestResponseReceived;
-            voiceMailRecordsService_.RecordDeleteResponseReceived += CallDetailRecordsService_RecordDeleteResponseReceived;
-            voiceMailRecordsService_.TableRecordsRetrieved += CallDetailRecordsService_TableRecordsRetrieved;
+            voiceMailRecordsService_.TableUpdateReceived += VoiceMailRecordsService_TableUpdateReceived;
+            voiceMailRecordsService_.SubscribeRequestResponseReceived += VoiceMailRecordsService_SubscribeRequestResponseReceived;
+            voiceMailRecordsService_.RecordDeleteResponseReceived += VoiceMailRecordsService_RecordDeleteResponseReceived;
+            voiceMailRecordsService_.TableRecordsRetrieved += VoiceMailRecordsService_TableRecordsRetrieved;
             voiceMailRecordsService_.VoiceMailDownloadCompleted += VoiceMailRecordsService_VoiceMailDownloadCompleted;
 
             messageManager.Subscribe<DomainLogicHandlerInitializationRequestedMessage>(this, DomainLogicHandlerInitializationRequestedMessageReceived);
@@ -216,10 +216,10 @@ namespace Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler
 
             if (dispose && voiceMailRecordsService_ is not null)
             {
-                voiceMailRecordsService_.TableUpdateReceived -= CallDetailRecordsService_TableUpdateReceived;
-                voiceMailRecordsService_.SubscribeRequestResponseReceived -= CallDetailRecordsService_SubscribeRequestResponseReceived;
-                voiceMailRecordsService_.RecordDeleteResponseReceived -= CallDetailRecordsService_RecordDeleteResponseReceived;
-                voiceMailRecordsService_.TableRecordsRetrieved -= CallDetailRecordsService_TableRecordsRetrieved;
+                voiceMailRecordsService_.TableUpdateReceived -= VoiceMailRecordsService_TableUpdateReceived;
+                voiceMailRecordsService_.SubscribeRequestResponseReceived -= VoiceMailRecordsService_SubscribeRequestResponseReceived;
+                voiceMailRecordsService_.RecordDeleteResponseReceived -= VoiceMailRecordsService_RecordDeleteResponseReceived;
+                voiceMailRecordsService_.TableRecordsRetrieved -= VoiceMailRecordsService_TableRecordsRetrieved;
                 voiceMailRecordsService_.VoiceMailDownloadCompleted -= VoiceMailRecordsService_VoiceMailDownloadCompleted;
             }
 
@@ -236,7 +236,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler
         /// Full sync with the server table. On failure the handler is still reported as
         /// initialized, and the list is left unchanged.
         /// </summary>
-        private void CallDetailRecordsService_TableRecordsRetrieved(object sender, ItemListRetrievedEventArgs<VoicemailRecord> e)
+        private void VoiceMailRecordsService_TableRecordsRetrieved(object sender, ItemListRetrievedEventArgs<VoicemailRecord> e)
         {
             if (e.HasFailed)
             {
@@ -298,7 +298,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler
             }
         }
 
-        private void CallDetailRecordsService_RecordDeleteResponseReceived(object sender, RequestResponseEventArgs e)
+        private void VoiceMailRecordsService_RecordDeleteResponseReceived(object sender, RequestResponseEventArgs e)
         {
             Logger.Debug("Removing VoiceMailRecord request [{0}] has {1}", e.RequestId, e.HasFailed ? "failed" : "succeeded");
         }
@@ -308,7 +308,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler
         /// cannot be sent, initialization is reported here, because no TableRecordsRetrieved will
         /// arrive to do it.
         /// </summary>
-        private void CallDetailRecordsService_SubscribeRequestResponseReceived(object sender, RequestResponseEventArgs e)
+        private void VoiceMailRecordsService_SubscribeRequestResponseReceived(object sender, RequestResponseEventArgs e)
         {
             Logger.Info("VoiceMailRecord table subscription response with id [{0}] received has {1}.", e.RequestId, e.HasFailed ? "failed" : "succeeded");
 
@@ -327,7 +327,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VoiceMailRecordHandler
         /// always queued on the dispatcher, even from the dispatcher thread, so it runs after this
         /// method returns.
         /// </summary>
-        private void CallDetailRecordsService_TableUpdateReceived(object sender, TableRecordUpdateReceivedEventArgs<VoicemailRecord> e)
+        private void VoiceMailRecordsService_TableUpdateReceived(object sender, TableRecordUpdateReceivedEventArgs<VoicemailRecord> e)
         {
             Logger.Debug("CallDetailRecord table update [{0}] received, id [{1}]", e.UpdateType, e.Value.Id);
             lock (voiceMailRecordListBolt_)

@@ -10,7 +10,7 @@ namespace Tallavel.Access.DomainLogic.Miscellaneous.Messaging;
 /// </summary>
 internal sealed class MessageManager : IMessageManager
 {
-    private readonly ConcurrentCollection<MessagingSubscriber> messages_ = new();
+    private readonly ConcurrentCollection<MessagingSubscriber> subscribers_ = new();
 
     public IEnumerable<object> Send(MessagingParameter args)
     {
@@ -23,7 +23,7 @@ internal sealed class MessageManager : IMessageManager
         // never receives derived messages. The array snapshot lets handlers subscribe or
         // unsubscribe during dispatch.
         var activeSubscribers =
-            messages_.Where(x => x.MessageType == args.GetType() && x.Handler != null).ToArray();
+            subscribers_.Where(x => x.MessageType == args.GetType() && x.Handler != null).ToArray();
 
         foreach (var subscriber in activeSubscribers)
         {
@@ -46,10 +46,10 @@ internal sealed class MessageManager : IMessageManager
             throw new ArgumentNullException(nameof(subscriptionHandler));
         }
 
-        if (messages_.All(x => x.Subscriber != subscriber || x.MessageType != typeof(T)))
+        if (subscribers_.All(x => x.Subscriber != subscriber || x.MessageType != typeof(T)))
         {
             // The as-cast always succeeds because Send delivers only messages whose type equals T.
-            messages_.Add(
+            subscribers_.Add(
                 new MessagingSubscriber
                 {
                     MessageType = typeof(T),
@@ -68,13 +68,13 @@ internal sealed class MessageManager : IMessageManager
         }
 
         // Removes every subscription of this object. Subscribers are compared by reference.
-        messages_.Remove(x => x.Subscriber == subscriber);
+        subscribers_.Remove(x => x.Subscriber == subscriber);
     }
 
     public void Unsubscribe()
     {
         // Drops the subscriptions of every subscriber.
-        messages_.Clear();
+        subscribers_.Clear();
     }
 
     public void Unsubscribe<T>(object subscriber)
@@ -84,6 +84,6 @@ internal sealed class MessageManager : IMessageManager
             throw new ArgumentNullException(nameof(subscriber));
         }
 
-        messages_.Remove(x => x.Subscriber == subscriber && x.MessageType == typeof(T));
+        subscribers_.Remove(x => x.Subscriber == subscriber && x.MessageType == typeof(T));
     }
 }

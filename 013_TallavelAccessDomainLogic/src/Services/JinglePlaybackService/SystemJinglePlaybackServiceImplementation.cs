@@ -68,8 +68,8 @@ namespace Tallavel.Access.DomainLogic.Services.JinglePlaybackService
       {
         var audioDevices = audioDeviceProvider_.RetrievePlaybackAudioDeviceList();
         // The configured render device must still appear in the current DirectSound list.
-        var renderDevice = audioDevices.Contains(device => Equals(device, sharedData_.AudioSettings.RenderDevice));
-        if (!renderDevice)
+        var isRenderDeviceAvailable = audioDevices.Contains(device => Equals(device, sharedData_.AudioSettings.RenderDevice));
+        if (!isRenderDeviceAvailable)
         {
           TriggerEventIfFail();
           return;

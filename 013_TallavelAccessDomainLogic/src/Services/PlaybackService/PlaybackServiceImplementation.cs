@@ -310,9 +310,8 @@ namespace Tallavel.Access.DomainLogic.Services.PlaybackService
         return;
 
       // Maps the 0–100 setting to NAudio's linear gain, e.g. 50 becomes 0.5 and 100 becomes 1.0.
-      const float decibelDivider = 1f / 100f;
-      var volume = value * decibelDivider;
-      streamVolume_.Volume = volume;
+      const float percentToGain = 1f / 100f;
+      streamVolume_.Volume = value * percentToGain;
     }
 
     private WaveStream CreateInputStream(in string sourceFilePath, in bool loopStream)
