@@ -169,9 +169,9 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
         {
             foreach (PermanentCallback permanentCallback in permanentCallbacks)
             {
-                if (permanentCallbackDictionary_.TryGetValue(permanentCallback.Command, out List<PermanentCallback> outValue))
+                if (permanentCallbackDictionary_.TryGetValue(permanentCallback.Command, out List<PermanentCallback> registeredCallbacks))
                 {
-                    outValue.Add(permanentCallback);
+                    registeredCallbacks.Add(permanentCallback);
                 }
                 else
                 {
@@ -310,10 +310,10 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
             var createResult = webSocketMessageService_.DeserializeEnvelope(message);
 
             var hasTargetCallback = false;
-            if (permanentCallbackDictionary_.TryGetValue(createResult.ClientCommand, out List<PermanentCallback> outValue))
+            if (permanentCallbackDictionary_.TryGetValue(createResult.ClientCommand, out List<PermanentCallback> registeredCallbacks))
             {
                 hasTargetCallback = true;
-                foreach (var callbackEntry in outValue)
+                foreach (var callbackEntry in registeredCallbacks)
                 {
                     if (callbackEntry.HasDetails == false)
                     {
@@ -329,10 +329,10 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding
             }
 
             var hasTemporaryCallback = false;
-            if (temporaryCallbackDictionary_.TryRemove(createResult.Guid, out ReceivedEnvelopeCallbackDelegate someValue))
+            if (temporaryCallbackDictionary_.TryRemove(createResult.Guid, out ReceivedEnvelopeCallbackDelegate temporaryCallback))
             {
                 hasTemporaryCallback = true;
-                someValue.Invoke(createResult.Envelope, createResult.HasFailed);
+                temporaryCallback.Invoke(createResult.Envelope, createResult.HasFailed);
             }
 
             if (!hasTargetCallback && !hasTemporaryCallback)

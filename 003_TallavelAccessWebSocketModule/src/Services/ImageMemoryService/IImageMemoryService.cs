@@ -82,6 +82,6 @@ namespace Tallavel.Access.WebSocketModule.Services.ImageMemoryService
         /// the summaries above, DownloadContent returns nothing, and only a successful download
         /// raises ContentDownloadCompleted.
         /// </summary>
-        bool TryDeleteContentFile(in Guid id, in string voiceMailFileName);
+        bool TryDeleteContentFile(in Guid id, in string fileName);
     }
 }

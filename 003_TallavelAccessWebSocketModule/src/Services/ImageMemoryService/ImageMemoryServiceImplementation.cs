@@ -107,11 +107,11 @@ namespace Tallavel.Access.WebSocketModule.Services.ImageMemoryService
     /// <summary>
     /// Removes only the local copy. Deleting the server record goes through DeleteRecords.
     /// </summary>
-    public bool TryDeleteContentFile(in Guid id, in string voiceMailFileName)
+    public bool TryDeleteContentFile(in Guid id, in string fileName)
     {
-      Logger.Debug("Deleting local file '{0}' for ImageMemory '{1}'", voiceMailFileName, id);
+      Logger.Debug("Deleting local file '{0}' for ImageMemory '{1}'", fileName, id);
 
-      return fileService_.TryDeleteFile(in voiceMailFileName);
+      return fileService_.TryDeleteFile(in fileName);
     }
 
     #endregion
@@ -216,9 +216,9 @@ namespace Tallavel.Access.WebSocketModule.Services.ImageMemoryService
       DownloadContent(in id, in fileName);
     }
 
-    bool IImageMemoryService.TryDeleteContentFile(in Guid id, in string voiceMailFileName)
+    bool IImageMemoryService.TryDeleteContentFile(in Guid id, in string fileName)
     {
-      return TryDeleteContentFile(in id, in voiceMailFileName);
+      return TryDeleteContentFile(in id, in fileName);
     }
 
     #endregion

@@ -84,9 +84,7 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.SerializationServ
             using var document = JsonDocument.Parse(serializedItem);
 
             var element = document.RootElement.GetProperty(property);
-            var result = ToObject<T>(element);
-
-            return result;
+            return ToObject<T>(element);
         }
 
         public T Deserialize<T>(string serializedItem, string[] property)
@@ -96,9 +94,7 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.SerializationServ
             // Walks the names in order: with {"a":{"b":5}} and ["a","b"] the result is 5. An empty
             // array yields the root itself.
             var element = property.Aggregate(document.RootElement, (current, s) => current.GetProperty(s));
-            var result = ToObject<T>(element);
-
-            return result;
+            return ToObject<T>(element);
         }
 
         private T ToObject<T>(JsonElement element)

@@ -241,9 +241,9 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
                 switch (env.Data.Target)
                 {
                     case SubscriptionTargets.ContactList:
-                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeTablePayload<VCard>> envelope))
+                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeTablePayload<VCard>> contactListEnvelope))
                         {
-                            result.Envelope = envelope;
+                            result.Envelope = contactListEnvelope;
                             result.HasFailed = false;
                         }
                         // Returns whether or not parsing succeeded. StatePoint, Table and None
@@ -252,17 +252,17 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
                         return;
 
                     case SubscriptionTargets.CallField:
-                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeTablePayload<CallFieldEntry>> result1))
+                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeTablePayload<CallFieldEntry>> callFieldEnvelope))
                         {
-                            result.Envelope = result1;
+                            result.Envelope = callFieldEnvelope;
                             result.HasFailed = false;
                         }
                         return;
 
                     case SubscriptionTargets.CameraList:
-                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeTablePayload<VideoCamera>> result2))
+                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeTablePayload<VideoCamera>> cameraListEnvelope))
                         {
-                            result.Envelope = result2;
+                            result.Envelope = cameraListEnvelope;
                             result.HasFailed = false;
                         }
                         return;
@@ -275,9 +275,9 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
                 this.HandleClientSubscribeStatePointMessage(subscribePayload, receivedMessage, result);
             }
             else if (savedParentMessage is Envelope<ClientSubscribePayload<RecordTableType>>
-                && envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeTableResponsePayload> nother))
+                && envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeTableResponsePayload> tableResponseEnvelope))
             {
-                result.Envelope = nother;
+                result.Envelope = tableResponseEnvelope;
                 result.HasFailed = false;
             }
         }
@@ -294,33 +294,33 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
             switch (env.Data.StatePointType)
             {
                 case StatePointType.Redirection:
-                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<RedirectionStatePoint>> envelope))
+                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<RedirectionStatePoint>> redirectionEnvelope))
                     {
-                        result.Envelope = envelope;
+                        result.Envelope = redirectionEnvelope;
                         result.HasFailed = false;
                     }
                     break;
 
                 case StatePointType.Presence:
-                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<StatePointUpdate<VCardStatus>>> envelope1))
+                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<StatePointUpdate<VCardStatus>>> presenceEnvelope))
                     {
-                        result.Envelope = envelope1;
+                        result.Envelope = presenceEnvelope;
                         result.HasFailed = false;
                     }
                     break;
 
                 case StatePointType.Doormatic:
-                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<DoormaticStatePoint>> envelope2))
+                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<DoormaticStatePoint>> doormaticEnvelope))
                     {
-                        result.Envelope = envelope2;
+                        result.Envelope = doormaticEnvelope;
                         result.HasFailed = false;
                     }
                     break;
 
                 case StatePointType.DoNotDisturb:
-                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<DoNotDisturbStatePoint>> envelope3))
+                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<DoNotDisturbStatePoint>> doNotDisturbEnvelope))
                     {
-                        result.Envelope = envelope3;
+                        result.Envelope = doNotDisturbEnvelope;
                         result.HasFailed = false;
                     }
                     break;
@@ -328,9 +328,9 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
                 // Both types arrive as IoStatePoint. Which one it was is not kept in the result.
                 case StatePointType.Bool:
                 case StatePointType.Automation:
-                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<IoStatePoint>> envelope4))
+                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientSubscribeStatePointPayload<IoStatePoint>> ioEnvelope))
                     {
-                        result.Envelope = envelope4;
+                        result.Envelope = ioEnvelope;
                         result.HasFailed = false;
                     }
                     break;
@@ -483,11 +483,11 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
 
                     case StatePointType.Bool:
                     case StatePointType.Automation:
-                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<Dictionary<string, IoStatePoint>> pois))
+                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<Dictionary<string, IoStatePoint>> ioStatePoints))
                         {
-                            pois.Data.ForEach(x => x.Value.Address = x.Key);
+                            ioStatePoints.Data.ForEach(x => x.Value.Address = x.Key);
 
-                            result.Envelope = pois;
+                            result.Envelope = ioStatePoints;
                             result.HasFailed = false;
                         }
                         break;
@@ -544,9 +544,9 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
                     case StatePointType.Doormatic:
                     case StatePointType.DoNotDisturb:
                     case StatePointType.Automation:
-                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<StatePointGetPayload<bool>> dnd))
+                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<StatePointGetPayload<bool>> boolStatePoint))
                         {
-                            result.Envelope = dnd;
+                            result.Envelope = boolStatePoint;
                             result.HasFailed = false;
                         }
                         break;
@@ -585,18 +585,18 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
                     // Contact updates carry no state point type. None is set explicitly so no
                     // earlier value stays in the result.
                     result.StatePointType = StatePointType.None;
-                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientUpdatedListPayload<VCard>> env))
+                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientUpdatedListPayload<VCard>> contactListEnvelope))
                     {
-                        result.Envelope = env;
+                        result.Envelope = contactListEnvelope;
                         result.HasFailed = false;
                     }
                     break;
 
                 case SubscriptionTargets.CallField:
                     result.Target = SubscriptionTargets.CallField;
-                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientUpdatedListPayload<CallFieldEntry>> env1))
+                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientUpdatedListPayload<CallFieldEntry>> callFieldEnvelope))
                     {
-                        result.Envelope = env1;
+                        result.Envelope = callFieldEnvelope;
                         result.HasFailed = false;
                     }
                     break;
@@ -605,9 +605,9 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
                     result.Target = SubscriptionTargets.CameraList;
                     // Camera list updates use ClientUpdatePayload, while contacts and call fields
                     // use ClientUpdatedListPayload.
-                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientUpdatePayload<VideoCamera>> env2))
+                    if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientUpdatePayload<VideoCamera>> cameraEnvelope))
                     {
-                        result.Envelope = env2;
+                        result.Envelope = cameraEnvelope;
                         result.HasFailed = false;
                     }
                     break;
@@ -662,29 +662,29 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.WebSocketMessageS
                         break;
 
                     case StatePointType.Bool:
-                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientUpdatePayload<bool>> doormatic))
+                        if (envelopeService.TryGenerateEnvelope(receivedMessage, out Envelope<ClientUpdatePayload<bool>> boolUpdate))
                         {
                             // DoNotDisturb is checked first, so an address that passes both checks
                             // counts as DoNotDisturb. An address that passes neither counts as
                             // Automation.
-                            if (doormatic.Data.Address.IsDoNotDisturbStatePoint())
+                            if (boolUpdate.Data.Address.IsDoNotDisturbStatePoint())
                             {
                                 result.StatePointType = StatePointType.DoNotDisturb;
                                 // Written into the payload as well, so consumers of the envelope
                                 // see the same narrowed type as the result.
-                                doormatic.Data.StatePointType = StatePointType.DoNotDisturb;
+                                boolUpdate.Data.StatePointType = StatePointType.DoNotDisturb;
                             }
-                            else if (doormatic.Data.Address.IsDoormaticStatePoint())
+                            else if (boolUpdate.Data.Address.IsDoormaticStatePoint())
                             {
                                 result.StatePointType = StatePointType.Doormatic;
-                                doormatic.Data.StatePointType = StatePointType.Doormatic;
+                                boolUpdate.Data.StatePointType = StatePointType.Doormatic;
                             }
                             else
                             {
                                 result.StatePointType = StatePointType.Automation;
-                                doormatic.Data.StatePointType = StatePointType.Automation;
+                                boolUpdate.Data.StatePointType = StatePointType.Automation;
                             }
-                            result.Envelope = doormatic;
+                            result.Envelope = boolUpdate;
                             result.HasFailed = false;
                         }
                         break;

@@ -16,8 +16,8 @@ namespace Tallavel.Access.WebSocketModule.Scaffolding.Services.SerializationServ
             // range throw.
             if (reader.TokenType == JsonTokenType.Number)
             {
-                var unixTime = reader.GetInt32();
-                return TimeSpan.FromSeconds(unixTime);
+                var seconds = reader.GetInt32();
+                return TimeSpan.FromSeconds(seconds);
             }
 
             // Tokens other than number or string are rejected here.
