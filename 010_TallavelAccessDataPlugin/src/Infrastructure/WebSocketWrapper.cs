@@ -90,12 +90,12 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
 
         #region Constructors
 
-        public WebSocketWrapper([NotNull] AccessUser accessUser, [NotNull] IMessageAggregator tmpMessageAggregator,
-            [NotNull] IJsonService tmpJsonService, [NotNull] IEntitiesFactory entitiesFactory)
+        public WebSocketWrapper([NotNull] AccessUser accessUser, [NotNull] IMessageAggregator messageAggregator,
+            [NotNull] IJsonService jsonService, [NotNull] IEntitiesFactory entitiesFactory)
         {
             AccessUser = accessUser;
-            messageAggregator = tmpMessageAggregator;
-            jsonService = tmpJsonService;
+            this.messageAggregator = messageAggregator;
+            this.jsonService = jsonService;
             factory = entitiesFactory;
         }
 
@@ -335,10 +335,10 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
         /// </summary>
         private void HandleConnectionMessages([NotNull] MessageReceivedEventArgs messageData)
         {
-            var xml = JObject.Parse(messageData.Message);
+            var parsedEnvelope = JObject.Parse(messageData.Message);
 
-            var metaXml = xml["meta"];
-            var meta = jsonService.ToObject<MetaContent>(metaXml);
+            var metaToken = parsedEnvelope["meta"];
+            var meta = jsonService.ToObject<MetaContent>(metaToken);
 
             switch (meta.Command)
             {
@@ -351,8 +351,8 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
                     break;
 
                 case MetaCommand.Client__Login:
-                    var dataXml = xml["data"];
-                    bool result = jsonService.ToObject<bool>(dataXml);
+                    var dataToken = parsedEnvelope["data"];
+                    bool result = jsonService.ToObject<bool>(dataToken);
 
                     // Login succeeds only if the status is OK and the data value is true.
                     if (meta.Status.Equals(HttpStatusCode.OK) && result)
@@ -371,7 +371,7 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
 
                 case MetaCommand.Client__Get_Info:
                     logger.Info("Client info received.");
-                    var data = xml["data"];
+                    var data = parsedEnvelope["data"];
                     var client = jsonService.ToObject<DataContentClient>(data);
 
                     // A missing data node or a failed conversion ends the session. Subscribers get
@@ -453,10 +453,10 @@ namespace Tallavel.Access.DataPlugin.Infrastructure
 
                 try
                 {
-                    var xml = JObject.Parse(envelope);
+                    var parsedEnvelope = JObject.Parse(envelope);
 
-                    var metaXml = xml["meta"];
-                    var meta = jsonService.ToObject<MetaContent>(metaXml);
+                    var metaToken = parsedEnvelope["meta"];
+                    var meta = jsonService.ToObject<MetaContent>(metaToken);
 
                     // ignore messages from other connections
                     if (!meta.Session.Equals(SessionId))

@@ -21,11 +21,11 @@ namespace Tallavel.Access.DataPlugin.Entities.Record
             {
                 if (this.ContactType == ServerContactType.Extern)
                 {
-                    return string.Format("{0}_{1}", (object)this.SystemId, (object)this.CallNumber);
+                    return string.Format("{0}_{1}", this.SystemId, this.CallNumber);
                 }
                 else
                 {
-                    return string.Format("{0}_{1}", (object)this.SystemId, (object)this.Uid);
+                    return string.Format("{0}_{1}", this.SystemId, this.Uid);
                 }
             }
         }

@@ -70,7 +70,7 @@ namespace Tallavel.Access.DataPlugin.Services.CtiService
       bool? assistantCallStae;
       try
       {
-        var data = (JToken) message.JsonContent;
+        var data = message.JsonContent;
         assistantCallStae = data.Value<bool?>("data") ?? false;
       }
       catch (System.Exception e)

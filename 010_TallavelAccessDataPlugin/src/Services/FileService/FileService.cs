@@ -310,9 +310,9 @@ namespace Tallavel.Access.DataPlugin.Services.FileService
                     Data = data
                 };
 
-                String dynamicEnvelope = JsonService.Serialize(envelope);
+                String envelopeJson = JsonService.Serialize(envelope);
 
-                webSocketWrapper.SendEnvelope(dynamicEnvelope);
+                webSocketWrapper.SendEnvelope(envelopeJson);
                 // Waits at most 15000 ms (15 s) for the reply. After that the next queued
                 // operation is sent whether or not a reply arrived.
                 fileOperationResetEvent.WaitOne(15000);

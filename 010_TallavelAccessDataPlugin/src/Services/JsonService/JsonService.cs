@@ -76,15 +76,15 @@ namespace Tallavel.Access.DataPlugin.Services.JsonService
         private void LoadJsonConverters(JsonSerializerSettings settings)
         {
             //Konverter müssen defaultmáßig hinzugefügt werden
-            var testConverter = GetType()
+            var converterTypes = GetType()
                                 .Assembly
                                 .GetTypes()
                                 .Where(t => typeof(global::Newtonsoft.Json.JsonConverter).IsAssignableFrom(t))
                                 .ToArray();
-            foreach (var val in testConverter)
+            foreach (var converterType in converterTypes)
             {
-                var converterType = Activator.CreateInstance(val) as global::Newtonsoft.Json.JsonConverter;
-                settings.Converters.Add(converterType);
+                var converter = Activator.CreateInstance(converterType) as global::Newtonsoft.Json.JsonConverter;
+                settings.Converters.Add(converter);
             }
         }
     }

@@ -120,8 +120,8 @@ namespace Tallavel.Access.DataPlugin.Services.RecordService
 
             var accessMessageEnvelope = new DynamicEnvelope
             {
-                Meta = (ExpandoObject)meta,
-                Data = (ExpandoObject)data
+                Meta = meta,
+                Data = data
             };
 
             // The request is tracked before it is sent, so a fast reply can still be matched in
@@ -204,8 +204,8 @@ namespace Tallavel.Access.DataPlugin.Services.RecordService
 
             var accessMessageEnvelope = new DynamicEnvelope
             {
-                Meta = (ExpandoObject)meta,
-                Data = (ExpandoObject)data
+                Meta = meta,
+                Data = data
             };
 
             if (trackedRequests.TryAdd(trackRequestItem.RequestId, trackRequestItem))
@@ -228,13 +228,13 @@ namespace Tallavel.Access.DataPlugin.Services.RecordService
             // The content must be a JSON object whose meta holds status and guid. Parse throws on
             // text that is not a JSON object.
             var jsonToken = Newtonsoft.Json.Linq.JObject.Parse(message.Content);
-            var jsonString = jsonToken["meta"]["status"];
+            var statusToken = jsonToken["meta"]["status"];
             // The status is read as an HttpStatusCode, so the server's status values are compared
             // against HttpStatusCode.OK.
-            var status = JsonService.ToObject<HttpStatusCode>(jsonString);
+            var status = JsonService.ToObject<HttpStatusCode>(statusToken);
 
-            var jsonGuid = jsonToken["meta"]["guid"];
-            var requestId = JsonService.ToObject<Guid>(jsonGuid);
+            var guidToken = jsonToken["meta"]["guid"];
+            var requestId = JsonService.ToObject<Guid>(guidToken);
 
             // Tracking ends here, before the status or command is looked at. A reply whose guid
             // was never tracked is dropped, and so is a second reply with the same guid. A failed
@@ -397,8 +397,8 @@ namespace Tallavel.Access.DataPlugin.Services.RecordService
             var accessMessageEnvelope =
                 new DynamicEnvelope
                 {
-                    Meta = (ExpandoObject)meta,
-                    Data = (ExpandoObject)data
+                    Meta = meta,
+                    Data = data
                 };
 
             var envelopeJson = JsonService.Serialize(accessMessageEnvelope);

@@ -122,20 +122,20 @@ namespace Tallavel.Access.DataPlugin.Services.SubscriptionService
             var transactionId = Guid.NewGuid().ToString();
             var webSocketWrapper = WebSocketContainer.GetWebSocketWrapper();
 
-            dynamic dynamicResponse = new ExpandoObject();
-            dynamicResponse.session = webSocketWrapper.SessionId;
-            dynamicResponse.guid = transactionId;
-            dynamicResponse.command = subscribe ? MetaCommand.Client__Subscribe : MetaCommand.Client__Unsubscribe;
+            dynamic meta = new ExpandoObject();
+            meta.session = webSocketWrapper.SessionId;
+            meta.guid = transactionId;
+            meta.command = subscribe ? MetaCommand.Client__Subscribe : MetaCommand.Client__Unsubscribe;
 
             // Contact requests are sent without a language field.
             if (subscriptionItem.Target != SubscriptionTarget.Contact)
             {
-                dynamicResponse.language = this.WebSocketContainer.CurrentCulture.TwoLetterISOLanguageName;
+                meta.language = this.WebSocketContainer.CurrentCulture.TwoLetterISOLanguageName;
             }
 
-            var result = new DynamicEnvelope
+            var envelope = new DynamicEnvelope
             {
-                Meta = dynamicResponse,
+                Meta = meta,
                 Data = dataContent
             };
 
@@ -144,7 +144,7 @@ namespace Tallavel.Access.DataPlugin.Services.SubscriptionService
             // is new every time.
             this.SubscriptionTargets.TryAdd(transactionId, subscriptionItem);
 
-            var envelopeJsonString = JsonService.Serialize(result);
+            var envelopeJsonString = JsonService.Serialize(envelope);
             Logger.Debug("Sending subscription request to server, subscribe {0} to/from {1}", subscribe, subscriptionItem.Address);
             webSocketWrapper.SendEnvelope(envelopeJsonString);
         }

@@ -382,8 +382,8 @@ namespace Tallavel.Access.DataPlugin.Services.TableSubscriptionService
 
                 case SubscriptionTarget.Table:
                     {
-                        var dataValue = message.JObject["data"]["address"]["tableId"];
-                        var userTable = this.JsonService.ToObject<UserTable>(dataValue);
+                        var tableIdToken = message.JObject["data"]["address"]["tableId"];
+                        var userTable = this.JsonService.ToObject<UserTable>(tableIdToken);
                         switch (userTable)
                         {
                             case UserTable.CallDetails:

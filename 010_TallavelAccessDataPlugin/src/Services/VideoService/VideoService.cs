@@ -41,15 +41,13 @@ namespace Tallavel.Access.DataPlugin.Services.VideoService
 				return false;
 			}
 
-			var guid		  = requestId;
-			var accessUserTemp = accessUser;
-			var webSocketWrapper = WebSocketContainer.GetWebSocketWrapper(accessUserTemp);
+			var webSocketWrapper = WebSocketContainer.GetWebSocketWrapper(accessUser);
 
 			dynamic metaMessage = new ExpandoObject();
 			metaMessage.session	= webSocketWrapper.SessionId;
 			// The caller's requestId travels as the message guid. The answer's guid is parsed back
 			// and handed to subscribers as StreamGuid, so they can match an answer to its request.
-			metaMessage.guid	   = guid.ToString();
+			metaMessage.guid	   = requestId.ToString();
 			metaMessage.command	= MetaCommand.Client__Video_Start_H264;
 
 			dynamic dataMessage = new ExpandoObject();
@@ -57,7 +55,7 @@ namespace Tallavel.Access.DataPlugin.Services.VideoService
 			// The camera is told to send video to the local address of this user's live
 			// connection, so the stream reaches the same network interface the connection uses.
 			// The port is whatever the caller passes.
-			dataMessage.recipientIpAddress	= accessUserTemp.LocalEndPoint.Address.ToString();
+			dataMessage.recipientIpAddress	= accessUser.LocalEndPoint.Address.ToString();
 			dataMessage.recipientPort		= port;
 
 			var envelope = new DynamicEnvelope();
@@ -79,8 +77,7 @@ namespace Tallavel.Access.DataPlugin.Services.VideoService
 				return;
 			}
 
-			var accessUserTemp = accessUser;
-			var webSocketWrapper = WebSocketContainer.GetWebSocketWrapper(accessUserTemp);
+			var webSocketWrapper = WebSocketContainer.GetWebSocketWrapper(accessUser);
 
 			dynamic metaMessage = new ExpandoObject();
 			metaMessage.session	= webSocketWrapper.SessionId;

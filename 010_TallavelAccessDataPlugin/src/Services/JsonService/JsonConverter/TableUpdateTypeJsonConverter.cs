@@ -32,8 +32,8 @@ namespace Tallavel.Access.DataPlugin.Services.JsonService.JsonConverter
         public override void WriteJson(JsonWriter writer, TableUpdateType value, JsonSerializer serializer)
         {
             // Reverse lookup. Unknown has no key, so it is written as JSON null.
-            var reverseDic = enumMapping.FirstOrDefault(x => x.Value.Equals(value)).Key;
-            writer.WriteValue(reverseDic);
+            var key = enumMapping.FirstOrDefault(x => x.Value.Equals(value)).Key;
+            writer.WriteValue(key);
         }
 
         public override TableUpdateType ReadJson(JsonReader reader, System.Type objectType, TableUpdateType existingValue, bool hasExistingValue, JsonSerializer serializer)

@@ -21,16 +21,15 @@ namespace Tallavel.Access.DataPlugin.Services.JsonService.JsonConverter
         /// </summary>
         public override void WriteJson(JsonWriter writer, TimeSpan value, JsonSerializer serializer)
         {
-            var ts = value;
             writer.WriteStartObject();
             writer.WritePropertyName("d");
-            writer.WriteValue(ts.Days);
+            writer.WriteValue(value.Days);
             writer.WritePropertyName("h");
-            writer.WriteValue(ts.Hours);
+            writer.WriteValue(value.Hours);
             writer.WritePropertyName("m");
-            writer.WriteValue(ts.Minutes);
+            writer.WriteValue(value.Minutes);
             writer.WritePropertyName("s");
-            writer.WriteValue(ts.Seconds);
+            writer.WriteValue(value.Seconds);
             writer.WriteEndObject();
         }
 

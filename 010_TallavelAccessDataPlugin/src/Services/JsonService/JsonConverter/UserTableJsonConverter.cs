@@ -14,7 +14,7 @@ namespace Tallavel.Access.DataPlugin.Services.JsonService.JsonConverter
     {
         public override void WriteJson(JsonWriter writer, UserTable value, JsonSerializer serializer)
         {
-            var v = ((object)value).ToString();
+            var v = value.ToString();
             // Every occurrence of the first character is lowered, not only the first position,
             // e.g. "AbA" becomes "aba".
             v = v.Replace(v.First(), char.ToLowerInvariant(v.First()));
