@@ -253,14 +253,14 @@ namespace ObmeVia
                         // A press that matches the current mute state is inverted, so the button
                         // toggles. For example, when muted and the device reports true, false is
                         // sent and the microphone is unmuted.
-                        if (buttonInData == Convert.ToBoolean(device.IsMicrophoneMuted)) buttonInData = !buttonInData;
+                        if (buttonInData == device.IsMicrophoneMuted) buttonInData = !buttonInData;
                         device.SetMicrophoneMuted(buttonInData);
                         break;
                     case ButtonId.Flash:
                         // Flash is treated as a hold toggle and reported as OnHold. A value equal
                         // to the current hold state is inverted, so a press while on hold takes
                         // the call off hold.
-                        if (buttonInData != Convert.ToBoolean(device.IsOnHold))
+                        if (buttonInData != device.IsOnHold)
                         {
                             processButtonId = ButtonId.OnHold;
                             device.SetCallOnHold(buttonInData);

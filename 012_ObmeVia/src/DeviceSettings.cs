@@ -137,9 +137,9 @@ namespace ObmeVia
                             // text. Example: byte 3 becomes "3".
                             if (settingDetailsInStruct[index].SettingInfo.DependentDefaultValue != IntPtr.Zero)
                             {
-                                byte[] tmp1 = new byte[1];
-                                Marshal.Copy(settingDetailsInStruct[index].SettingInfo.DependentDefaultValue, tmp1, 0, 1);
-                                settingDetailsInStruct[index].DependentDefaultValue = setting.DependentSettingDefaultValue = tmp1[0].ToString();
+                                byte[] defaultValueByte = new byte[1];
+                                Marshal.Copy(settingDetailsInStruct[index].SettingInfo.DependentDefaultValue, defaultValueByte, 0, 1);
+                                settingDetailsInStruct[index].DependentDefaultValue = setting.DependentSettingDefaultValue = defaultValueByte[0].ToString();
                             }
 
                             // A zero pointer leaves setting.CurrentValue unassigned.
@@ -148,9 +148,9 @@ namespace ObmeVia
                                 // One byte read as decimal text, so 0x0A yields "10".
                                 if (settingDetailsInStruct[index].SettingInfo.SettingDataType == DataType.Byte)
                                 {
-                                    byte[] tmp1 = new byte[1];
-                                    Marshal.Copy(settingDetailsInStruct[index].SettingInfo.CurrentValue, tmp1, 0, 1);
-                                    settingDetailsInStruct[index].CurrentValue = Convert.ToString(tmp1[0]);
+                                    byte[] currentValueByte = new byte[1];
+                                    Marshal.Copy(settingDetailsInStruct[index].SettingInfo.CurrentValue, currentValueByte, 0, 1);
+                                    settingDetailsInStruct[index].CurrentValue = Convert.ToString(currentValueByte[0]);
                                 }
                                 else if (settingDetailsInStruct[index].SettingInfo.SettingDataType == DataType.String)
                                 {
@@ -164,8 +164,8 @@ namespace ObmeVia
                                     }
                                     byte[] rawBytes = new byte[rawLength];
                                     Marshal.Copy(settingDetailsInStruct[index].SettingInfo.CurrentValue, rawBytes, 0, rawLength);
-                                    string tmp2 = new string(rawBytes.Select(b => (char)b).ToArray());
-                                    settingDetailsInStruct[index].CurrentValue = DeviceSettings.Utf8ToUtf16(tmp2);
+                                    string rawText = new string(rawBytes.Select(b => (char)b).ToArray());
+                                    settingDetailsInStruct[index].CurrentValue = DeviceSettings.Utf8ToUtf16(rawText);
                                     settingDetailsInStruct[index].CurrentValue = settingDetailsInStruct[index].CurrentValue.TrimEnd('\0').Trim('\0');
                                 }
                                 setting.CurrentValue = settingDetailsInStruct[index].CurrentValue;
@@ -287,7 +287,7 @@ namespace ObmeVia
                     // buffer.
                     int size = Marshal.SizeOf(settingDataValue[0]) * settingDataValue.Length;
                     settingInfo[index].CurrentValue = Marshal.AllocHGlobal(size);
-                    Marshal.Copy(settingDataValue, 0, (IntPtr)settingInfo[index].CurrentValue, (int)settingDataValue.Length);
+                    Marshal.Copy(settingDataValue, 0, settingInfo[index].CurrentValue, settingDataValue.Length);
                     // fDeleteOld is false because the target memory comes fresh from AllocHGlobal
                     // and holds no earlier structure to release.
                     Marshal.StructureToPtr(settingInfo[index], settingInfoIntPtr + index * structSizeSettingInfo, false);
@@ -332,10 +332,9 @@ namespace ObmeVia
 
             foreach (byte item in utf8String)
             {
-                var byteval = item;
-                if (byteval != 0x00)
+                if (item != 0x00)
                 {
-                    data.Add(byteval);
+                    data.Add(item);
                 }
             }
             return System.Text.Encoding.UTF8.GetString(data.ToArray());

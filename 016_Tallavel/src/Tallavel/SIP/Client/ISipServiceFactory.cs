@@ -11,9 +11,9 @@ namespace Tallavel.SIP.Client
     /// </summary>
     public interface ISipServiceFactory
     {
-        IRegistrationService CreateRegistrationService(PortSipAgent tmpPortSipAgent);
-        IConfigService CreateConfigService(PortSipAgent tmpPortSipAgent);
-        ITelephonyService CreateTelephonyService(PortSipAgent tmpPortSipAgent);
-        ISipMessagingService CreateSipMessagingService(PortSipAgent tmpPortSipAgent);
+        IRegistrationService CreateRegistrationService(PortSipAgent portSipAgent);
+        IConfigService CreateConfigService(PortSipAgent portSipAgent);
+        ITelephonyService CreateTelephonyService(PortSipAgent portSipAgent);
+        ISipMessagingService CreateSipMessagingService(PortSipAgent portSipAgent);
     }
 }

@@ -20,7 +20,7 @@ namespace Tallavel.SIP.Client
             Bind<IConfigService>().To<ConfigServiceImplementation>();
             Bind<ITelephonyService>().To<TelephonyServiceImplementation>();
 
-            // The factory's agent argument is passed by name (tmpPortSipAgent) to the service
+            // The factory's agent argument is passed by name (portSipAgent) to the service
             // constructors; the logger comes from the kernel.
             Bind<ISipServiceFactory>().ToFactory();
 

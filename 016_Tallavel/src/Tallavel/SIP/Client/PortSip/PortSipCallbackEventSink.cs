@@ -141,7 +141,7 @@ namespace Tallavel.SIP.Client.PortSip
 
                 // 486 is the SIP "Busy Here" response, so the caller sees a busy line rather than
                 // an error.
-                PortSipSdk.rejectCall(sessionId, 486);
+                PortSipSdk.rejectCall(sessionId, (int)SipStatusCode.BusyHere);
                 return 0;
             }
 

@@ -35,10 +35,10 @@ namespace Tallavel.SIP.Client.Services.CallHandling
 	    public event ItemEventHandler<CallSession> CallSessionUpdated;
 	    public event ItemEventHandler<CallSession> CallSessionRemoved;
 
-		public TelephonyServiceImplementation(ILogger logger, PortSipAgent tmpPortSipAgent)
+		public TelephonyServiceImplementation(ILogger logger, PortSipAgent portSipAgent)
 		{
 			logger_ = logger;
-			portSipAgent_ = tmpPortSipAgent;
+			portSipAgent_ = portSipAgent;
 			portSipAgent_.CallSessionCreated += PortSipAgentCallSessionCreated;
 			portSipAgent_.CallSessionRemoved += PortSipAgentCallSessionRemoved;
 			portSipAgent_.CallSessionUpdated += PortSipAgentOnCallSessionUpdated;
@@ -82,9 +82,7 @@ namespace Tallavel.SIP.Client.Services.CallHandling
 
 			logger_.Debug("TelephonyService [{0}]: Trying to reject CallSession [{1}]", portSipAgent_.Id, callId);
 
-			var status = portSipAgent_.RejectCall(callId);
-
-			return status;
+			return portSipAgent_.RejectCall(callId);
 		}
 
 		public bool EndCall(int callId)
@@ -97,9 +95,7 @@ namespace Tallavel.SIP.Client.Services.CallHandling
 
 			logger_.Debug("TelephonyService [{0}]: Trying to end CallSession [{1}]", portSipAgent_.Id, callId);
 
-			var status = portSipAgent_.EndCall(callId);
-
-			return status;
+			return portSipAgent_.EndCall(callId);
 		}
 
 		public bool AcceptCall(int callId)
@@ -112,9 +108,7 @@ namespace Tallavel.SIP.Client.Services.CallHandling
 
 			logger_.Debug("TelephonyService [{0}]: Trying to accept CallSession [{1}]", portSipAgent_.Id, callId);
 
-			var status = portSipAgent_.AcceptCall(callId);
-
-			return status;
+			return portSipAgent_.AcceptCall(callId);
 		}
 
 		public bool HoldCall(int callId)
@@ -126,9 +120,7 @@ namespace Tallavel.SIP.Client.Services.CallHandling
 			}
 
 			logger_.Debug("TelephonyService [{0}]: Trying to put CallSession [{1}] on hold", portSipAgent_.Id, callId);
-			var status = portSipAgent_.HoldCall(callId);
-
-			return status;
+			return portSipAgent_.HoldCall(callId);
 		}
 
 		public bool ReactivateCall(int callId)
@@ -140,9 +132,7 @@ namespace Tallavel.SIP.Client.Services.CallHandling
 			}
 
 			logger_.Debug("TelephonyService [{0}]: Trying to activate CallSession [{1}]", portSipAgent_.Id, callId);
-			var status = portSipAgent_.ReactivateCall(callId);
-
-			return status;
+			return portSipAgent_.ReactivateCall(callId);
 		}
 
 		public bool DeflectCall(int callId, string number)
@@ -159,9 +149,7 @@ namespace Tallavel.SIP.Client.Services.CallHandling
 				return false;
 			}
 
-			var status = portSipAgent_.DeflectCall(callId, number);
-
-			return status;
+			return portSipAgent_.DeflectCall(callId, number);
 		}
 
 		public bool ReferCall(int sourceCallId, int targetCallId)
@@ -178,9 +166,7 @@ namespace Tallavel.SIP.Client.Services.CallHandling
 				return false;
 			}
 
-			var status = portSipAgent_.ReferCall(sourceCallId, targetCallId);
-
-			return status;
+			return portSipAgent_.ReferCall(sourceCallId, targetCallId);
 		}
 
 		public bool ReferCallUnattended(int callId, int targetCallId, string targetCallNumber)
@@ -322,17 +308,17 @@ namespace Tallavel.SIP.Client.Services.CallHandling
 
 		private void OnCallSessionAdded(CallSession callSession)
 		{
-			CallSessionAdded?.Invoke(this, (ItemEventArgs<CallSession>)callSession);
+			CallSessionAdded?.Invoke(this, callSession);
 		}
 
 		private void OnCallSessionUpdated(CallSession callSession)
 		{
-			CallSessionUpdated?.Invoke(this, (ItemEventArgs<CallSession>)callSession);
+			CallSessionUpdated?.Invoke(this, callSession);
 		}
 
 		private void OnCallSessionRemoved(CallSession callSession)
 		{
-			CallSessionRemoved?.Invoke(this, (ItemEventArgs<CallSession>)callSession);
+			CallSessionRemoved?.Invoke(this, callSession);
 		}
 
 		#endregion

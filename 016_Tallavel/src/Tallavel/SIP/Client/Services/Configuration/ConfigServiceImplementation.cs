@@ -19,9 +19,9 @@ namespace Tallavel.SIP.Client.Services.Configuration
 		/// <summary>
 		/// Initialize a new instance of the <see cref="ConfigServiceImplementation"/> class.
 		/// </summary>
-		public ConfigServiceImplementation(PortSipAgent tmpPortSipAgent)
+		public ConfigServiceImplementation(PortSipAgent portSipAgent)
 		{
-			portSipAgent_ = tmpPortSipAgent;
+			portSipAgent_ = portSipAgent;
 		}
 
 		/// <summary>

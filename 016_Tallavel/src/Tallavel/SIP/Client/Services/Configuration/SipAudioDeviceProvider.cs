@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Ninject.Extensions.Logging;
 using PortSIP;
+using Tallavel.SIP.Client.PortSip;
 
 namespace Tallavel.SIP.Client.Services.Configuration
 {
@@ -97,7 +98,7 @@ namespace Tallavel.SIP.Client.Services.Configuration
                     // the array index.
                     var name = new StringBuilder {Length = 256};
                     var result = selectedPortSipSdkLib.getPlayoutDeviceName(deviceId, name, 256);
-                    if (result == 0)
+                    if (result == (int)PortSipSdkError.SUCCESS)
                     {
                         var device = new SipAudioDevice {Direction = DirectionType.Render, Id = deviceId, Name = CleanDeviceName(name)};
                         logger_.Debug("{0}", device);
@@ -137,7 +138,7 @@ namespace Tallavel.SIP.Client.Services.Configuration
                     // leaves a gap in the Ids.
                     var name = new StringBuilder {Length = 256};
                     var result = selectedPortSipSdkLib.getRecordingDeviceName(deviceId, name, 256);
-                    if (result == 0)
+                    if (result == (int)PortSipSdkError.SUCCESS)
                     {
                         var device = new SipAudioDevice {Direction = DirectionType.Capture, Id = deviceId, Name = CleanDeviceName(name)};
                         logger_.Debug("{0}", device);

@@ -14,9 +14,9 @@ namespace Tallavel.SIP.Client.Services.Messaging
     {
         private readonly PortSipAgent portSipAgent_;
 
-        public SipMessagingServiceImplementation(ILogger logger, PortSipAgent tmpPortSipAgent) : base(logger)
+        public SipMessagingServiceImplementation(ILogger logger, PortSipAgent portSipAgent) : base(logger)
         {
-            portSipAgent_ = tmpPortSipAgent;
+            portSipAgent_ = portSipAgent;
             portSipAgent_.SipMessageReceived += PortSipAgentSipMessageReceived;
             portSipAgent_.SipMessageSendCompleted += PortSipAgentSipMessageSendCompleted;
         }

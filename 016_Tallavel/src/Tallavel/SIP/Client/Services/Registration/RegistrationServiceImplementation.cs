@@ -14,9 +14,9 @@ namespace Tallavel.SIP.Client.Services.Registration
     {
         private readonly PortSipAgent portSipAgent_;
 
-        public RegistrationServiceImplementation(ILogger logger, PortSipAgent tmpPortSipAgent) : base(logger)
+        public RegistrationServiceImplementation(ILogger logger, PortSipAgent portSipAgent) : base(logger)
         {
-            portSipAgent_ = tmpPortSipAgent;
+            portSipAgent_ = portSipAgent;
             portSipAgent_.SipRegistrationCompleted += PortSipAgentSipRegistrationCompleted;
             portSipAgent_.SipRegistrationRemoved += PortSipAgentSipRegistrationRemoved;
         }
