@@ -33,15 +33,15 @@ namespace Tallavel.Access.SipPlugin
 
          // The unmanaged copy is zeroed and freed in finally, even if conversion fails. The
          // returned managed string is not protected.
-         IntPtr zero = IntPtr.Zero;
+         IntPtr unmanagedString = IntPtr.Zero;
          try
          {
-            zero = Marshal.SecureStringToGlobalAllocUnicode(source);
-            return Marshal.PtrToStringUni(zero);
+            unmanagedString = Marshal.SecureStringToGlobalAllocUnicode(source);
+            return Marshal.PtrToStringUni(unmanagedString);
          }
          finally
          {
-            Marshal.ZeroFreeGlobalAllocUnicode(zero);
+            Marshal.ZeroFreeGlobalAllocUnicode(unmanagedString);
          }
       }
 

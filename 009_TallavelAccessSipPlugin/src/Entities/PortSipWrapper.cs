@@ -14,6 +14,7 @@ using Tallavel.Access.SipPlugin.Entities.SsmpService;
 using Tallavel.Access.SipPlugin.PortSip;
 using Tallavel.Access.SipPlugin.Services;
 using Tallavel.Access.SipPlugin.Services.RegistrationService;
+using Tallavel.Access.SipPlugin.Util;
 
 namespace Tallavel.Access.SipPlugin.Entities
 {
@@ -181,7 +182,7 @@ namespace Tallavel.Access.SipPlugin.Entities
             }
 
             // The line is freed either way: a call the SDK no longer knows is gone as well.
-            bool rejected = this.Succeeded(this.PortSipSdkLib.rejectCall(session.SessionId, 486), "reject", session);
+            bool rejected = this.Succeeded(this.PortSipSdkLib.rejectCall(session.SessionId, (int)SipStatusCode.BusyHere), "reject", session);
             session.Reset();
             return rejected ? PortSipSdkError.SUCCESS : PortSipSdkError.UnknownError;
         }
@@ -448,7 +449,7 @@ namespace Tallavel.Access.SipPlugin.Entities
         private bool EndSession(CallSession session)
         {
             int result = session.RecvCallState && !session.SessionState
-                ? this.PortSipSdkLib.rejectCall(session.SessionId, 486)
+                ? this.PortSipSdkLib.rejectCall(session.SessionId, (int)SipStatusCode.BusyHere)
                 : this.PortSipSdkLib.hangUp(session.SessionId);
 
             bool ended = this.Succeeded(result, "hang up", session);

@@ -16,6 +16,7 @@ using Tallavel.Access.SipPlugin.PortSip;
 using Tallavel.Access.SipPlugin.Services.PhoneService;
 using Tallavel.Access.SipPlugin.Services.RegistrationService;
 using Tallavel.Access.SipPlugin.Services.SsmpService;
+using Tallavel.Access.SipPlugin.Util;
 
 namespace Tallavel.Access.SipPlugin.Services
 {
@@ -66,20 +67,20 @@ namespace Tallavel.Access.SipPlugin.Services
             }
         }
 
-        public void RemoveSipAccount([NotNull] SipAccount accessUser)
+        public void RemoveSipAccount([NotNull] SipAccount sipAccount)
         {
             // An unknown account throws. A concurrent removal between this check and TryRemove
             // makes TryRemove return false without any log.
-            if (!portSipWrappers.ContainsKey(accessUser))
+            if (!portSipWrappers.ContainsKey(sipAccount))
             {
-                logger.Error("AccessUser '{0}' is not in the dictionary.", accessUser.Id);
+                logger.Error("AccessUser '{0}' is not in the dictionary.", sipAccount.Id);
                 throw new SipAccountNotFoundException()
                 {
-                    Id = accessUser.Id,
+                    Id = sipAccount.Id,
                 };
             }
 
-            if (portSipWrappers.TryRemove(accessUser, out PortSipWrapper _))
+            if (portSipWrappers.TryRemove(sipAccount, out PortSipWrapper _))
             {
                 logger.Debug("Removing of SipAccount was successful.");
             }
@@ -178,7 +179,7 @@ namespace Tallavel.Access.SipPlugin.Services
             if (!current.TryGetFreeCallSession(out CallSession callSession))
             {
                 logger.Warn("Wrapper '{0}': no free call session available, rejecting call.", callbackIndex);
-                current.PortSipSdkLib.rejectCall(sessionId, 486);
+                current.PortSipSdkLib.rejectCall(sessionId, (int)SipStatusCode.BusyHere);
                 return 0;
             }
 
@@ -819,9 +820,9 @@ namespace Tallavel.Access.SipPlugin.Services
             callSession = null;
             try
             {
-                PortSipWrapper psm = GetPortSipWrapper(wrapperId);
+                PortSipWrapper wrapper = GetPortSipWrapper(wrapperId);
 
-                callSession = psm.CallSessions.FirstOrDefault(cs => cs.SessionId.Equals(sessionId));
+                callSession = wrapper.CallSessions.FirstOrDefault(cs => cs.SessionId.Equals(sessionId));
 
                 if (callSession == null)
                 {

@@ -72,9 +72,6 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
         return null;
       }
 
-      SipAccount wrapperId = sipAccount;
-      string callNumber = number;
-
       // Only one call across all lines may be Online at a time; held or ringing calls on any line
       // do not block a new dial.
       if (container.PortSipDictionary.Values.Any(x =>
@@ -86,17 +83,17 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
 
       // The plain lookup is used because the connection was already checked on the passed account
       // rather than on the wrapper's own account.
-      if (!this.TryGetWrapper(out PortSipWrapper wrapper, wrapperId.Id))
+      if (!this.TryGetWrapper(out PortSipWrapper wrapper, sipAccount.Id))
       {
         return null;
       }
 
       // The call set by the wrapper is returned whatever the result, so a non-null return does not
       // by itself mean the dial succeeded.
-      PortSipSdkError result = wrapper.Dial(callNumber, out SipCall call);
+      PortSipSdkError result = wrapper.Dial(number, out SipCall call);
       if (result != PortSipSdkError.SUCCESS)
       {
-        logger.Error("Unable to initiate a call to '{0}'. Reason: '{1}'", callNumber, result);
+        logger.Error("Unable to initiate a call to '{0}'. Reason: '{1}'", number, result);
       }
 
       return call;
@@ -108,28 +105,26 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
     /// <param name="sipCall">Call to hangup.</param>
     public void HangupCall(SipCall sipCall)
     {
-      SipCall call = sipCall;
-
-      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, call.AccountId))
+      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, sipCall.AccountId))
       {
         return;
       }
 
       // The flag is copied from the tracked session so the Removed event carries IsDoorcall even
       // when the caller's object lacks it.
-      CallSession session = wrapper.GetSessionForSessionId(call.SessionId);
+      CallSession session = wrapper.GetSessionForSessionId(sipCall.SessionId);
 
       if (session != null)
       {
-        call.IsDoorcall = session.Call.IsDoorcall;
+        sipCall.IsDoorcall = session.Call.IsDoorcall;
       }
 
-      wrapper.HangupCall(call);
+      wrapper.HangupCall(sipCall);
 
-      logger.Debug("Call '{0}' has been closed.", call.CallId, call.CallNumber);
+      logger.Debug("Call '{0}' has been closed.", sipCall.CallId, sipCall.CallNumber);
 
       // Removed is raised whenever the wrapper was found, since the hangup result is not checked.
-      this.OnCallChanged(Services.PhoneService.CallChangedEventArgs.Create(call, CallChange.Removed));
+      this.OnCallChanged(Services.PhoneService.CallChangedEventArgs.Create(sipCall, CallChange.Removed));
     }
 
     /// <summary>
@@ -138,17 +133,15 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
     /// <param name="sipCall">The call to accept</param>
     public void Accept(SipCall sipCall)
     {
-      SipCall call = sipCall;
-
-      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, call.AccountId))
+      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, sipCall.AccountId))
       {
         return;
       }
 
-      PortSipSdkError error = wrapper.AcceptCall(call);
+      PortSipSdkError error = wrapper.AcceptCall(sipCall);
       if (error == PortSipSdkError.SUCCESS)
       {
-        logger.Debug("Call '{0}' from '{1}' has been accepted.", call.CallId, call.CallNumber);
+        logger.Debug("Call '{0}' from '{1}' has been accepted.", sipCall.CallId, sipCall.CallNumber);
       }
       else
       {
@@ -165,17 +158,15 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
     /// <param name="sipCall">The call to reject</param>
     public void Reject(SipCall sipCall)
     {
-      SipCall call = sipCall;
-
-      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, call.AccountId))
+      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, sipCall.AccountId))
       {
         return;
       }
 
-      PortSipSdkError error = wrapper.RejectCall(call);
+      PortSipSdkError error = wrapper.RejectCall(sipCall);
       if (error == PortSipSdkError.SUCCESS)
       {
-        logger.Debug("Call '{0}' from '{1}' has been rejected.", call.CallId, call.CallNumber);
+        logger.Debug("Call '{0}' from '{1}' has been rejected.", sipCall.CallId, sipCall.CallNumber);
       }
 
       // Removed is raised whether or not the reject succeeded.
@@ -188,21 +179,19 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
     /// <param name="sipCall">The call to hold.</param>
     public void Hold(SipCall sipCall)
     {
-      SipCall call = sipCall;
-
-      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, call.AccountId))
+      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, sipCall.AccountId))
       {
         return;
       }
 
-      PortSipSdkError result = wrapper.HoldCall(call);
+      PortSipSdkError result = wrapper.HoldCall(sipCall);
       if (result != PortSipSdkError.SUCCESS)
       {
         logger.Error("Unable to activate hold on call '{0}', because '{1}'", sipCall, result);
         return;
       }
 
-      logger.Debug("Call '{0}' has been held.", call.CallId, call.CallNumber);
+      logger.Debug("Call '{0}' has been held.", sipCall.CallId, sipCall.CallNumber);
       // The event carries the wrapper's own session call, not the passed object, so listeners see
       // the state the wrapper now holds. If the session is gone, no event is raised.
       if (wrapper.TryGetCallSession(out CallSession callSession, sipCall.SessionId))
@@ -217,21 +206,19 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
     /// <param name="sipCall">Call to restart.</param>
     public void Reactivate(SipCall sipCall)
     {
-      SipCall call = sipCall;
-
-      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, call.AccountId))
+      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, sipCall.AccountId))
       {
         return;
       }
 
-      PortSipSdkError result = wrapper.ActivateCall(call);
+      PortSipSdkError result = wrapper.ActivateCall(sipCall);
       if (result != PortSipSdkError.SUCCESS)
       {
         logger.Error("ActivateCall for call '{0}' returned '{1}'", sipCall, result);
         return;
       }
 
-      logger.Debug("Call '{0}' has been reactivated.", call.CallId, call.CallNumber);
+      logger.Debug("Call '{0}' has been reactivated.", sipCall.CallId, sipCall.CallNumber);
 
       // As with Hold, the event uses the wrapper's session call and is skipped when the session no
       // longer exists.
@@ -248,18 +235,15 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
     /// <param name="number">The number to deflect to.</param>
     public void DeflectCall(SipCall sipCall, string number)
     {
-      SipCall call = sipCall;
-      string target = number;
-
-      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, call.AccountId))
+      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, sipCall.AccountId))
       {
         return;
       }
 
-      PortSipSdkError result = wrapper.DeflectCall(call, target);
+      PortSipSdkError result = wrapper.DeflectCall(sipCall, number);
       if (result != PortSipSdkError.SUCCESS)
       {
-        logger.Warn("Could not deflect call '{0}' to '{1}' because '{2}'", call.CallId, target, result);
+        logger.Warn("Could not deflect call '{0}' to '{1}' because '{2}'", sipCall.CallId, number, result);
         return;
       }
 
@@ -300,10 +284,8 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
     /// <param name="targetNumber">Number to refer to.</param>
     public void ReferCallUnattended(SipCall sourceCall, string targetNumber)
     {
-      string target = targetNumber;
-
       // Null or empty targets stop before any wrapper lookup.
-      if (string.IsNullOrEmpty(target))
+      if (string.IsNullOrEmpty(targetNumber))
       {
         logger.Warn("Unattended refer target was empty.");
         return;
@@ -321,10 +303,10 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
         return;
       }
 
-      PortSipSdkError result = wrapper.ReferCallUnattended(sourceCall, target);
+      PortSipSdkError result = wrapper.ReferCallUnattended(sourceCall, targetNumber);
       if (result != PortSipSdkError.SUCCESS)
       {
-        logger.Warn("Could not refer call '{0}' to '{1}' because '{2}'", sourceCall, target, result);
+        logger.Warn("Could not refer call '{0}' to '{1}' because '{2}'", sourceCall, targetNumber, result);
       }
     }
 
@@ -336,15 +318,13 @@ namespace Tallavel.Access.SipPlugin.Services.PhoneService
     /// <param name="muteSpeakers">Mute the speakers</param>
     public void MuteCall(SipCall sipCall, bool muteMicrophone, bool muteSpeakers)
     {
-      SipCall call = sipCall;
-
       // only need to mute on the selected wrapper
-      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, call.AccountId))
+      if (!this.TryGetOnlineWrapper(out PortSipWrapper wrapper, sipCall.AccountId))
       {
         return;
       }
 
-      wrapper.MuteCall(call, muteMicrophone, muteSpeakers);
+      wrapper.MuteCall(sipCall, muteMicrophone, muteSpeakers);
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ using JetBrains.Annotations;
 
 using Tallavel.Access.Logging;
 using Tallavel.Access.SipPlugin.EventAggregator;
+using Tallavel.Access.SipPlugin.Util;
 
 namespace Tallavel.Access.SipPlugin.Services.RegistrationService
 {
@@ -55,16 +56,14 @@ namespace Tallavel.Access.SipPlugin.Services.RegistrationService
                 return;
             }
 
-            var accountToUse = sipAccount;
-
             // An account not yet in the container is added first, so the wrapper lookup below
             // finds it.
-            if (!this.container.PortSipDictionary.ContainsKey(accountToUse))
+            if (!this.container.PortSipDictionary.ContainsKey(sipAccount))
             {
-                this.container.AddSipAccount(accountToUse);
+                this.container.AddSipAccount(sipAccount);
             }
 
-            this.container.GetPortSipWrapper(accountToUse).Connect();
+            this.container.GetPortSipWrapper(sipAccount).Connect();
         }
 
         /// <summary>
@@ -85,15 +84,13 @@ namespace Tallavel.Access.SipPlugin.Services.RegistrationService
                 return;
             }
 
-            var accountToUse = sipAccount;
-
-            var wrapper = this.container.GetPortSipWrapper(accountToUse);
+            var wrapper = this.container.GetPortSipWrapper(sipAccount);
             wrapper.Disconnect();
             wrapper.Account.IsConnected = false;
             // The account leaves the container before subscribers hear of the cancellation.
-            this.container.RemoveSipAccount(accountToUse);
+            this.container.RemoveSipAccount(sipAccount);
 
-            OnSipRegistrationCancelled(SipRegistrationResultEventArgs.Create(accountToUse.Id));
+            OnSipRegistrationCancelled(SipRegistrationResultEventArgs.Create(sipAccount.Id));
         }
 
         public void HandleMessage(RegistrationServiceMessage message)
@@ -119,12 +116,12 @@ namespace Tallavel.Access.SipPlugin.Services.RegistrationService
             // ServerUnreachable, and 401 or 403 gives InvalidCredentials.
             var reason = SipRegistrationChangeReason.InvalidCredentials;
 
-            if (message.StatusCode.Equals(408))
+            if (message.StatusCode == (int)SipStatusCode.RequestTimeout)
             {
                 reason = SipRegistrationChangeReason.ServerUnreachable;
             }
 
-            if (message.StatusCode.Equals(401))
+            if (message.StatusCode == (int)SipStatusCode.Unauthorized)
             {
                 reason = SipRegistrationChangeReason.InvalidCredentials;
             }

@@ -37,8 +37,6 @@ namespace Tallavel.Access.SipPlugin.Services.SsmpService
 
         public void SendMessage(SsmpMessage message)
         {
-            var ssmpMessage = message;
-
             // An unknown or offline account is reported as not sent straight away, instead of
             // throwing.
             if (!this.TryGetOnlineWrapper(out var wrapper, message.SipAccountId))
@@ -49,7 +47,7 @@ namespace Tallavel.Access.SipPlugin.Services.SsmpService
             }
 
             logger.Info("Wrapper '{0}': Sending message '{1}'.", wrapper.Id, message.Id);
-            var sendCode = wrapper.SendMessage(ssmpMessage, out var sendMessageId);
+            var sendCode = wrapper.SendMessage(message, out var sendMessageId);
 
             if (sendCode != 0)
             {
@@ -58,7 +56,7 @@ namespace Tallavel.Access.SipPlugin.Services.SsmpService
 
             // Delivery reports carry the same account id and wrapper id, so they build the same
             // key. If the key is already present, TryAdd keeps the earlier entry.
-            this.ssmpMessageDictionary.TryAdd($"{ssmpMessage.SipAccountId}_{sendMessageId}", ssmpMessage.Id);
+            this.ssmpMessageDictionary.TryAdd($"{message.SipAccountId}_{sendMessageId}", message.Id);
         }
 
         public void SendMessage(int sipAccountId, string content)
