@@ -855,12 +855,11 @@
 
           var contextMenuItems = new List<DynamicContextMenuItem<CallDetailRecordViewModel>>();
 
-          var cdrModel    = contextItem;
           var callHandler = sessionContainer_.GetCallHandler();
 
           // CanCall is checked here and again in ExecuteCddContextAction. A number that stops
           // being callable after the menu is built is not dialled.
-          if (callHandler.CanCall(cdrModel.CallNumber))
+          if (callHandler.CanCall(contextItem.CallNumber))
           {
               var tranlation = Translator<UIStrings>.Translate("Call");
               contextMenuItems.Add(
@@ -889,10 +888,9 @@
 
           var callHandler = sessionContainer_.GetCallHandler();
 
-          var vmrModel = contextItem;
           // As with call detail records, CanCall is checked both here and at click time. Delete is
           // always offered.
-          if (callHandler.CanCall(vmrModel.CallNumber))
+          if (callHandler.CanCall(contextItem.CallNumber))
           {
               var tranlation = Translator<UIStrings>.Translate("Call");
               contextMenuItems.Add(

@@ -32,7 +32,7 @@ namespace Tallavel.Access.ClientShared.Miscellaneous.ContextMenuFactory
     /// passes should materialize it. It differs from the overload above only in its extra
     /// parameters.
     /// </summary>
-    System.Collections.Generic.IEnumerable<DynamicContextMenuItem<CameraViewModel>> CreateContextMenu(CameraViewModel vCardViewModel, bool isScanListContextMenu, bool isCustomSortEnabled, ObservableCollection<CameraViewModel> sourceCollection, Action updateCallback);
+    System.Collections.Generic.IEnumerable<DynamicContextMenuItem<CameraViewModel>> CreateContextMenu(CameraViewModel cameraViewModel, bool isScanListContextMenu, bool isCustomSortEnabled, ObservableCollection<CameraViewModel> sourceCollection, Action updateCallback);
     /// <summary>
     /// getSavePathDelegate is optional and maps an item to a path string.
     /// </summary>

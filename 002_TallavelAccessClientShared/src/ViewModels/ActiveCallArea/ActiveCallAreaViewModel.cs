@@ -31,7 +31,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.ActiveCallArea
         /// One-shot block of 3500 ms after a snapshot is taken. IsImageMemoryEnabled stays false
         /// while this timer is enabled, so a second save cannot be triggered inside that window.
         /// </summary>
-        private readonly Timer blockSnapShotTimer_ = new Timer(3500);
+        private readonly Timer blockSnapShotTimer_ = new Timer(AppConstants.ImageMemoryTime);
         private readonly IContextMenuFactory contextMenuFactory_;
         private readonly IImageMemoryHandler imageMemoryHandler_;
         private readonly IMessageManager messageManager_;

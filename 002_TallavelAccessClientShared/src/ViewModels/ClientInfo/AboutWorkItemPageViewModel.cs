@@ -199,123 +199,123 @@ namespace Tallavel.Access.ClientShared.ViewModels.ClientInfo
                 return string.Format("{0:n1} {1}", adjustedSize, sizeSuffixes_[mag]);
             }
 
-            var logger = new StringBuilder();
-            _ = logger.AppendLine("Information :: Hardware ::");
+            var systemData = new StringBuilder();
+            _ = systemData.AppendLine("Information :: Hardware ::");
 
             // CPU
-            _ = logger.AppendLine("CPU    :: ");
+            _ = systemData.AppendLine("CPU    :: ");
             using (var searcher = new ManagementObjectSearcher("select * from Win32_Processor"))
             {
                 foreach (var item in searcher.Get())
                 {
-                    _ = logger.AppendLine($"          Name           :: {item["Name"]}");
-                    _ = logger.AppendLine($"          MaxSpeed       :: {item["MaxClockSpeed"]}");
-                    _ = logger.AppendLine($"          CurrentSpeed   :: {item["CurrentClockSpeed"]}");
+                    _ = systemData.AppendLine($"          Name           :: {item["Name"]}");
+                    _ = systemData.AppendLine($"          MaxSpeed       :: {item["MaxClockSpeed"]}");
+                    _ = systemData.AppendLine($"          CurrentSpeed   :: {item["CurrentClockSpeed"]}");
                 }
             }
 
-            _ = logger.AppendLine(string.Empty);
-            _ = logger.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
 
             // GPU
-            _ = logger.AppendLine("GPU    :: ");
+            _ = systemData.AppendLine("GPU    :: ");
             using (var searcher = new ManagementObjectSearcher("select * from Win32_VideoController"))
             {
                 foreach (var item in searcher.Get())
                 {
-                    _ = logger.AppendLine($"          Name           :: {item["Name"]}");
+                    _ = systemData.AppendLine($"          Name           :: {item["Name"]}");
                     // AdapterRAM is converted through double so any numeric WMI type can be cast
                     // to long.
-                    _ = logger.AppendLine("          RAM            :: " + SizeSuffix((long)Convert.ToDouble(item["AdapterRAM"])));
-                    _ = logger.AppendLine($"          Driver Version :: {item["DriverVersion"]}");
+                    _ = systemData.AppendLine("          RAM            :: " + SizeSuffix((long)Convert.ToDouble(item["AdapterRAM"])));
+                    _ = systemData.AppendLine($"          Driver Version :: {item["DriverVersion"]}");
                 }
             }
 
-            _ = logger.AppendLine(string.Empty);
-            _ = logger.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
 
             // Display
-            _ = logger.AppendLine("Display:: ");
-            _ = logger.AppendLine($"          Size           :: {SystemParameters.PrimaryScreenWidth}x{SystemParameters.PrimaryScreenHeight}");
+            _ = systemData.AppendLine("Display:: ");
+            _ = systemData.AppendLine($"          Size           :: {SystemParameters.PrimaryScreenWidth}x{SystemParameters.PrimaryScreenHeight}");
 
-            _ = logger.AppendLine(string.Empty);
-            _ = logger.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
 
             // RAM
-            _ = logger.AppendLine("RAM    :: ");
+            _ = systemData.AppendLine("RAM    :: ");
             using (var searcher = new ManagementObjectSearcher("Select * From Win32_ComputerSystem"))
             {
                 foreach (var item in searcher.Get())
                 {
-                    var physicalMemory = Convert.ToDouble(((ManagementObject)item)["TotalPhysicalMemory"]);
-                    _ = logger.AppendLine("          Installed RAM  :: " + SizeSuffix((long)physicalMemory));
+                    var physicalMemory = Convert.ToDouble(item["TotalPhysicalMemory"]);
+                    _ = systemData.AppendLine("          Installed RAM  :: " + SizeSuffix((long)physicalMemory));
                 }
             }
 
-            _ = logger.AppendLine(string.Empty);
-            _ = logger.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
 
             // NIC
-            _ = logger.AppendLine("NIC    :: ");
+            _ = systemData.AppendLine("NIC    :: ");
             // Only adapters with IP enabled are listed; each of their addresses gets its own line.
             using (var searcher = new ManagementObjectSearcher("select * from Win32_NetworkAdapterConfiguration WHERE IPEnabled = 'TRUE'"))
             {
                 foreach (var item in searcher.Get())
                 {
-                    _ = logger.AppendLine($"          Name           :: {item["Description"]}");
+                    _ = systemData.AppendLine($"          Name           :: {item["Description"]}");
                     foreach (var element in (string[])item["IPAddress"])
                     {
-                        _ = logger.AppendLine("          IP             :: " + element);
+                        _ = systemData.AppendLine("          IP             :: " + element);
                     }
                 }
             }
 
-            _ = logger.AppendLine(string.Empty);
-            _ = logger.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
 
-            _ = logger.AppendLine("Audio  :: ");
-            _ = logger.AppendLine("Audio  ::  Communication  ::  Render  ::");
+            _ = systemData.AppendLine("Audio  :: ");
+            _ = systemData.AppendLine("Audio  ::  Communication  ::  Render  ::");
             foreach (var item in audioDeviceProvider_.RetrieveCommunicationRenderDeviceList())
             {
-                _ = logger.AppendLine("          Name           ::  " + item.DisplayName);
+                _ = systemData.AppendLine("          Name           ::  " + item.DisplayName);
             }
 
-            _ = logger.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
 
-            _ = logger.AppendLine("Audio  ::  Communication  ::  Capture  ::");
+            _ = systemData.AppendLine("Audio  ::  Communication  ::  Capture  ::");
 
             foreach (var item in audioDeviceProvider_.RetrieveCommunicationCaptureDeviceList())
             {
-                _ = logger.AppendLine("          Name           ::  " + item.DisplayName);
+                _ = systemData.AppendLine("          Name           ::  " + item.DisplayName);
             }
 
-            _ = logger.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
 
-            _ = logger.AppendLine("Audio  ::  Sounds  ::  Render  ::");
+            _ = systemData.AppendLine("Audio  ::  Sounds  ::  Render  ::");
             foreach (var item in audioDeviceProvider_.RetrievePlaybackAudioDeviceList())
             {
-                _ = logger.AppendLine("          Name           ::  " + item.DisplayName);
+                _ = systemData.AppendLine("          Name           ::  " + item.DisplayName);
             }
 
-            _ = logger.AppendLine(string.Empty);
-            _ = logger.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
+            _ = systemData.AppendLine(string.Empty);
 
-            _ = logger.AppendLine("Information :: Software ::");
+            _ = systemData.AppendLine("Information :: Software ::");
             using (var searcher = new ManagementObjectSearcher("select * from Win32_OperatingSystem"))
             {
                 foreach (var os in searcher.Get())
                 {
-                    _ = logger.AppendLine($"          Name           :: {os["Caption"]}");
-                    _ = logger.AppendLine($"          Version        :: {os["Version"]}");
+                    _ = systemData.AppendLine($"          Name           :: {os["Caption"]}");
+                    _ = systemData.AppendLine($"          Version        :: {os["Version"]}");
                 }
             }
 
-            _ = logger.AppendLine($"          .NET version   :: {Environment.Version}");
-            _ = logger.AppendLine("          NetBios name   :: " + Environment.MachineName);
+            _ = systemData.AppendLine($"          .NET version   :: {Environment.Version}");
+            _ = systemData.AppendLine("          NetBios name   :: " + Environment.MachineName);
             var fileVersion = FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location);
-            _ = logger.AppendLine("          App version    :: " + fileVersion.FileVersion);
+            _ = systemData.AppendLine("          App version    :: " + fileVersion.FileVersion);
 
-            File.WriteAllText(Path.Combine(tmpFolder, "systemdata.txt"), logger.ToString());
+            File.WriteAllText(Path.Combine(tmpFolder, "systemdata.txt"), systemData.ToString());
         }
     }
 }

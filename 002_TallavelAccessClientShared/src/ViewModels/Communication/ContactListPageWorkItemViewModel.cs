@@ -213,10 +213,9 @@ namespace Tallavel.Access.ClientShared.ViewModels.Communication
 
         #region ICommand Execute Methods
 
-        private void ExecuteFavoriteChangedCommand(VCardViewModel keyValuePair)
+        private void ExecuteFavoriteChangedCommand(VCardViewModel vCardViewModel)
         {
-            Logger.Debug("Changing 'IsFavorite' of '{0}'", keyValuePair.Key);
-            var vCardViewModel = keyValuePair;
+            Logger.Debug("Changing 'IsFavorite' of '{0}'", vCardViewModel.Key);
             // Toggles the flag based on its current value: a favourite is removed, anything else
             // is added.
             if (vCardViewModel.IsFavorite)

@@ -128,9 +128,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Communication
         /// </summary>
         protected Dictionary<string, IFavoriteViewModel> GetSpecifiedViewModels(FavoriteType specifiedType)
         {
-            var specifiedViewModels = FavoriteViewModelList.Where(x => x.FavoriteType == specifiedType).ToDictionary(x => x.Key, x => x);
-
-            return specifiedViewModels;
+            return FavoriteViewModelList.Where(x => x.FavoriteType == specifiedType).ToDictionary(x => x.Key, x => x);
         }
 
         /// <summary>
@@ -233,9 +231,9 @@ namespace Tallavel.Access.ClientShared.ViewModels.Communication
             // other type sends no message.
             if (viewModel is not null && viewModel.FavoriteType == FavoriteType.Call)
             {
-                if (viewModel is VCardViewModel callViewModel)
+                if (viewModel is VCardViewModel vCardViewModel)
                 {
-                    messageManager_.Send(CommunicationSelectionChangedMessage.Create(this, SelectionType.Favorites, callViewModel));
+                    messageManager_.Send(CommunicationSelectionChangedMessage.Create(this, SelectionType.Favorites, vCardViewModel));
                 }
             }
         }

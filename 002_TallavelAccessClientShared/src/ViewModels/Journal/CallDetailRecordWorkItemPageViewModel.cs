@@ -111,11 +111,11 @@ namespace Tallavel.Access.ClientShared.ViewModels.Journal
 
             // The first record with a matching Id is selected. If none matches, the current
             // selection stays unchanged.
-            var voiceMailViewModel = CallDetailRecordList.FirstOrDefault(x => x.Id == recordId);
+            var callDetailRecordViewModel = CallDetailRecordList.FirstOrDefault(x => x.Id == recordId);
 
-            if (voiceMailViewModel != null)
+            if (callDetailRecordViewModel != null)
             {
-                SelectedCallDetailRecordViewModel = voiceMailViewModel;
+                SelectedCallDetailRecordViewModel = callDetailRecordViewModel;
             }
         }
 

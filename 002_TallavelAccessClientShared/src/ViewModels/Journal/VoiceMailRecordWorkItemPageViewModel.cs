@@ -59,7 +59,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Journal
             
             // The command is enabled only when both a single selection and a selection list are
             // set. The executor still prefers the list.
-            RemoveVoiceMailRecordsCommand = new SmartRelayCommand(ExecuteRemoveCallDetailRecordsCommand,
+            RemoveVoiceMailRecordsCommand = new SmartRelayCommand(ExecuteRemoveVoiceMailRecordsCommand,
                 () => SelectedVoiceMailRecordViewModel != null && SelectedVoiceMailRecords != null);
             
             PlayCommand = new SmartRelayCommand<VoiceMailRecordViewModel>(ExecutePlayCommand);
@@ -278,7 +278,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Journal
         /// A non-null selection list always wins, even when it is empty. An empty list removes
         /// nothing, and the single selection is used only when the list is null.
         /// </summary>
-        private void ExecuteRemoveCallDetailRecordsCommand()
+        private void ExecuteRemoveVoiceMailRecordsCommand()
         {
             var viewModels = new List<VoiceMailRecordViewModel>();
             if (SelectedVoiceMailRecords != null)

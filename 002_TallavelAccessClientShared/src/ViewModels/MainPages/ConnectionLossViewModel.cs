@@ -17,7 +17,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
     /// </summary>
     public class ConnectionLossViewModel : MainPageViewModel
     {
-        private readonly IMasterPageViewController masterPageViewControllerParam_;
+        private readonly IMasterPageViewController masterPageViewController_;
         private readonly SessionData sessionData_;
 
         private string password_ = string.Empty;
@@ -35,7 +35,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
                                        SessionData sessionData)
             : base(loggerParam, appCommons, dispatcher)
         {
-            this.masterPageViewControllerParam_ = masterPageViewControllerParam;
+            this.masterPageViewController_ = masterPageViewControllerParam;
             this.sessionData_ = sessionData;
 
             CancelCommand = new SmartRelayCommand(CancelCommandExecute);
@@ -111,7 +111,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.MainPages
         /// </summary>
         private void CancelCommandExecute()
         {
-            masterPageViewControllerParam_.ApplicationCloseRequested();
+            masterPageViewController_.ApplicationCloseRequested();
         }
     }
 }

@@ -32,10 +32,9 @@ namespace Tallavel.Access.ClientShared.ViewModels.Settings
 
             // Toggles the favourite state. The command receives the camera's current state, so a
             // favourite is removed and any other camera is added.
-            FavoriteChangedCommand = new SmartRelayCommand<CameraViewModel>(vm =>
+            FavoriteChangedCommand = new SmartRelayCommand<CameraViewModel>(cameraViewModel =>
             {
-                Logger.Debug("Changing 'IsFavorite' of '{0}'", vm.Key);
-                var cameraViewModel = vm;
+                Logger.Debug("Changing 'IsFavorite' of '{0}'", cameraViewModel.Key);
 
                 if (cameraViewModel.IsFavorite)
                 {

@@ -35,17 +35,16 @@ public sealed class AwayWorkItemPageViewModel : ContextMenuWorkItemPageBaseViewM
 
         // Toggles favourite membership based on the row's current IsFavorite. The flag itself is
         // not changed here; the handler performs the add or remove.
-        FavoriteChangedCommand = new SmartRelayCommand<AwayViewModel>(vm =>
+        FavoriteChangedCommand = new SmartRelayCommand<AwayViewModel>(awayViewModel =>
         {
-            Logger.Debug("Changing 'IsFavorite' of '{0}'", vm.Key);
-            var av = vm;
-            if (av.IsFavorite)
+            Logger.Debug("Changing 'IsFavorite' of '{0}'", awayViewModel.Key);
+            if (awayViewModel.IsFavorite)
             {
-                awayHandler_.RemoveFromFavorites(av);
+                awayHandler_.RemoveFromFavorites(awayViewModel);
             }
             else
             {
-                awayHandler_.AddToFavorites(av);
+                awayHandler_.AddToFavorites(awayViewModel);
             }
         });
 

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Ninject.Extensions.Logging;
 using Tallavel.Access.ClientShared.ComponentModel;
+using Tallavel.Access.ClientShared.Miscellaneous;
 using Tallavel.Access.ClientShared.Miscellaneous.ContextMenuFactory;
 using Tallavel.Access.DomainLogic.Controller;
 using Tallavel.Access.DomainLogic.Handler.ImageMemoryHandler;
@@ -80,7 +81,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Video
             blockSnapShotTimer_.Elapsed += BlockSnapShotTimer__Tick;
             // While the timer runs, IsSnapshotPossible is false, so a save locks snapshots for 3.5
             // s. With AutoReset false, each Start gives exactly one Elapsed.
-            blockSnapShotTimer_.Interval = 3500;//ms
+            blockSnapShotTimer_.Interval = AppConstants.ImageMemoryTime;//ms
             blockSnapShotTimer_.AutoReset = false;
 
             ChangeVideoModeCommand = new SmartRelayCommand<VideoDisplayMode>(ExecuteChangeVideoModeCommand);
@@ -236,7 +237,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Video
             }
             set
             {
-                var previous = new Action<DomainLogic.Handler.CameraHandler.CameraViewModel, DomainLogic.Handler.CameraHandler.CameraViewModel>((current, next) =>
+                var callback = new Action<DomainLogic.Handler.CameraHandler.CameraViewModel, DomainLogic.Handler.CameraHandler.CameraViewModel>((current, next) =>
                 {
                     if (!Equals(current, next))
                     {
@@ -247,7 +248,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Video
                 });
 
                 var extraChanges = new Action<DomainLogic.Handler.CameraHandler.CameraViewModel>(model => OnPropertyChanged("IsSnapshotPossible"));
-                SetProperty(ref selectedCameraViewModel_, value, previous, extraChanges);
+                SetProperty(ref selectedCameraViewModel_, value, callback, extraChanges);
             }
         }
 

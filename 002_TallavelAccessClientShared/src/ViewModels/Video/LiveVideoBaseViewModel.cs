@@ -571,7 +571,7 @@ internal class LiveVideoBaseViewModel : NotificationLoggingBase, ILiveVideoViewM
 
     private void SortCameraViewModelList(CameraListFilter currentCameraFilter)
     {
-        bool doSort = false;
+        bool isCustomSorted = false;
 
         switch (currentCameraFilter)
         {
@@ -581,19 +581,19 @@ internal class LiveVideoBaseViewModel : NotificationLoggingBase, ILiveVideoViewM
                     // List.Sort is not stable, so cameras with equal indexes may appear in any
                     // order.
                     cameraViewModelList_.Sort((x, y) => x.ObserveIndex.CompareTo(y.ObserveIndex));
-                    doSort = true;
+                    isCustomSorted = true;
                 }
                 break;
             case CameraListFilter.ScanCameras:
                 if (sharedData_.VideoSettings.UseCustomSortInScanMode)
                 {
                     cameraViewModelList_.Sort((x, y) => x.ScanIndex.CompareTo(y.ScanIndex));
-                    doSort = true;
+                    isCustomSorted = true;
                 }
                 break;
         }
 
-        if (!doSort)
+        if (!isCustomSorted)
         {
             // The ordinal comparison is case-sensitive and culture-independent, so "Z" sorts
             // before "a".

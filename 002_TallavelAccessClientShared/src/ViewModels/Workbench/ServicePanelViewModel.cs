@@ -171,7 +171,7 @@ public class ServicePanelViewModel : NotificationLoggingBase
     /// </summary>
     public virtual void PageOpening()
     {
-        messageManager_.Subscribe<CommunicationSelectionChangedMessage>(this, OnSubscriptionHandlerReceived);
+        messageManager_.Subscribe<CommunicationSelectionChangedMessage>(this, OnCommunicationSelectionChangedMessageReceived);
         messageManager_.Subscribe<CallHandlerCallListUpdatedMessage>(this, CallHandlerCallListUpdatedMessageReceived);
 
         UpdateServiceStates();
@@ -196,17 +196,17 @@ public class ServicePanelViewModel : NotificationLoggingBase
     }
 
     /// <summary>
-    /// With isClosing false, only the selection and door function are reset. The message
+    /// With isShutDown false, only the selection and door function are reset. The message
     /// subscriptions and the mode handler stay attached, so states keep updating.
     /// </summary>
-    public virtual void PageClosing(bool isClosing = false)
+    public virtual void PageClosing(bool isShutDown = false)
     {
         SelectedVCard = null;
         CurrentSelectionType = default;
 
         DoorFunctionWrapper.Update(null);
 
-        if (!isClosing)
+        if (!isShutDown)
         {
             return;
         }
@@ -549,7 +549,7 @@ public class ServicePanelViewModel : NotificationLoggingBase
         DoorFunctionHandler.SwitchDoorFunction(vm, newState);
     }
 
-    private void OnSubscriptionHandlerReceived(CommunicationSelectionChangedMessage message)
+    private void OnCommunicationSelectionChangedMessageReceived(CommunicationSelectionChangedMessage message)
     {
         // A door function selection leaves the previous contact, call and dial number in place,
         // but the states are still recomputed.

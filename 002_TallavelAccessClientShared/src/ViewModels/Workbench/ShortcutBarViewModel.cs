@@ -61,12 +61,12 @@ namespace Tallavel.Access.ClientShared.ViewModels.Workbench
                 // The matches are copied into a set before removal, so the lazy Where does not
                 // enumerate the collection while it is being changed. Items of that type are fully
                 // replaced, so an empty record list clears them.
-                var temp = new HashSet<Shortcut>(ShortcutBarItems.Where(sbi => sbi.NotificationType.Equals(shortCutType)));
-                ShortcutBarItems.RemoveAll(temp);
+                var replacedShortcuts = new HashSet<Shortcut>(ShortcutBarItems.Where(shortcut => shortcut.NotificationType.Equals(shortCutType)));
+                ShortcutBarItems.RemoveAll(replacedShortcuts);
 
                 foreach (var notification in message.LatestMissedRecords)
                 {
-                    var sbi = new Shortcut
+                    var shortcut = new Shortcut
                     {
                         Id = notification.Id,
                         Date = notification.TimeStamp,
@@ -74,7 +74,7 @@ namespace Tallavel.Access.ClientShared.ViewModels.Workbench
                         Name = notification.DisplayName
                     };
 
-                    ShortcutBarItems.Add(sbi);
+                    ShortcutBarItems.Add(shortcut);
                 }
             }
 

@@ -451,10 +451,10 @@ namespace Tallavel.Access.ClientShared.ViewModels.Workbench
             if (!string.IsNullOrEmpty(sessionData_.DoNotDisturbAddress))
             {
                 // The first point whose Key equals the configured address wins.
-                var umVM = awayHandler_.AwayStatePointList.FirstOrDefault(x => x.Key == sessionData_.DoNotDisturbAddress);
-                if (umVM != null)
+                var awayViewModel = awayHandler_.AwayStatePointList.FirstOrDefault(x => x.Key == sessionData_.DoNotDisturbAddress);
+                if (awayViewModel != null)
                 {
-                    userAwayViewModel_ = umVM;
+                    userAwayViewModel_ = awayViewModel;
                     // Detached again in CleanUpStatePoints on disconnect.
                     userAwayViewModel_.PropertyChanged += UserViewModel__PropertyChanged;
                 }
@@ -462,10 +462,10 @@ namespace Tallavel.Access.ClientShared.ViewModels.Workbench
 
             if (!string.IsNullOrEmpty(sessionData_.CallReroutingAddress))
             {
-                var crVM = callReroutingHandler_.CallReroutingViewModelItemList.FirstOrDefault(x => x.Key == sessionData_.CallReroutingAddress);
-                if (crVM != null)
+                var callReroutingViewModel = callReroutingHandler_.CallReroutingViewModelItemList.FirstOrDefault(x => x.Key == sessionData_.CallReroutingAddress);
+                if (callReroutingViewModel != null)
                 {
-                    userCallReroutingViewModel_ = crVM;
+                    userCallReroutingViewModel_ = callReroutingViewModel;
                     userCallReroutingViewModel_.PropertyChanged += CallReroutingViewModel__PropertyChanged;
                 }
             }
