@@ -195,12 +195,12 @@ public partial class TallavelConnectMainWindow : TallavelWindow, IDisposable
 
     private void FirstStartCompletedHandler(object sender, EventArgs e)
     {
-        var recognized = this.settingsHandler.GetTelephonyDevice(true, out var micro);
-        var recognized2 = this.settingsHandler.GetTelephonyDevice(false, out var speaker);
+        var isMicrophoneRecognized = this.settingsHandler.GetTelephonyDevice(true, out var micro);
+        var isSpeakerRecognized = this.settingsHandler.GetTelephonyDevice(false, out var speaker);
         // The balloon appears when DisplayBalloonTip is set, or when either device was not
         // recognised.
-        var recognized3 = recognized && recognized2;
-        if (!this.settingsHandler.TelephonySettings.DisplayBalloonTip && recognized3)
+        var areDevicesRecognized = isMicrophoneRecognized && isSpeakerRecognized;
+        if (!this.settingsHandler.TelephonySettings.DisplayBalloonTip && areDevicesRecognized)
         {
             return;
         }

@@ -26,14 +26,12 @@ namespace ValteTo
         {
             // An assembly of maps that this assembly does not reference, or whose name lacks the
             // "Tallavel." prefix, is never scanned.
-            var mapperConfiguration = new MapperConfiguration(cfg =>
+            return new MapperConfiguration(cfg =>
             {
                 // maps are spread out over different assemblies.
                 // Those assemblies must be explicitly added.
                 cfg.AddMaps(GetType().Assembly.GetReferencedAssemblies().Where(asm => asm.Name.StartsWith("Tallavel.", System.StringComparison.CurrentCultureIgnoreCase)).Select(asm => asm.Name).ToArray());
             });
-
-            return mapperConfiguration;
         }
     }
 }

@@ -547,13 +547,13 @@ namespace ValteTo
 
         private void FirstStartCompletedHandler(object sender, EventArgs e)
         {
-            bool result = this.settingsHandler.GetTelephonyDevice(true, out TelephonyDevice microphone);
+            bool devicesRecognized = this.settingsHandler.GetTelephonyDevice(true, out TelephonyDevice microphone);
 
-            result &= this.settingsHandler.GetTelephonyDevice(false, out TelephonyDevice speaker);
+            devicesRecognized &= this.settingsHandler.GetTelephonyDevice(false, out TelephonyDevice speaker);
 
             // The balloon is skipped only when tips are off and both device lookups succeeded. A
             // failed lookup always shows it.
-            if (!this.settingsHandler.TelephonySettings.DisplayBalloonTip && result)
+            if (!this.settingsHandler.TelephonySettings.DisplayBalloonTip && devicesRecognized)
             {
                 return;
             }
@@ -568,14 +568,14 @@ namespace ValteTo
 
 
             StringBuilder balloonMessage = new StringBuilder(Translator<UIStrings>.Translate("BalloonMicrophone", Translator.CurrentCulture) + " ");
-            string appendMicrophone = string.IsNullOrEmpty(microphone?.Name) ? "Audio Recording Device Dummy" : microphone.Name;
-            balloonMessage.Append(appendMicrophone);
+            string microphoneName = string.IsNullOrEmpty(microphone?.Name) ? "Audio Recording Device Dummy" : microphone.Name;
+            balloonMessage.Append(microphoneName);
 
             balloonMessage.Append(Environment.NewLine);
 
             balloonMessage.Append(Translator<UIStrings>.Translate("BalloonSpeaker", Translator.CurrentCulture) + " ");
-            string appendSpeaker = string.IsNullOrEmpty(speaker?.Name) ? "Audio Playout Device Dummy" : speaker.Name;
-            balloonMessage.Append(appendSpeaker);
+            string speakerName = string.IsNullOrEmpty(speaker?.Name) ? "Audio Playout Device Dummy" : speaker.Name;
+            balloonMessage.Append(speakerName);
 
             balloonMessage.Append(Environment.NewLine);
 

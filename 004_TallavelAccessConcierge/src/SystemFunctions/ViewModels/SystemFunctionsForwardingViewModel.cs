@@ -138,10 +138,10 @@ namespace Tallavel.Access.Concierge.SystemFunctions.ViewModels
 
             // Both address and system id must match; an address alone is not taken as unique. Only
             // the first match is updated.
-            var ccvm = ContactList.FirstOrDefault(cvm => cvm.RedirAddress == e.SubscriptionAddress && cvm.SystemId == e.SystemId);
-            if (ccvm != null)
+            var contact = ContactList.FirstOrDefault(cvm => cvm.RedirAddress == e.SubscriptionAddress && cvm.SystemId == e.SystemId);
+            if (contact != null)
             {
-                ccvm.IsRedirected = e.Value;
+                contact.IsRedirected = e.Value;
             }
 
             base.SubscriptionHandler_RedirectionStateChanged(sender, e);
@@ -251,12 +251,12 @@ namespace Tallavel.Access.Concierge.SystemFunctions.ViewModels
             }
 
             // Only allow handset and telephone contacts in here
-            var initialViewModels = e.AddedItems.Where(rvm =>
+            var addedViewModels = e.AddedItems.Where(rvm =>
                                                            rvm.ContactType.Equals(ContactType.Intern) ||
                                                            rvm.ContactType.Equals(ContactType.Client) ||
                                                            rvm.ContactType.Equals(ContactType.Door)).ToArray();
 
-            this.UpdatePossibleRedirectionList(initialViewModels, e.DeletedItems);
+            this.UpdatePossibleRedirectionList(addedViewModels, e.DeletedItems);
 
             // Select the current redirection contact on page open
             if (this.pageOpenLoaded)

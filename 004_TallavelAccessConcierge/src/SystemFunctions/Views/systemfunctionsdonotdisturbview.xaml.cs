@@ -136,39 +136,39 @@ namespace Tallavel.Access.Concierge.SystemFunctions.Views
         /// </summary>
         private bool FilterStatePoints(object item)
         {
-            var code = item as DoNotDisturbViewModel;
-            if (code == null)
+            var doNotDisturbViewModel = item as DoNotDisturbViewModel;
+            if (doNotDisturbViewModel == null)
             {
                 return false;
             }
 
             //Only include activated items if activated only is set.
-            if (filter == DoNotDisturbFilter.Active && !code.Value)
+            if (filter == DoNotDisturbFilter.Active && !doNotDisturbViewModel.Value)
             {
                 return false;
             }
 
-            if (filter == DoNotDisturbFilter.Favorites && !code.IsFavorite)
+            if (filter == DoNotDisturbFilter.Favorites && !doNotDisturbViewModel.IsFavorite)
             {
                 return false;
             }
-            if (filter == DoNotDisturbFilter.Concierge && code.ContactType != ContactType.Concierge)
+            if (filter == DoNotDisturbFilter.Concierge && doNotDisturbViewModel.ContactType != ContactType.Concierge)
             {
                 return false;
             }
-            if (filter == DoNotDisturbFilter.Internal && code.ContactType != ContactType.Internal)
+            if (filter == DoNotDisturbFilter.Internal && doNotDisturbViewModel.ContactType != ContactType.Internal)
             {
                 return false;
             }
-            if (filter == DoNotDisturbFilter.Doors && code.ContactType != ContactType.Door)
+            if (filter == DoNotDisturbFilter.Doors && doNotDisturbViewModel.ContactType != ContactType.Door)
             {
                 return false;
             }
-            if (filter == DoNotDisturbFilter.Groups && code.ContactType != ContactType.Group)
+            if (filter == DoNotDisturbFilter.Groups && doNotDisturbViewModel.ContactType != ContactType.Group)
             {
                 return false;
             }
-            return code.DisplayName.IndexOf(textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
+            return doNotDisturbViewModel.DisplayName.IndexOf(textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
         }
 
         #endregion Methods

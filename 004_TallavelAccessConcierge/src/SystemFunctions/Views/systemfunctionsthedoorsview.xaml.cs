@@ -135,18 +135,18 @@ namespace Tallavel.Access.Concierge.SystemFunctions.Views
         /// </summary>
         private bool FilterAnalyzer(object item)
         {
-            var code = item as DoormaticViewModel;
-            if (code == null)
+            var doormaticViewModel = item as DoormaticViewModel;
+            if (doormaticViewModel == null)
             {
                 return false;
             }
 
-            if (filter == DoorModeFilter.Favorites && !code.IsFavorite)
+            if (filter == DoorModeFilter.Favorites && !doormaticViewModel.IsFavorite)
             {
                 return false;
             }
 
-            if (filter == DoorModeFilter.MatikActive && !code.Value)
+            if (filter == DoorModeFilter.MatikActive && !doormaticViewModel.Value)
             {
                 return false;
             }
@@ -154,7 +154,7 @@ namespace Tallavel.Access.Concierge.SystemFunctions.Views
             // Text only matches when the column setting is ByAll or Name. Any other setting hides
             // every item that passed the mode checks, and empty text matches all names.
             return (filterColumn == ColumnTextFilter.All || filterColumn == ColumnTextFilter.Name)
-                   && code.DisplayName.IndexOf(textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
+                   && doormaticViewModel.DisplayName.IndexOf(textFilter, StringComparison.InvariantCultureIgnoreCase) >= 0;
         }
     }
 }

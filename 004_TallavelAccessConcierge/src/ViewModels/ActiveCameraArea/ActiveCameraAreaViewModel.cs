@@ -135,13 +135,13 @@ namespace Tallavel.Access.Concierge.ViewModels.ActiveCameraArea
 			// this information later.
 			if (nextControl != null && LiveVideoViewModel.VisibleCameras.Count > index)
 			{
-				CameraViewModel firstOrDefaultCameraKey =
+				CameraViewModel camera =
 					LiveVideoViewModel.VisibleCameras[index];
 
 				// Get stream factory instance from DI container and create new
 				// video source for requested stream via stream key
 				var result = streamHandler_.GetVideoSourceForStream(
-					firstOrDefaultCameraKey.Key);
+					camera.Key);
 
 				// The result may be invalid or for example because of false camera keys
 				if (result.IsSuccess)

@@ -132,10 +132,10 @@ namespace Tallavel.Access.Concierge.ViewModels.Settings
         private void UpdateScanSortIndex()
         {
             // ScanIndex becomes the list position: the first camera gets 0, the next 1, and so on.
-            var arr = CameraListing.ToArray();
-            for (var i = 0; i < arr.Length; i++)
+            var cameras = CameraListing.ToArray();
+            for (var i = 0; i < cameras.Length; i++)
             {
-                arr[i].ScanIndex = IsScanCustomSortEnabled ? i : -1;
+                cameras[i].ScanIndex = IsScanCustomSortEnabled ? i : -1;
             }
 
             CameraHandler.StoreCameraData();

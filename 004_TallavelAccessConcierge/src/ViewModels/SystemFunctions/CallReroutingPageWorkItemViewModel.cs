@@ -42,10 +42,9 @@ namespace Tallavel.Access.Concierge.ViewModels.SystemFunctions
 
       // Toggles the favourite state: an entry that is currently a favourite is removed, and any
       // other entry is added.
-      FavoriteChangedCommand = new SmartRelayCommand<CallReroutingViewModel>(vm =>
+      FavoriteChangedCommand = new SmartRelayCommand<CallReroutingViewModel>(callReroutingViewModel =>
       {
-        Logger.Debug("Changing 'IsFavorite' of '{0}'", vm.Key);
-        var callReroutingViewModel = vm;
+        Logger.Debug("Changing 'IsFavorite' of '{0}'", callReroutingViewModel.Key);
         if (callReroutingViewModel.IsFavorite)
         {
           callReroutingHandler_.RemoveFromFavorites(callReroutingViewModel);
@@ -95,14 +94,14 @@ namespace Tallavel.Access.Concierge.ViewModels.SystemFunctions
       IsFavoriteEnabled = sharedData_.ApplicationSettings.EnableFavorites;
 
       // Null when no entry's key matches the session's rerouting address.
-      var currentCallReroutingAddress = callReroutingHandler_.CallReroutingViewModelItemList
+      var currentCallReroutingViewModel = callReroutingHandler_.CallReroutingViewModelItemList
         .FirstOrDefault(x => x.Key == sessionData_.CallReroutingAddress);
 
       // Assistant entries are never offered to the configuration.
       var entities = vCardHandler_.VCards.Where(x =>
         x.EntityType != VCardViewModelType.Assistant).ToList();
 
-      ConfigurationViewModel.PageOpening(entities, currentCallReroutingAddress);
+      ConfigurationViewModel.PageOpening(entities, currentCallReroutingViewModel);
 
       IsBusy = false;
     }

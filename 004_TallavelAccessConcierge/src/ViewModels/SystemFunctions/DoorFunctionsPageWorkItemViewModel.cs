@@ -43,10 +43,9 @@ namespace Tallavel.Access.Concierge.ViewModels.SystemFunctions
             // collection on every get and keeps no list of its own.
             doorFunctionHandler_ = sessionContainer.GetDoorFunctionHandler();
             contextMenuFactory_ = contextMenuFactory;
-            FavoriteChangedCommand = new SmartRelayCommand<DoorFunctionViewModel>(vm =>
+            FavoriteChangedCommand = new SmartRelayCommand<DoorFunctionViewModel>(doorFunctionViewModel =>
                                                                                   {
-                                                                                      Logger.Debug("Changing 'IsFavorite' of '{0}'", vm.Key);
-                                                                                      var doorFunctionViewModel = vm;
+                                                                                      Logger.Debug("Changing 'IsFavorite' of '{0}'", doorFunctionViewModel.Key);
 
                                                                                       // Toggles by the current flag: a favourite is
                                                                                       // removed, anything else is added. This command does

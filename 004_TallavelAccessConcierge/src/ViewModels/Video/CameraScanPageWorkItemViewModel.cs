@@ -7,6 +7,7 @@ namespace Tallavel.Access.Concierge.ViewModels.Video
   using System.Windows.Input;
   using System.Windows.Threading;
   using Tallavel.Access.ClientShared.ComponentModel;
+  using Tallavel.Access.ClientShared.Miscellaneous;
   using Tallavel.Access.ClientShared.Miscellaneous.ContextMenuFactory;
   using Tallavel.Access.ClientShared.ViewModels;
   using Tallavel.Access.ClientShared.ViewModels.Video;
@@ -72,7 +73,7 @@ namespace Tallavel.Access.Concierge.ViewModels.Video
       blockSnapShotTimer_.Elapsed += BlockSnapShotTimer__Elapsed;
       // This one-shot timer is the snapshot lockout. While it is enabled, IsSnapshotPossible
       // returns false.
-      blockSnapShotTimer_.Interval = 3500;
+      blockSnapShotTimer_.Interval = AppConstants.ImageMemoryTime;
       blockSnapShotTimer_.AutoReset = false;
 
       SaveCommand = new SmartRelayCommand<CameraViewModel>(ExecuteSaveCommand);
@@ -340,19 +341,19 @@ namespace Tallavel.Access.Concierge.ViewModels.Video
       }
 
       // Looks up the door VCard whose camera matches this one; the first match wins.
-      var vCardWithRingingCamera =
+      var doorVCard =
         vCardHandler_.VCards.FirstOrDefault(x => x.IsDoor && x.CameraEntityId == cameraViewModel.Key);
 
-      if (vCardWithRingingCamera == null)
+      if (doorVCard == null)
       {
         Logger.Debug("No VCard with key '{0}' found", cameraViewModel.Key);
         return;
       }
 
       // If the call handler refuses, nothing happens.
-      if (callHandler_.CanCall(vCardWithRingingCamera.EntityType, vCardWithRingingCamera.CallNumber))
+      if (callHandler_.CanCall(doorVCard.EntityType, doorVCard.CallNumber))
       {
-        callHandler_.InitiateCall(vCardWithRingingCamera.CallNumber);
+        callHandler_.InitiateCall(doorVCard.CallNumber);
       }
     }
 

@@ -91,11 +91,11 @@ namespace Tallavel.Access.Concierge.Views.MainPages
 
             // The close is cancelled whenever DoClose returns false; CloseImmediately skips the
             // confirmation.
-            var shallClose = !(ConciergeDataContext?.CloseImmediately == true || DoClose());
+            var cancelClose = !(ConciergeDataContext?.CloseImmediately == true || DoClose());
             // While connected, the first close is cancelled, calls are ended and the session
             // disconnects; the window closes again once the session reports Disconnected, and that
             // second pass no longer finds a connected session.
-            if (!shallClose && sessionHandler_.State == SessionState.Connected)
+            if (!cancelClose && sessionHandler_.State == SessionState.Connected)
             {
                 e.Cancel = true;
                 callHandler_.CloseAllCalls();
@@ -106,7 +106,7 @@ namespace Tallavel.Access.Concierge.Views.MainPages
             }
             else
             {
-                e.Cancel = shallClose;
+                e.Cancel = cancelClose;
             }
         }
 

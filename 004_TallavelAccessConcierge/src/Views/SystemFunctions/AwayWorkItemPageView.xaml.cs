@@ -76,13 +76,13 @@ namespace Tallavel.Access.Concierge.Views.SystemFunctions
         /// <param name="e">Event infos</param>
         private void SwitchSearchTextBox_OnTextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            if (sender is not System.Windows.Controls.TextBox tallavelComboBox)
+            if (sender is not System.Windows.Controls.TextBox searchTextBox)
             {
                 return;
             }
 
             VerifyFilteredView();
-            TextFilter = tallavelComboBox.Text;
+            TextFilter = searchTextBox.Text;
         }
 
         /// <summary>

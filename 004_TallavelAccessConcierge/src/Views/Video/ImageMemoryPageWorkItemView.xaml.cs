@@ -137,13 +137,13 @@ namespace Tallavel.Access.Concierge.Views.Video
         /// <param name="e">Event</param>
         private void TallavelTextBoxTextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            if (sender is not System.Windows.Controls.TextBox tallavelComboBox)
+            if (sender is not System.Windows.Controls.TextBox searchTextBox)
             {
                 return;
             }
 
             VerifyFilteredView();
-            TextFilter = tallavelComboBox.Text;
+            TextFilter = searchTextBox.Text;
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace ValteTo.Root.ViewModels
             this.ActiveCallArea = provider.RetrieveActiveCallAreaViewModel();
             // Weak subscription, so the call area keeps no strong reference to this view model.
             // The other subscriptions in this constructor are removed again in Reset.
-            WeakEventManager<InternalPhoneActiveCallAreaViewModel, PropertyChangedEventArgs>.AddHandler(this.ActiveCallArea, "PropertyChanged", this.ActiveCall_PropertyChanged);
+            WeakEventManager<InternalPhoneActiveCallAreaViewModel, PropertyChangedEventArgs>.AddHandler(this.ActiveCallArea, "PropertyChanged", this.ActiveCallArea_PropertyChanged);
 
             clientModeHandler.ClientModeChangedEvent += this.ClientModeHandler_ClientModeChangedEvent;
         }
@@ -442,7 +442,7 @@ namespace ValteTo.Root.ViewModels
             this.screenSaverHandler.EnableScreenSaver();
         }
     
-        private void ActiveCall_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void ActiveCallArea_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only a ShowSplitView change affects the large state here. The name is compared
             // ignoring case.

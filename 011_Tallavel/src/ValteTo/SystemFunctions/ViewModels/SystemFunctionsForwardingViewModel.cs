@@ -82,11 +82,10 @@ namespace ValteTo.SystemFunctions.ViewModels
                 redirection = new RedirectionViewModel { IsReadOnly = true };
             }
 
-            var tempViewModel = redirection;
             // Applied to both the loaded and the placeholder redirection.
-            tempViewModel.CanVoicemail = true;
-            tempViewModel.Label = this.sessionHandler.MasterSession.DisplayName;
-            this.SelectedRedirection = tempViewModel;
+            redirection.CanVoicemail = true;
+            redirection.Label = this.sessionHandler.MasterSession.DisplayName;
+            this.SelectedRedirection = redirection;
 
             // The placeholder has no address, so it is never subscribed.
             if (!string.IsNullOrEmpty(this.SelectedRedirection.Address))

@@ -59,7 +59,7 @@ namespace ValteTo.Widget.ViewModels
 
         #region ActiveCallType
 
-        private ActiveCallType activeCall;
+        private ActiveCallType activeCallType;
 
         /// <summary>
         /// Raises a change notification only when the value actually differs.
@@ -68,17 +68,17 @@ namespace ValteTo.Widget.ViewModels
         {
             get
             {
-                return this.activeCall;
+                return this.activeCallType;
             }
 
             set
             {
-                if (this.activeCall == value)
+                if (this.activeCallType == value)
                 {
                     return;
                 }
 
-                this.activeCall = value;
+                this.activeCallType = value;
                 this.OnPropertyChanged(nameof(ActiveCallType));
             }
         }
@@ -87,24 +87,24 @@ namespace ValteTo.Widget.ViewModels
 
         #region ActiveCall
 
-        private CallViewModel activeCallCells;
+        private CallViewModel activeCall;
         public CallViewModel ActiveCall
         {
             get
             {
-                return this.activeCallCells;
+                return this.activeCall;
             }
 
             set
             {
                 // object.Equals accepts null on either side; assigning the same call raises
                 // nothing.
-                if (object.Equals(this.activeCallCells, value))
+                if (object.Equals(this.activeCall, value))
                 {
                     return;
                 }
 
-                this.activeCallCells = value;
+                this.activeCall = value;
                 this.OnPropertyChanged(nameof(ActiveCall));
             }
         }

@@ -63,7 +63,7 @@ namespace Tallavel.Access.Client.ViewModels.MainPages
 		{
 			ashtViewModelFactory_ = ashtViewModelFactory;
 			StatusBar = ashtViewModelFactory.CreateClientStatusBarViewModel();
-			ShortcutBar = (ShortcutBarViewModel)ashtViewModelFactory.CreateClientShortCutBarViewModel();
+			ShortcutBar = ashtViewModelFactory.CreateClientShortCutBarViewModel();
 			clientModeHandler_ = clientHandlerFactory.CreateClientModeHandler();
 			// Switching the client view puts the stored content page back as main content.
 			clientModeHandler_.ClientViewModeChanged += ClientModeHandler__ClientViewModeChanged;

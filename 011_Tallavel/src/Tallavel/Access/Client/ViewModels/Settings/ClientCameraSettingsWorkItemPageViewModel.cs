@@ -12,15 +12,15 @@ namespace Tallavel.Access.Client.ViewModels.Settings
 	public sealed class ClientCameraSettingsWorkItemPageViewModel : WorkPageBaseViewModel<CameraSettingsWorkPageItem>
 	{
 		//+++++++++++++++++++++++++++++++++++++++++
-		private readonly IAshtViewModelFactory astAshtViewModelFactory_;
+		private readonly IAshtViewModelFactory ashtViewModelFactory_;
 		private readonly IClientSharedViewModelFactory clientSharedViewModelFactory_;
 		private readonly ISettingsHandler settingsHandler_;
 
 		//-----------------------------------------
-		public ClientCameraSettingsWorkItemPageViewModel(ILogger logger, Dispatcher dispatcher, IAshtViewModelFactory astAshtViewModelFactory, IClientSharedViewModelFactory clientSharedViewModelFactory, ISettingsHandler settingsHandler)
+		public ClientCameraSettingsWorkItemPageViewModel(ILogger logger, Dispatcher dispatcher, IAshtViewModelFactory ashtViewModelFactory, IClientSharedViewModelFactory clientSharedViewModelFactory, ISettingsHandler settingsHandler)
 			: base(logger, dispatcher)
 		{
-			astAshtViewModelFactory_ = astAshtViewModelFactory;
+			ashtViewModelFactory_ = ashtViewModelFactory;
 			clientSharedViewModelFactory_ = clientSharedViewModelFactory;
 			settingsHandler_ = settingsHandler;
 		}
@@ -44,7 +44,7 @@ namespace Tallavel.Access.Client.ViewModels.Settings
 			switch (requestedViewModel)
 			{
 				case CameraSettingsWorkPageItem.ClientCameraSettings:
-					var generalSettingsViewModel = astAshtViewModelFactory_.CreateClientCameraGeneralSettingsWorkItemPageViewModel();
+					var generalSettingsViewModel = ashtViewModelFactory_.CreateClientCameraGeneralSettingsWorkItemPageViewModel();
 					// A weak subscription, so the child page does not keep this page alive and no
 					// unsubscribe is needed when the child is dropped.
 					WeakEventManager<ClientCameraGeneralSettingsWorkItemPageViewModel, EventArgs>.AddHandler(

@@ -111,14 +111,14 @@ namespace Tallavel.Access.Client.Views.Automation
         /// <param name="e"></param>
         private void SearchTextTextBox_OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            var textbox1 = sender as TextBox;
+            var textBox = sender as TextBox;
 
-            if (null == textbox1)
+            if (null == textBox)
                 return;
 
             // Attaches the predicate first so the new text takes effect immediately.
             VerifyFilteredView();
-            TextFilter = textbox1.Text;
+            TextFilter = textBox.Text;
 
         }
 

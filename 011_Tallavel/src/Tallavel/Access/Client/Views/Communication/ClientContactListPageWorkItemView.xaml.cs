@@ -74,12 +74,12 @@ namespace Tallavel.Access.Client.Views.Communication
 
         private void SearchTextBox_OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            var  textbox1 = sender as TextBox;
-            if (null == textbox1)
+            var  textBox = sender as TextBox;
+            if (null == textBox)
                 return;
 
             VerifyFilteredView();
-            TextFilter = textbox1.Text;
+            TextFilter = textBox.Text;
         }
 
         /// <summary>

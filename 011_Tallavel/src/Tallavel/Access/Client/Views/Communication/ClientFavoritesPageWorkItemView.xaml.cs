@@ -65,14 +65,14 @@ namespace Tallavel.Access.Client.Views.Communication
         /// <param name="e"></param>
         private void SearchTextBox_OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            var textbox1 = sender as TextBox;
+            var textBox = sender as TextBox;
 
-            if (null == textbox1)
+            if (null == textBox)
                 return;
 
             // Attaches the predicate first so the new text takes effect on the first keystroke.
             VerifyFilteredView();
-            TextFilter = textbox1.Text;
+            TextFilter = textBox.Text;
         }
 
         /// <summary>

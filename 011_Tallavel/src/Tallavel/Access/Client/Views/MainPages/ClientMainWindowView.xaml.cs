@@ -99,7 +99,7 @@ namespace Tallavel.Access.Client.Views.MainPages
     /// The window is restored from minimized first, because activating a minimized window does not
     /// bring it back.
     /// </summary>
-    public bool Activate(bool e)
+    public bool Activate(bool restoreIfMinimized)
     {
       WindowState = WindowState.Normal;
       return base.Activate();
@@ -108,8 +108,7 @@ namespace Tallavel.Access.Client.Views.MainPages
     protected override void OnClosing(CancelEventArgs e)
     {
       // Closing proceeds only when CheckCancelClose returns false.
-      var b = CheckCancelClose();
-      e.Cancel = b;
+      e.Cancel = CheckCancelClose();
       base.OnClosing(e);
     }
 

@@ -156,7 +156,7 @@ namespace Tallavel.Access.Client.Views.Widget
     /// <summary>
     /// Restores a minimized window to Normal first, so activation brings it back on screen.
     /// </summary>
-    public bool Activate(bool e)
+    public bool Activate(bool restoreIfMinimized)
     {
       WindowState = System.Windows.WindowState.Normal;
 
