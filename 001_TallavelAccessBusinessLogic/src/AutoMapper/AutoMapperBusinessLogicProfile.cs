@@ -296,9 +296,9 @@ namespace Tallavel.Access.BusinessLogic.AutoMapper
                 })
                 .ForMember(c => c.IsStoreycall, m =>
                 {
-                    // Only CallFieldType.DoorOpen marks a storey call; every other call type gives
+                    // Only CallFieldType.StoreyCall marks a storey call; every other call type gives
                     // false.
-                    m.MapFrom(s => s.CallType == CallFieldType.DoorOpen);
+                    m.MapFrom(s => s.CallType == CallFieldType.StoreyCall);
                 })
 
                 .ConstructUsing(x => new CallViewModel(x.SystemId, x.RemoteEntityId));

@@ -10,6 +10,6 @@ namespace Tallavel.Access.BusinessLogic.CallHandling
         /// <summary>
         /// A call from the door of the flat (storey call), which opens no entrance door.
         /// </summary>
-        public const CallFieldCallType DoorOpen = CallFieldCallType.StoreyCall;
+        public const CallFieldCallType StoreyCall = CallFieldCallType.StoreyCall;
     }
 }

@@ -1160,14 +1160,14 @@ namespace Tallavel.Access.BusinessLogic.CallHandling
 
         #endregion CallField update
 
-        private bool TryGetSipAccount(int accessUserId, out SipAccount accessUser)
+        private bool TryGetSipAccount(int accessUserId, out SipAccount sipAccount)
         {
-            accessUser = null;
+            sipAccount = null;
             // Only a connected account counts. A known but disconnected account is treated as
             // missing.
             if (phoneService.CurrentSipUsers.Any(au => au.Id.Equals(accessUserId) && au.IsConnected))
             {
-                accessUser = phoneService.CurrentSipUsers.First(au => au.Id.Equals(accessUserId));
+                sipAccount = phoneService.CurrentSipUsers.First(au => au.Id.Equals(accessUserId));
                 return true;
             }
 

@@ -312,13 +312,13 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling
                 ? SystemDataProvider.CaptureTelephonyDevices.ToArray()
                 : SystemDataProvider.RenderTelephonyDevices.ToArray();
 
-            var teleD = getCaptureDevice
+            var savedDevice = getCaptureDevice
                 ? TelephonySettings.CaptureDevice
                 : TelephonySettings.RenderDevice;
 
-            if (availableList.Contains(teleD))
+            if (availableList.Contains(savedDevice))
             {
-                telephonyDevice = teleD;
+                telephonyDevice = savedDevice;
                 return true;
             }
 

@@ -24,17 +24,17 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling
             {
                 // Only active endpoints are listed, each reduced to its device id and friendly
                 // name.
-                var nm = new Collection<AudioDevice>();
+                var devices = new Collection<AudioDevice>();
                 using (var devEnumerator = new MMDeviceEnumerator())
                 using (var endpoints = devEnumerator.EnumAudioEndpoints(DataFlow.Render, DeviceState.Active))
                 {
                     foreach (var mmd in endpoints)
                     {
-                        nm.Add(AudioDevice.Create(mmd.DeviceID, mmd.FriendlyName));
+                        devices.Add(AudioDevice.Create(mmd.DeviceID, mmd.FriendlyName));
                     }
                 }
 
-                return nm.ToArray();
+                return devices.ToArray();
             }
         }
 
@@ -42,17 +42,17 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling
         {
             get
             {
-                var nm = new Collection<AudioDevice>();
+                var devices = new Collection<AudioDevice>();
                 using (var devEnumerator = new MMDeviceEnumerator())
                 using (var endpoints = devEnumerator.EnumAudioEndpoints(DataFlow.Capture, DeviceState.Active))
                 {
                     foreach (var mmd in endpoints)
                     {
-                        nm.Add(AudioDevice.Create(mmd.DeviceID, mmd.FriendlyName));
+                        devices.Add(AudioDevice.Create(mmd.DeviceID, mmd.FriendlyName));
                     }
                 }
 
-                return nm.ToArray();
+                return devices.ToArray();
             }
         }
 
@@ -62,14 +62,14 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling
             {
                 // The list comes from the IConfigService resolved through the Ninject kernel on
                 // every access. Each entry copies Id and Name and is tagged Render.
-                var audioD = KernelProvider.Instance.Get<IConfigService>().AvailableRenderDevices;
-                var telephonyDevices = new TelephonyDevice[audioD.Length];
+                var availableDevices = KernelProvider.Instance.Get<IConfigService>().AvailableRenderDevices;
+                var telephonyDevices = new TelephonyDevice[availableDevices.Length];
                 for (var i = 0; i < telephonyDevices.Length; i++)
                 {
                     telephonyDevices[i] = new TelephonyDevice
                     {
-                        Id = audioD[i].Id,
-                        Name = audioD[i].Name,
+                        Id = availableDevices[i].Id,
+                        Name = availableDevices[i].Name,
                         DeviceType = TelephonyDeviceType.Render
                     };
                 }
@@ -82,14 +82,14 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling
         {
             get
             {
-                var audioD = KernelProvider.Instance.Get<IConfigService>().AvailableCaptureDevices;
-                var telephonyDevices = new TelephonyDevice[audioD.Length];
+                var availableDevices = KernelProvider.Instance.Get<IConfigService>().AvailableCaptureDevices;
+                var telephonyDevices = new TelephonyDevice[availableDevices.Length];
                 for (var i = 0; i < telephonyDevices.Length; i++)
                 {
                     telephonyDevices[i] = new TelephonyDevice
                     {
-                        Id = audioD[i].Id,
-                        Name = audioD[i].Name,
+                        Id = availableDevices[i].Id,
+                        Name = availableDevices[i].Name,
                         DeviceType = TelephonyDeviceType.Capture
                     };
                 }
@@ -135,7 +135,7 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling
         /// </summary>
         public static NetworkInterfaceWrapper[] ListActiveNetworkCards()
         {
-            var activeNetworkInterface = new Collection<NetworkInterfaceWrapper>();
+            var activeNetworkCards = new Collection<NetworkInterfaceWrapper>();
             foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces().Where(nic =>
                 nic.OperationalStatus.Equals(OperationalStatus.Up)
                 && !nic.NetworkInterfaceType.Equals(NetworkInterfaceType.Loopback)
@@ -149,10 +149,10 @@ namespace Tallavel.Access.BusinessLogic.ConfigurationHandling
                     continue;
                 }
 
-                activeNetworkInterface.Add(new NetworkInterfaceWrapper(networkInterface));
+                activeNetworkCards.Add(new NetworkInterfaceWrapper(networkInterface));
             }
 
-            return activeNetworkInterface.OrderBy(x => x.DisplayValue).ToArray();
+            return activeNetworkCards.OrderBy(x => x.DisplayValue).ToArray();
         }
 
         public static IDictionary<string, string> ListSystemRingtones() => new Dictionary<string, string>();

@@ -230,19 +230,19 @@ namespace Tallavel.Access.BusinessLogic.DoNotDisturbHandling
 
                 // Local keys missing from the server are removed. Server keys missing locally are
                 // added further down.
-                var addToRemove = currentSystemKeys.Except(currentList.Keys);
+                var keysToRemove = currentSystemKeys.Except(currentList.Keys);
                 var onlyServerKeys = currentList.Keys.Except(currentSystemKeys);
 
-                var addToUpdate = new List<DoNotDisturbViewModel>();
+                var removedViewModels = new List<DoNotDisturbViewModel>();
 
 
                 // remove all since we are online and and the change was not present anymore
-                foreach (var id in addToRemove)
+                foreach (var id in keysToRemove)
                 {
                     // Removed models are passed to the event as its second list.
-                    if (this.currentStatePoints.TryRemove(id, out var r))
+                    if (this.currentStatePoints.TryRemove(id, out var removed))
                     {
-                        addToUpdate.Add(r);
+                        removedViewModels.Add(removed);
                     }
                 }
 
@@ -302,7 +302,7 @@ namespace Tallavel.Access.BusinessLogic.DoNotDisturbHandling
 
                 // The event is raised inside the lock on the thread that delivered the list, even
                 // when both lists are empty. Handlers that touch the UI must marshal themselves.
-                this.OnCurrentViewModelsUpdated(ListUpdatedEventArgs<DoNotDisturbViewModel>.Create(toAdd, addToUpdate.ToArray(), System.Array.Empty<DoNotDisturbViewModel>()));
+                this.OnCurrentViewModelsUpdated(ListUpdatedEventArgs<DoNotDisturbViewModel>.Create(toAdd, removedViewModels.ToArray(), System.Array.Empty<DoNotDisturbViewModel>()));
             }
         }
     }

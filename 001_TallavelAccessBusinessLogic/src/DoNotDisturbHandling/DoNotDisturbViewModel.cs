@@ -170,8 +170,8 @@ namespace Tallavel.Access.BusinessLogic.DoNotDisturbHandling
         /// <param name="value"></param>
         public void Update(bool value)
         {
-            // tmp for property changed
-            var tmp = this.IsReadOnly;
+            // The read-only state before the update
+            var wasReadOnly = this.IsReadOnly;
             // do not update database or auto statepoint update
             this.IsReadOnly = true;
             // If IsReadOnly was false, listeners get three notifications in order: IsReadOnly
@@ -179,7 +179,7 @@ namespace Tallavel.Access.BusinessLogic.DoNotDisturbHandling
             this.Value = value;
             // The earlier read-only state is restored, which overrides any change made to
             // IsReadOnly by a Value listener.
-            this.IsReadOnly = tmp;
+            this.IsReadOnly = wasReadOnly;
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace Tallavel.Access.BusinessLogic.DoormaticHandling
       this.favoriteHandler = businessHandlerFactory.CreateFavoriteHandler();
       this.contactHandler = businessHandlerFactory.CreateContactHandler();
 
-      this.statePointService.DoormaticListReceived += this.StatePointService_SwitchListReceived;
+      this.statePointService.DoormaticListReceived += this.StatePointService_DoormaticListReceived;
       subscriptionService.DoormaticStatePointChanged += this.SubscriptionService_DoormaticStatePointChanged;
 
       // Placeholder until Init resolves the master user. With system id -1 and an empty address,
@@ -246,31 +246,30 @@ namespace Tallavel.Access.BusinessLogic.DoormaticHandling
       }
     }
 
-    private void StatePointService_SwitchListReceived(object sender, GenericListQueriedEventArgs<StatePointDto<bool>> e)
+    private void StatePointService_DoormaticListReceived(object sender, GenericListQueriedEventArgs<StatePointDto<bool>> e)
     {
       lock (collectionUpdateLock)
       {
-        var args = e;
         logger.Info("'{0}' Doormatics received from AccessUser '{1}'", e.Content.Length, e.SystemId);
         // Only entries of the replying system are compared, so one system's list never removes
         // another system's doormatics.
-        var oldDoormaticViewModels = this.currentDoormatics.Values.Where(cnt => cnt.SystemId.Equals(args.SystemId)).ToArray();
-        var newDoormaticViwModels = this.mapper.Map<StatePointDto<bool>[], DoormaticViewModel[]>(args.Content);
+        var oldDoormaticViewModels = this.currentDoormatics.Values.Where(cnt => cnt.SystemId.Equals(e.SystemId)).ToArray();
+        var newDoormaticViwModels = this.mapper.Map<StatePointDto<bool>[], DoormaticViewModel[]>(e.Content);
         // Keys are compared case-insensitively. Example: old {1_a, 1_b}, new {1_b with a changed
-        // value, 1_c} gives updates [1_c], obsolete [1_a] and replacements [1_b].
-        var updates = newDoormaticViwModels.Where(c => !oldDoormaticViewModels.Any(d => d.Key.Equals(c.Key, StringComparison.OrdinalIgnoreCase))).ToArray();
+        // value, 1_c} gives additions [1_c], obsolete [1_a] and replacements [1_b].
+        var additions = newDoormaticViwModels.Where(c => !oldDoormaticViewModels.Any(d => d.Key.Equals(c.Key, StringComparison.OrdinalIgnoreCase))).ToArray();
         var obsolete = oldDoormaticViewModels.Where(c => !newDoormaticViwModels.Any(d => d.Key.Equals(c.Key, StringComparison.OrdinalIgnoreCase))).ToList();
         var replacements = newDoormaticViwModels.Where(c => oldDoormaticViewModels.Any(d => c.Key.Equals(d.Key, StringComparison.OrdinalIgnoreCase) && (!c.Value.Equals(d.Value) || !c.DisplayName.Equals(d.DisplayName, StringComparison.OrdinalIgnoreCase) || !c.IsReadOnly.Equals(d.IsReadOnly)))).ToList();
 
         // Loop over all new doormatic entries to add them to the dictionary
-        foreach (var updatedDoormatic in updates)
+        foreach (var addedDoormatic in additions)
         {
-          logger.Trace("Adding DoormaticViewModel '{0}' to dictionary.", updatedDoormatic.Key);
-          updatedDoormatic.IsFavorite = this.favoriteHandler.IsFavorite(updatedDoormatic.Key);
-          var contactViewModel = this.contactHandler.ResolveContactViewModel(updatedDoormatic.SystemId, updatedDoormatic.EntityId);
+          logger.Trace("Adding DoormaticViewModel '{0}' to dictionary.", addedDoormatic.Key);
+          addedDoormatic.IsFavorite = this.favoriteHandler.IsFavorite(addedDoormatic.Key);
+          var contactViewModel = this.contactHandler.ResolveContactViewModel(addedDoormatic.SystemId, addedDoormatic.EntityId);
           // Falls back to Intern when no contact matches.
-          updatedDoormatic.ContactType = contactViewModel?.ContactType ?? ContactType.Intern;
-          this.currentDoormatics.TryAdd(updatedDoormatic.Key, updatedDoormatic);
+          addedDoormatic.ContactType = contactViewModel?.ContactType ?? ContactType.Intern;
+          this.currentDoormatics.TryAdd(addedDoormatic.Key, addedDoormatic);
         }
 
         // Loop over all doormatic entries that have to be removed from the dictionary because they do not exist anymore
@@ -303,7 +302,7 @@ namespace Tallavel.Access.BusinessLogic.DoormaticHandling
           }
         }
 
-        this.OnDoormaticListUpdated(ListUpdatedEventArgs<DoormaticViewModel>.Create(updates, obsolete, replacements));
+        this.OnDoormaticListUpdated(ListUpdatedEventArgs<DoormaticViewModel>.Create(additions, obsolete, replacements));
       }
     }
 

@@ -242,11 +242,11 @@ namespace Tallavel.Access.BusinessLogic.DoormaticHandling
     {
       // If IsReadOnly was false, listeners see IsReadOnly become true, then Value, then IsReadOnly
       // false again. If it was already true, only Value is raised, and only when it changes.
-      var temp = this.IsReadOnly;
+      var wasReadOnly = this.IsReadOnly;
       this.IsReadOnly = true;
       this.Value = value;
       // Otherwise property changed is not fired at all
-      this.IsReadOnly = temp;
+      this.IsReadOnly = wasReadOnly;
     }
 
     /// <inheritdoc />

@@ -15,7 +15,7 @@ namespace Tallavel.Access.BusinessLogic.JournalHandling
 
         private Guid id;
         private int systemId;
-        private string displayNumber = string.Empty;
+        private string displayName = string.Empty;
         private string callNumber = string.Empty;
         private DateTime timeStamp = DateTime.MinValue;
         private bool isUnacknowledged;
@@ -55,13 +55,13 @@ namespace Tallavel.Access.BusinessLogic.JournalHandling
 
         public string DisplayName
         {
-            get => displayNumber;
+            get => displayName;
             set
             {
-                if (string.Equals(displayNumber, value, StringComparison.Ordinal)) return;
+                if (string.Equals(displayName, value, StringComparison.Ordinal)) return;
                 // Null is stored as empty, so DisplayName never returns null. ContactType is
                 // notified because its getter depends on DisplayName.
-                displayNumber = string.IsNullOrEmpty(value) ? string.Empty : value;
+                displayName = string.IsNullOrEmpty(value) ? string.Empty : value;
                 OnPropertyChanged(nameof(ContactType));
                 OnPropertyChanged(nameof(DisplayName));
             }

@@ -229,10 +229,10 @@ namespace Tallavel.Access.BusinessLogic.RedirectionHandling
         var oldRedirectionViewModels = currentRedirections.Values.Where(cnt => cnt.SystemId.Equals(args.SystemId)).ToArray();
         // Keys are matched ignoring case here, but the dictionary itself compares keys by ordinal.
         var newStatePoints = args.Content.Where(c => oldRedirectionViewModels.All(d => !d.Key.Equals(c.Key, StringComparison.OrdinalIgnoreCase))).ToArray();
-        var avRedirectionViewiewModels = mapper.Map<StatePointDto<string>[], RedirectionViewModel[]>(newStatePoints);
+        var newRedirectionViewModels = mapper.Map<StatePointDto<string>[], RedirectionViewModel[]>(newStatePoints);
         var addedRedirectionsVM = new List<RedirectionViewModel>();
 
-        foreach (var redirectionVM in avRedirectionViewiewModels)
+        foreach (var redirectionVM in newRedirectionViewModels)
         {
           logger.Trace("Adding DoormaticViewModel '{0}' to dictionary.", redirectionVM.Key);
           FillRedirectionProperties(redirectionVM);

@@ -103,7 +103,7 @@ namespace Tallavel.Access.BusinessLogic.SessionHandling
             this.registrationService.SipRegistrationSuccessful += RegistrationService_SipRegistrationSuccessful;
 
             // at the very end we load our system subscriptions and wait for the server push events
-            tableSubscriptionService.SystemSubscriptionChanged += SubscriptionService_SystemSubscriptionChanged;
+            tableSubscriptionService.SystemSubscriptionChanged += TableSubscriptionService_SystemSubscriptionChanged;
 
             // additional timeout feature
             timeoutService.TimeoutReached += TimeoutService_TimeoutReached;
@@ -430,7 +430,7 @@ namespace Tallavel.Access.BusinessLogic.SessionHandling
         /// subscriptions). IsConnected and SessionConnected are set only when a subscription
         /// reaches Added. All other states are ignored.
         /// </summary>
-        private void SubscriptionService_SystemSubscriptionChanged(object sender, SystemSubscriptionChangedEventArgs e)
+        private void TableSubscriptionService_SystemSubscriptionChanged(object sender, SystemSubscriptionChangedEventArgs e)
         {
             if (e.State != SystemSubscriptionState.Added)
             {

@@ -339,15 +339,14 @@ namespace Tallavel.Access.BusinessLogic.StatePointHandling
     {
       lock (resultUpdateLock)
       {
-        var glea = e;
         logger.Info(
           "'{0}' state points received from AccessUser '{1}'",
           e.Content.Length,
           e.SystemId);
         var oldUserStatePoints =
-          this.currentStatePoints.Values.Where(cnt => cnt.SystemId.Equals(glea.SystemId)).ToArray();
+          this.currentStatePoints.Values.Where(cnt => cnt.SystemId.Equals(e.SystemId)).ToArray();
 
-        var newUserStatePoints = this.mapper.Map<StatePointDto<bool>[], StatePointViewModel[]>(glea.Content);
+        var newUserStatePoints = this.mapper.Map<StatePointDto<bool>[], StatePointViewModel[]>(e.Content);
 
         // Keys are matched ignoring case, so a key that differs from an old one only in case
         // counts as neither new nor removed.

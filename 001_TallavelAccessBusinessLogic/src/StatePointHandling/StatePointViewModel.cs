@@ -182,10 +182,10 @@ namespace Tallavel.Access.BusinessLogic.StatePointHandling
     /// </summary>
     public void Update(bool value)
     {
-      bool currentValue = IsReadOnly;
+      bool wasReadOnly = IsReadOnly;
       IsReadOnly = true;
       Value = value;
-      IsReadOnly = currentValue;
+      IsReadOnly = wasReadOnly;
     }
 
     #endregion

@@ -22,11 +22,11 @@ namespace Tallavel.Access.BusinessLogic.UpdateHandling
                 return request;
             }
 
-            var request2 = (HttpWebRequest)base.GetWebRequest(address);
-            request2.ServicePoint.BindIPEndPointDelegate = new BindIPEndPoint(BindIpEndPointCallback);
-            request2.Timeout = this.Timeout * 1000;
+            var boundRequest = (HttpWebRequest)base.GetWebRequest(address);
+            boundRequest.ServicePoint.BindIPEndPointDelegate = new BindIPEndPoint(BindIpEndPointCallback);
+            boundRequest.Timeout = this.Timeout * 1000;
 
-            return request2;
+            return boundRequest;
         }
 
         private static IPEndPoint BindIpEndPointCallback(ServicePoint servicePoint, IPEndPoint remoteEndPoint, int retryCount)

@@ -43,10 +43,10 @@ namespace Tallavel.Access.BusinessLogic.UpdateHandling
                 logger.Warn("Unable to parse the localIp address ('{0}') binding to any interface", localIp);
                 localAdapter = IPAddress.Any;
             }
-            var version = $"http://{ip}/interface/startup.php?act=get&devtype=ASC_170";
+            var versionUrl = $"http://{ip}/interface/startup.php?act=get&devtype=ASC_170";
             if (appType == AppType.ServerAdmin)
             {
-                version = $"http://{ip}/interface/startup.php?act=get&devtype=ASHT_170";
+                versionUrl = $"http://{ip}/interface/startup.php?act=get&devtype=ASHT_170";
             }
 
             BindableWebClient.LocalIpAddress = localAdapter;
@@ -57,7 +57,7 @@ namespace Tallavel.Access.BusinessLogic.UpdateHandling
             {
                 try
                 {
-                    result = await webClient.DownloadDataTaskAsync(version).ConfigureAwait(true);
+                    result = await webClient.DownloadDataTaskAsync(versionUrl).ConfigureAwait(true);
                 }
                 catch (WebException e)
                 {

@@ -312,20 +312,20 @@ namespace Tallavel.Access.Commons.Communication.ViewModels
                 // do-not-disturb disabled, the result is PresenceSubscription |
                 // RedirectionSubscription. If all three are off, None is passed but the update
                 // handler is still attached.
-                var item2 = ContactSubscriptions.None;
+                var subscriptions = ContactSubscriptions.None;
                 if (this.EnablePresenceSubscription)
                 {
-                    item2 = item2 | ContactSubscriptions.PresenceSubscription;
+                    subscriptions = subscriptions | ContactSubscriptions.PresenceSubscription;
                 }
                 if (this.EnableDotNotDisturbSubscription)
                 {
-                    item2 = item2 | ContactSubscriptions.DotNotDisturbSubscription;
+                    subscriptions = subscriptions | ContactSubscriptions.DotNotDisturbSubscription;
                 }
                 if (this.EnableRedirectionSubscription)
                 {
-                    item2 = item2 | ContactSubscriptions.RedirectionSubscription;
+                    subscriptions = subscriptions | ContactSubscriptions.RedirectionSubscription;
                 }
-                this.ContactHandler.ManageSubscriptions(item2);
+                this.ContactHandler.ManageSubscriptions(subscriptions);
                 this.ContactHandler.ContactListUpdated += this.ContactHandler_ContactListUpdated;
                 return;
 

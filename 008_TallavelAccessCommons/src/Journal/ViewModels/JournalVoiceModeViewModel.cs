@@ -42,16 +42,16 @@ public class JournalVoiceModeViewModel : PageViewModelBase
 
     public JournalVoiceModeViewModel(
         IBusinessHandlerFactory businessHandlerFactory,
-        IApplicationStateHandler tmpApplicationStateHandler)
+        IApplicationStateHandler applicationStateHandler)
     {
         if (businessHandlerFactory == null)
         {
             throw new ArgumentNullException(nameof(businessHandlerFactory));
         }
 
-        if (tmpApplicationStateHandler == null)
+        if (applicationStateHandler == null)
         {
-            throw new ArgumentNullException(nameof(tmpApplicationStateHandler));
+            throw new ArgumentNullException(nameof(applicationStateHandler));
         }
 
         contactHandler = businessHandlerFactory.CreateContactHandler();
@@ -59,7 +59,7 @@ public class JournalVoiceModeViewModel : PageViewModelBase
         callHandler = businessHandlerFactory.CreateCallHandler();
         fileHandler = businessHandlerFactory.CreateFileHandler();
         voicemailAudioHandler = businessHandlerFactory.CreateVoicemailAudioHandler();
-        applicationStateHandler = tmpApplicationStateHandler;
+        this.applicationStateHandler = applicationStateHandler;
         settingsHandler = businessHandlerFactory.CreateSettingsHandler();
 
         applicationStateHandler.ShortcutItemSelectedEvent += ShortcutItemSelectedEventHandler;

@@ -46,12 +46,12 @@ public partial class JournalCallModeView
 
     protected void SelectAllButton(object sender, RoutedEventArgs e)
     {
-        var x = this.CallList.Items.Count;
-        var y = this.CallList.SelectedItems.Count;
+        var itemCount = this.CallList.Items.Count;
+        var selectedCount = this.CallList.SelectedItems.Count;
 
         // Toggles between selecting and unselecting. An empty list counts as fully selected (0 ==
         // 0), so it only unselects.
-        if (x.Equals(y))
+        if (itemCount.Equals(selectedCount))
         {
             this.CallList.UnselectAll();
         }

@@ -75,18 +75,18 @@ namespace Tallavel.Access.Commons.Journal.Views
 
         private void SearchTextBox_OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            var ttb = sender as TextBox;
-            if (ttb == null)
+            var textBox = sender as TextBox;
+            if (textBox == null)
                 return;
             VerifyFilteredView();
-            TextFilter = ttb.Text;
+            TextFilter = textBox.Text;
         }
 
         private void SearchSelection_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             VerifyFilteredView();
 
-            var tfilter = SearchColumnFilter.All;
+            var columnFilter = SearchColumnFilter.All;
             var selectionBox = sender as ControlLibrary.Controls.TallavelComboBox;
             if (selectionBox != null)
             {
@@ -94,10 +94,10 @@ namespace Tallavel.Access.Commons.Journal.Views
                 // The combo index maps to the enum value at that position. An index of -1 (nothing
                 // selected) or an undefined index falls back to All.
                 if (Enum.IsDefined(typeof(SearchColumnFilter), selectedIndex))
-                    tfilter = (SearchColumnFilter) selectedIndex;
+                    columnFilter = (SearchColumnFilter) selectedIndex;
             }
 
-            searchColumn = tfilter;
+            searchColumn = columnFilter;
 
             filteredView?.Refresh();
         }

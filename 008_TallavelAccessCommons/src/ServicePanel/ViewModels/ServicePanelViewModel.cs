@@ -458,8 +458,8 @@ namespace Tallavel.Access.Commons.ServicePanel.ViewModels
                         // as a call to that contact. The match ignores case using the current
                         // culture. Any other number goes through the generic CanCall(). A
                         // selection type not listed here returns false.
-                        var ctvm = this.contactHandler.CurrentContacts.FirstOrDefault(cvm => cvm.CallNumber.Equals(callHandler.DirectDialNumber, StringComparison.CurrentCultureIgnoreCase));
-                        return ctvm != null ? this.callHandler.CanCall(ctvm) : this.callHandler.CanCall();
+                        var matchingContact = this.contactHandler.CurrentContacts.FirstOrDefault(cvm => cvm.CallNumber.Equals(callHandler.DirectDialNumber, StringComparison.CurrentCultureIgnoreCase));
+                        return matchingContact != null ? this.callHandler.CanCall(matchingContact) : this.callHandler.CanCall();
                     }
             }
 
@@ -599,9 +599,7 @@ namespace Tallavel.Access.Commons.ServicePanel.ViewModels
 
         private bool QueryCanHangUp()
         {
-            var selectedCall = this.callHandler.SelectedCall;
-
-            return this.callHandler.CanHangup(selectedCall);
+            return this.callHandler.CanHangup(this.callHandler.SelectedCall);
         }
 
         private void CallHandler_SelectedCallChanged(object sender, EventArgs e)

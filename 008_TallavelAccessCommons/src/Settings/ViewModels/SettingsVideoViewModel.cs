@@ -569,8 +569,8 @@ namespace Tallavel.Access.Commons.Settings.ViewModels
                     scanAction = ContextAction.AddToScan;
                     scanActionTitle = "AddToScanList";
                 }
-                string addToScanActionTitle = Translator<UIStrings>.Translate(scanActionTitle, Translator.CurrentCulture);
-                ContextActions.Add(new TallavelContextMenuItem<CameraViewModel>(scanAction, addToScanActionTitle, command, viewModel));
+                string scanActionText = Translator<UIStrings>.Translate(scanActionTitle, Translator.CurrentCulture);
+                ContextActions.Add(new TallavelContextMenuItem<CameraViewModel>(scanAction, scanActionText, command, viewModel));
 
                 if (UseCustomSortInScanMode && itemIndex >= 0 && (itemIndex + 1) < LiveCameraListing.Count)
                 {

@@ -260,10 +260,10 @@ namespace Tallavel.Access.Commons.SwitchingFunctions.ViewModels
                     if (idx >= 0)
                     {
                         logger.Trace("Updating '{0}'", statePoint);
-                        var exsp = StatePointList[idx];
-                        exsp.IsReadOnly = statePoint.IsReadOnly;
-                        exsp.DisplayName = statePoint.DisplayName;
-                        exsp.Value = statePoint.Value;
+                        var existingStatePoint = StatePointList[idx];
+                        existingStatePoint.IsReadOnly = statePoint.IsReadOnly;
+                        existingStatePoint.DisplayName = statePoint.DisplayName;
+                        existingStatePoint.Value = statePoint.Value;
                     }
                 }
 

@@ -30,10 +30,10 @@ namespace Tallavel.Access.Commons.SystemFunctions.Converters
             var intVal = value as int?;
             if (intVal == null)
             {
-                return (string)enumConverter.Convert(time, typeof (string), "Tallavel.Access.Commons", culture);
+                return enumConverter.Convert(time, typeof (string), "Tallavel.Access.Commons", culture);
             }
 
-            var intValue = (int) value;
+            var intValue = intVal.Value;
             // Seconds map to bands: 1–7 One, 8–12 Second, 13–17 Third, 18–22 Fourth. Zero,
             // negatives and values above 22 fall back to the default. Example: 10 gives Second.
             if (intValue > 0 && intValue <= 7)
@@ -57,7 +57,7 @@ namespace Tallavel.Access.Commons.SystemFunctions.Converters
                 time = default(TimeSpanType);
             }
 
-            return (string) enumConverter.Convert(time, typeof(string), "Tallavel.Access.Commons", culture);
+            return enumConverter.Convert(time, typeof(string), "Tallavel.Access.Commons", culture);
         }
 
         /// <inheritdoc />
@@ -82,13 +82,13 @@ namespace Tallavel.Access.Commons.SystemFunctions.Converters
                 case default(TimeSpanType):
                     return 0;
                 case TimeSpanType.TimeSpanAfter5Seconds:
-                    return 5;
+                    return (int)TimeSpanType.TimeSpanAfter5Seconds;
                 case TimeSpanType.TimeSpanAfter10Seconds:
-                    return 10;
+                    return (int)TimeSpanType.TimeSpanAfter10Seconds;
                 case TimeSpanType.TimeSpanAfter15Seconds:
-                    return 15;
+                    return (int)TimeSpanType.TimeSpanAfter15Seconds;
                 case TimeSpanType.TimeSpanAfter20Seconds:
-                    return 20;
+                    return (int)TimeSpanType.TimeSpanAfter20Seconds;
                 default:
                     return 0;
             }

@@ -290,7 +290,7 @@ namespace Tallavel.Access.Commons.SystemFunctions.ViewModels
             {
                 logger.Warn(
                     "Unable to change the value of DND statepoint '{0}'.",
-                    new object[] { viewModel.Key });
+                    viewModel.Key);
 
                 // The lock is released only on failure. On success both flags stay set here.
                 if (viewModel.IsTransitioning)

@@ -39,7 +39,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
         private readonly IVideoStreamHandler videoStreamHandler;
         private readonly Dispatcher dispatcher;
         /// <summary>
-        /// Set to false by the first RemoveAlarm and never set back here, so the update can be
+        /// Set to false by the first StartUpdate and never set back here, so the update can be
         /// started only once; it also drives the CanExecute of AlarmRemoveCommand.
         /// </summary>
         private bool canExecuteUpdate = true;
@@ -100,8 +100,8 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
             this.dispatcher = Application.Current.Dispatcher;
 
             this.AlarmCallCommand = new RelayCommand(CallAlarm);
-            // Despite its name, this command starts the update.
-            this.AlarmRemoveCommand = new RelayCommand(RemoveAlarm, x => this.canExecuteUpdate);
+            // Despite its name, this command starts the update (StartUpdate).
+            this.AlarmRemoveCommand = new RelayCommand(StartUpdate, x => this.canExecuteUpdate);
             this.ContextActionsOpeningCommand = new RelayCommand(this.ExecuteContextActionsOpeningCommand, param => CanExecuteContextActionsOpeningCommand());
 
             // Both handlers are attached before the update check starts, so a result reported
@@ -213,7 +213,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
             this.callHandler.Dial(0, numberToDial);
         }
 
-        private void RemoveAlarm(object obj)
+        private void StartUpdate(object obj)
         {
             // Guards against Execute being called without checking CanExecute first.
             if (!this.canExecuteUpdate)

@@ -561,7 +561,7 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
                 }
                 else
                 {
-                    if (cvm.HasVideo && this.videoStreamHandler.CancelVideoStream(cvm.SystemId, cvm.CallFieldEntity, out var lvs, callStream: false))
+                    if (cvm.HasVideo && this.videoStreamHandler.CancelVideoStream(cvm.SystemId, cvm.CallFieldEntity, out _, callStream: false))
                     {
                         Console.WriteLine("Handle stream");
                     }

@@ -569,11 +569,11 @@ namespace Tallavel.Access.Commons.TallavelConnect.ViewModels
       if (e.OldItems != null
           && e.OldItems.Count > 0)
       {
-        foreach (PageViewModelBase newItem in e.OldItems)
+        foreach (PageViewModelBase oldItem in e.OldItems)
         {
           // Removed pages are reset before RequestClose is detached.
-          newItem.Reset();
-          newItem.RequestClose -= OnWindowPageRequestClose;
+          oldItem.Reset();
+          oldItem.RequestClose -= OnWindowPageRequestClose;
         }
       }
     }

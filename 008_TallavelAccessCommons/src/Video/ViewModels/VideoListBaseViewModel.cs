@@ -492,7 +492,7 @@ namespace Tallavel.Access.Commons.Video.ViewModels
 
         protected abstract void AddCameraViewModels(IReadOnlyList<CameraViewModel> addedCameras);
 
-        protected abstract void RemoveCameraViewModels(IReadOnlyList<CameraViewModel> addedCameras);
+        protected abstract void RemoveCameraViewModels(IReadOnlyList<CameraViewModel> removedCameras);
 
         /// <summary>
         /// Subscribes a camera once, however often it is passed in. It then fills tile index and

@@ -449,27 +449,27 @@ namespace Tallavel.Access.Commons.Video.ViewModels
                 return;
             }
 
-            var before1 = before as VideoControl;
-            if (before1 == null)
+            var beforeControl = before as VideoControl;
+            if (beforeControl == null)
             {
                 return;
             }
 
-            var after1 = after as VideoControl;
-            if (after1 == null)
+            var afterControl = after as VideoControl;
+            if (afterControl == null)
             {
-                before1.VideoDecoder = null;
+                beforeControl.VideoDecoder = null;
                 return;
             }
 
-            if (before1.Id.Equals(
-                after1.Id,
+            if (beforeControl.Id.Equals(
+                afterControl.Id,
                 StringComparison.InvariantCultureIgnoreCase))
             {
                 return;
             }
 
-            before1.VideoDecoder = null;
+            beforeControl.VideoDecoder = null;
         }
 
         #endregion
@@ -901,14 +901,14 @@ namespace Tallavel.Access.Commons.Video.ViewModels
         /// </summary>
         private async void ContextMenuExecuteCommandHandler(object parameter)
         {
-            var userTask = parameter as TallavelContextMenuItem<CameraViewModel>;
-            if (userTask == null)
+            var menuItem = parameter as TallavelContextMenuItem<CameraViewModel>;
+            if (menuItem == null)
             {
                 return;
             }
 
-            var cameraViewModel = userTask.ContextItems.Value;
-            if (userTask.ContextItems.Key == ContextAction.MakeSnapshot)
+            var cameraViewModel = menuItem.ContextItems.Value;
+            if (menuItem.ContextItems.Key == ContextAction.MakeSnapshot)
             {
                 if (cameraViewModel != null && cameraViewModel.VideoAvailability.Equals(VideoAvailability.Available))
                 {
@@ -924,7 +924,7 @@ namespace Tallavel.Access.Commons.Video.ViewModels
                 return;
             }
 
-            switch (userTask.ContextItems.Key)
+            switch (menuItem.ContextItems.Key)
             {
                 case ContextAction.Call:
                     if (this.callHandler.CanCall(contactViewModel))

@@ -711,18 +711,18 @@ namespace Tallavel.Access.Commons.Video.ViewModels
 
 		private async void ContextMenuExecuteCommandHandler(object parameter)
         {
-            var scmi = parameter as TallavelContextMenuItem<CameraViewModel>;
+            var menuItem = parameter as TallavelContextMenuItem<CameraViewModel>;
 
-            if (scmi == null)
+            if (menuItem == null)
 			{
 				return;
 			}
             
 			// The camera is null for the scan toggle. That item is handled before the contact
 			// lookup, so null never reaches it.
-			var camera = scmi.ContextItems.Value;
+			var camera = menuItem.ContextItems.Value;
 
-			switch(scmi.ContextItems.Key)
+			switch(menuItem.ContextItems.Key)
 			{
 				case ContextAction.StopPause:
 					IsScanRunning = false;
@@ -742,7 +742,7 @@ namespace Tallavel.Access.Commons.Video.ViewModels
                 return;
             }
 			
-            switch (scmi.ContextItems.Key)
+            switch (menuItem.ContextItems.Key)
 			{
 				case ContextAction.Call:
                     // Checked again because the state may have changed since the menu was built.
