@@ -186,22 +186,7 @@ namespace Tallavel.Access.DomainLogic.Handler.VCardHandler
             // The wrapper is swapped before notifying so that handlers read the new values.
             wrappedVCard_ = update.WrappedVCard;
 
-            OnPropertyChanged(nameof(DisplayName));
-            OnPropertyChanged(nameof(CallNumber));
-            OnPropertyChanged(nameof(Comment));
-            OnPropertyChanged(nameof(EntityType));
-            OnPropertyChanged(nameof(VCardStatus));
-
-            OnPropertyChanged(nameof(Key));
-            OnPropertyChanged(nameof(IsAsht));
-            OnPropertyChanged(nameof(IsDoor));
-            OnPropertyChanged(nameof(SortEntityType));
-            OnPropertyChanged(nameof(RedirectionAddress));
-            OnPropertyChanged(nameof(LightAddress));
-            OnPropertyChanged(nameof(OpenerAddress));
-            OnPropertyChanged(nameof(AltOpenerAddress));
-            OnPropertyChanged(nameof(CanPortersDesk));
-            OnPropertyChanged(nameof(CameraEntityId));
+            OnWrappedVCardChanged();
 
             // Fields are written directly rather than through the setters, so each notification
             // below is raised exactly once, even when the value did not change.
@@ -225,6 +210,21 @@ namespace Tallavel.Access.DomainLogic.Handler.VCardHandler
         {
             wrappedVCard_ = update;
 
+            OnWrappedVCardChanged();
+
+            // Do-not-disturb follows the status: Busy sets it, any other status clears it.
+            isDoNotDisturbed_ = update.Status == VCardStatusWrapper.Busy;
+
+            OnPropertyChanged(nameof(IsDoNotDisturbed));
+
+            CleanPhoneNumber = CallNumber.ToCleanPhoneNumber();
+        }
+
+        /// <summary>
+        /// Raises every property read from the wrapped vCard, after the wrapper was swapped.
+        /// </summary>
+        private void OnWrappedVCardChanged()
+        {
             OnPropertyChanged(nameof(DisplayName));
             OnPropertyChanged(nameof(CallNumber));
             OnPropertyChanged(nameof(Comment));
@@ -241,13 +241,6 @@ namespace Tallavel.Access.DomainLogic.Handler.VCardHandler
             OnPropertyChanged(nameof(AltOpenerAddress));
             OnPropertyChanged(nameof(CanPortersDesk));
             OnPropertyChanged(nameof(CameraEntityId));
-
-            // Do-not-disturb follows the status: Busy sets it, any other status clears it.
-            isDoNotDisturbed_ = update.Status == VCardStatusWrapper.Busy;
-
-            OnPropertyChanged(nameof(IsDoNotDisturbed));
-
-            CleanPhoneNumber = CallNumber.ToCleanPhoneNumber();
         }
 
         /// <summary>
