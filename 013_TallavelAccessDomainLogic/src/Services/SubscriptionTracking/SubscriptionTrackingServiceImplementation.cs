@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using Ninject.Extensions.Logging;
 using Tallavel.Access.DomainLogic.ComponentModel;
 
@@ -71,27 +72,7 @@ namespace Tallavel.Access.DomainLogic.Services.SubscriptionTracking
 		/// </summary>
 		public string[] AddSubscriptions(string[] subscriptions)
 		{
-			var newSubscriptions = new List<string>();
-
-			foreach (var subscription in subscriptions)
-			{
-				if (subscriptionTrackingDictionary_.TryAdd(subscription, new TrackedSubscriptionItem()))
-				{
-					newSubscriptions.Add(subscription);
-					continue;
-				}
-
-				var item = subscriptionTrackingDictionary_[subscription];
-				lock (item)
-				{
-					if (++item.Counter == 1)
-					{
-						newSubscriptions.Add(subscription);
-					}
-				}
-			}
-
-			return newSubscriptions.ToArray();
+			return subscriptions.Where(AddSubscription).ToArray();
 		}
 
 		public bool AddSubscription(string address)
@@ -115,31 +96,7 @@ namespace Tallavel.Access.DomainLogic.Services.SubscriptionTracking
 		/// </summary>
 		public string[] RemoveSubscriptions(string[] subscriptions)
 		{
-			var removedSubscriptions = new List<string>();
-
-			foreach (var subscription in subscriptions)
-			{
-				if (!subscriptionTrackingDictionary_.ContainsKey(subscription))
-				{
-					continue;
-				}
-
-				var item = subscriptionTrackingDictionary_[subscription];
-				lock (item)
-				{
-					if (item.Counter < 1)
-					{
-						continue;
-					}
-
-					if (--item.Counter == 0)
-					{
-						removedSubscriptions.Add(subscription);
-					}
-				}
-			}
-
-			return removedSubscriptions.ToArray();
+			return subscriptions.Where(RemoveSubscription).ToArray();
 		}
 
 		/// <summary>
