@@ -138,6 +138,9 @@ namespace Tallavel.Access.BusinessLogic.SessionHandling
             // getting the IP-address to be sure we have one at hand
             IPEndPoint localEndpoint = GetEndPointFromNicId(networkId);
 
+            // reset disconnect type; a relogon after a lost connection keeps it, so its failures stay quiet
+            DisconnectType = DisconnectType.None;
+
             Connect(accountName, password, server, localEndpoint);
         }
 
@@ -319,9 +322,6 @@ namespace Tallavel.Access.BusinessLogic.SessionHandling
             IPAddress server,
             IPEndPoint localEndpoint)
         {
-            // reset disconnect type
-            DisconnectType = DisconnectType.None;
-
             // try to find an existing session
             ISession masterSession;
             if (sessionsDictionary.Values.Any(s => s.IsMasterSession))
