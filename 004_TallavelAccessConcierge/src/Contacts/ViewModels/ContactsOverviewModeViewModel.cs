@@ -127,9 +127,9 @@ namespace Tallavel.Access.Concierge.Contacts.ViewModels
                 return;
             }
 
-            // Only external contacts get a delete entry, the same rule CanDeleteContact applies to
-            // the toolbar button.
-            if (!item.ContactType.Equals(ContactType.Extern))
+            // Only external contacts get a delete entry, and only while editing is allowed, the same
+            // rule CanDeleteContact applies to the toolbar button.
+            if (!item.ContactType.Equals(ContactType.Extern) || !ContactHandler.IsEditingAllowed)
             {
                 return;
             }
