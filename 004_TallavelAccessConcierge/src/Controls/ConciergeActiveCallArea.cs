@@ -47,9 +47,9 @@ namespace Tallavel.Access.Concierge.Controls
             set { SetValue(IsSendVideoAvailableProperty, value); }
         }
 
-        public string ToggleConciergeCameraCommand
+        public ICommand ToggleConciergeCameraCommand
         {
-            get { return (string) GetValue(ToggleConciergeCameraCommandProperty); }
+            get { return (ICommand) GetValue(ToggleConciergeCameraCommandProperty); }
             set { SetValue(ToggleConciergeCameraCommandProperty, value); }
         }
 
@@ -59,9 +59,9 @@ namespace Tallavel.Access.Concierge.Controls
             set { SetValue(IsConciergeCameraAvailableProperty, value); }
         }
 
-        public string ToggleDoorVideoForwardingCommand
+        public ICommand ToggleDoorVideoForwardingCommand
         {
-            get { return (string) GetValue(ToggleDoorVideoForwardingCommandProperty); }
+            get { return (ICommand) GetValue(ToggleDoorVideoForwardingCommandProperty); }
             set { SetValue(ToggleDoorVideoForwardingCommandProperty, value); }
         }
 
