@@ -339,7 +339,7 @@ namespace Tallavel.Access.Commons.Video.ViewModels
             {
                 result = FullCameraList.Where(cvm => cvm.IsFavorite).ToList();
             }
-            else if (vs.ScanMode == ScanMode.Favorite)
+            else if (vs.ScanMode == ScanMode.Custom)
             {
                 result = FullCameraList.Where(cvm => cvm.IsScanned).ToList();
             }
@@ -363,15 +363,15 @@ namespace Tallavel.Access.Commons.Video.ViewModels
 
             if (vs.ScanMode == ScanMode.Favorite)
             {
-                cameras = FullCameraList.Where(cvm => cvm.IsFavorite).ToList();
+                cameras = addedCameras.Where(cvm => cvm.IsFavorite).ToList();
             }
-            else if (vs.ScanMode == ScanMode.Favorite)
+            else if (vs.ScanMode == ScanMode.Custom)
             {
-                cameras = FullCameraList.Where(cvm => cvm.IsScanned).ToList();
+                cameras = addedCameras.Where(cvm => cvm.IsScanned).ToList();
             }
             else
             {
-                cameras = FullCameraList.ToList();
+                cameras = addedCameras.ToList();
             }
 
             foreach (var camera in cameras)
