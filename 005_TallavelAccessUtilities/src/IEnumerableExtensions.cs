@@ -36,8 +36,8 @@ namespace Tallavel.Access.Utilities
 
             foreach (var left in lefts)
             {
-                // Each left takes only its first match. Two equal lefts with the same match make
-                // the dictionary Add throw on the duplicate key.
+                // Each left takes only its first match. Two equal lefts with the same match share
+                // one dictionary entry.
                 var right = rights.FirstOrDefault(x => isSame(left, x));
                 // Lefts with no match are already in Removed.
                 if (!rights.Any(x => isSame(left, x)))
@@ -48,9 +48,9 @@ namespace Tallavel.Access.Utilities
                     continue;
 
                 if (!isEqual(left, right))
-                    compareResult.Different.Add(left, right);
+                    compareResult.Different[left] = right;
                 else
-                    compareResult.Equal.Add(left, right);
+                    compareResult.Equal[left] = right;
             }
             return compareResult;
         }
