@@ -6,9 +6,12 @@ using System.Security.Authentication;
 using System.Threading.Tasks;
 using AccessServerHost = AccessServer.AccessServerHost;
 using Ninject;
+using Tallavel.Access.DataPlugin.AccessMessages;
 using Tallavel.Access.DataPlugin.Entities;
 using Tallavel.Access.DataPlugin.Entities.Record;
 using Tallavel.Access.DataPlugin.Entities.StatePoint;
+using Tallavel.Access.DataPlugin.EventAggregator;
+using Tallavel.Access.DataPlugin.EventAggregator.Messages;
 using Tallavel.Access.DataPlugin.Infrastructure;
 using Tallavel.Access.DataPlugin.Services;
 using Tallavel.Access.DataPlugin.Services.ConnectionService;
@@ -172,6 +175,21 @@ namespace Tallavel.Access.Tests.DataPlugin
             kernel_.Get<IFileService>().DownloadFile(user_, UserTable.Voicemail, "vm7.wav");
 
             Assert.False(Download("vm7.wav").HasFailed);
+        }
+
+        [Fact]
+        public void Download_reply_after_its_wait_ran_out_is_ignored()
+        {
+            Assert.False(Download("vm7.wav").HasFailed);
+            var completed = 0;
+            kernel_.Get<IFileService>().DownloadFileCompleted += (_, _) => completed++;
+
+            // A reply to a request no longer waited for (its 15 s ran out) carries that request's guid.
+            var late = FileServiceMessage.Create(MetaCommand.Table__Get_Attachment, user_.Id,
+                $$"""{ "meta": { "guid": "{{Guid.NewGuid()}}", "status": 200 }, "data": "UklGRg==" }""");
+            kernel_.Get<IMessageAggregator>().Publish(late, synchronously: true);
+
+            Assert.Equal(0, completed);
         }
 
         private FileCompletedEventArgs Download(string file)

@@ -40,8 +40,8 @@ namespace Tallavel.Access.DataPlugin.Services.FileService
         private static readonly object fileOperationResultLock = new object();
 
         /// <summary>
-        /// The operation whose reply is expected next. Replies are matched to it, not by the
-        /// request guid, so only one operation may be in flight at a time.
+        /// The operation whose reply is expected next. Only one operation is in flight at a time;
+        /// a reply whose guid is not this operation's (a late one) is ignored.
         /// </summary>
         private TrackRequestItem<string, UserTable, Object> currentFileOperation;
         private Boolean disposed;
@@ -113,6 +113,11 @@ namespace Tallavel.Access.DataPlugin.Services.FileService
 
                 lock (fileOperationResultLock)
                 {
+                    if (currentFileOperation == null || JsonService.ToObject<string>(fsm.MetaToken["guid"]) != currentFileOperation.RequestId.ToString())
+                    {
+                        return;
+                    }
+
                     // Both commands carry their outcome in the meta status, so it is read before
                     // the command is checked.
                     var status = JsonService.ToObject<HttpStatusCode>(fsm.MetaToken["status"]);
