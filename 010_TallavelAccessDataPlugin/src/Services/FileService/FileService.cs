@@ -189,9 +189,10 @@ namespace Tallavel.Access.DataPlugin.Services.FileService
                 
                 fileOperations.Clear();
 
-                // Cancels the token before the queue and the token source are disposed, so the
-                // loop sees the request instead of a disposed source.
+                // Cancels the token and completes the queue before the queue and the token source are
+                // disposed, so a loop waiting for the next item wakes and ends instead of waiting on.
                 tokenSource.Cancel();
+                fileOperations.CompleteAdding();
                 Thread.Sleep(50);
                 tokenSource.Dispose();
 

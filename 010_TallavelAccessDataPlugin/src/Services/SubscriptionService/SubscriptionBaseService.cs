@@ -161,6 +161,7 @@ namespace Tallavel.Access.DataPlugin.Services.SubscriptionService
             // updates left over at shutdown.
             receivedServiceMessages.Clear();
             tokenSource.Cancel(false);
+            receivedServiceMessages.CompleteAdding();
 
             receivedServiceMessages.Dispose();
             tokenSource.Dispose();
